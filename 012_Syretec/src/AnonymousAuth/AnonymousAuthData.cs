@@ -1,0 +1,8 @@
+using Syretec.PaD.Services;
+
+namespace AnonymousAuth
+{
+    internal partial class AnonymousAuthData : AuthData
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bootstrap2;
+
+/// <summary>
+/// Declares no members of its own; everything comes from ServiceException.
+/// </summary>
+internal class InstanceHolder : App.Errors.ServiceException
+{
+}

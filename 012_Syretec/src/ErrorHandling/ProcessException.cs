@@ -1,0 +1,51 @@
+using System;
+using System.Runtime.CompilerServices;
+namespace ErrorHandling
+{
+    internal class ProcessException : Exception
+    {
+        private GEuMw4EMttymK7i2ZX.ErrorDetails details;
+
+        internal static ProcessException currentException;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GEuMw4EMttymK7i2ZX.ErrorDetails GetDetails()
+        {
+            return details;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SetDetails(GEuMw4EMttymK7i2ZX.ErrorDetails c)
+        {
+            details = c;
+        }
+
+        /// <summary>
+        /// Details are assigned only after the base constructor has set the message and inner
+        /// exception; whatever is passed, null included, is what GetDetails returns.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ProcessException(string c, GEuMw4EMttymK7i2ZX.ErrorDetails e, Exception f)
+            : base(c, f)
+        {
+            Bootstrap.Bootstrapper.Touch();
+            SetDetails(e);
+        }
+
+        /// <summary>
+        /// This checks one static slot shared by the whole process, not one per thread, so
+        /// concurrent requests see the same value.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsCurrentNull()
+        {
+            return currentException == null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static ProcessException GetCurrent()
+        {
+            return currentException;
+        }
+    }
+}
