@@ -107,7 +107,7 @@ public static class Utils
 
     #region Array
 
-    public static int Length<T>(T[]? array)
+    public static int Length<T>(this T[]? array)
     {
         if (array == null) return 0;
         return array.Length;
@@ -120,7 +120,7 @@ public static class Utils
         return list.Count;
     }
 
-    public static int Length(string? str)
+    public static int Length(this string? str)
     {
         if (str == null) return 0;
 
@@ -540,7 +540,7 @@ public static class Utils
 
     #region Binary
 
-    public static bool AddArrays(byte[]? arraySource, byte[]? arrayAdd, int maxSize, out byte[]? result)
+    public static bool AddArrays(this byte[]? arraySource, byte[]? arrayAdd, int maxSize, out byte[]? result)
     {
         result = arraySource;
 
@@ -708,12 +708,12 @@ public static class Utils
         }
     }
 
-    public static UInt16 Crc16(byte[] buffer, long count)
+    public static UInt16 Crc16(this byte[] buffer, long count)
     {
         return Crc16(buffer, 0, count);
     }
 
-    public static UInt16 Crc16(byte[] buffer, long index, long count)
+    public static UInt16 Crc16(this byte[] buffer, long index, long count)
     {
         int result = 0xFFFF;
 
@@ -732,12 +732,12 @@ public static class Utils
         return (UInt16) result;
     }
 
-    public static UInt16 Crc16(Stream stream, long count)
+    public static UInt16 Crc16(this Stream stream, long count)
     {
         return Crc16(stream, count, 0xFFFF);
     }
 
-    public static UInt16 Crc16(Stream stream, long count, UInt16 prevCrc)
+    public static UInt16 Crc16(this Stream stream, long count, UInt16 prevCrc)
     {
         int result = prevCrc;
 
@@ -827,7 +827,7 @@ public static class Utils
         return DataToStr(data, 0, Length(data), false);
     }
 
-    public static byte[] CompressData(byte[] sourceData, int index, int length)
+    public static byte[] CompressData(this byte[] sourceData, int index, int length)
     {
         var stream = new MemoryStream();
         using (var compressStream = new ZOutputStream(stream, 9))
@@ -838,7 +838,7 @@ public static class Utils
         return stream.ToArray();
     }
 
-    public static byte[] DecompressData(byte[] compressData, int index, int count)
+    public static byte[] DecompressData(this byte[] compressData, int index, int count)
     {
         var stream = new MemoryStream();
         using (var decompressStream = new ZOutputStream(stream))
@@ -849,7 +849,7 @@ public static class Utils
         return stream.ToArray();
     }
 
-    public static byte[] EncryptData(byte[] sourceData, int index, int count, string password)
+    public static byte[] EncryptData(this byte[] sourceData, int index, int count, string password)
     {
         byte[] salt = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password));
 
@@ -867,7 +867,7 @@ public static class Utils
         }
     }
 
-    public static byte[] DecryptData(byte[] encryptData, int index, int count, string password)
+    public static byte[] DecryptData(this byte[] encryptData, int index, int count, string password)
     {
         byte[] salt = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password));
 

@@ -495,12 +495,12 @@ namespace Syretec.Types
             return true;
         }
 
-        public static bool DataToEnum<T>(byte[] data, ref int offset, int sizeMask, out T enumValue) where T : IConvertible
+        public static bool DataToEnum<T>(this byte[] data, ref int offset, int sizeMask, out T enumValue) where T : IConvertible
         {
             return DataToEnum(data, ref offset, sizeMask, false, out enumValue);
         }
 
-        public static bool DataToEnum<T>(byte[] data, ref int offset, int sizeMask, bool firstHigh, out T enumValue) where T : IConvertible
+        public static bool DataToEnum<T>(this byte[] data, ref int offset, int sizeMask, bool firstHigh, out T enumValue) where T : IConvertible
         {
             enumValue = default(T);
 
@@ -883,7 +883,7 @@ namespace Syretec.Types
 		/// <summary>
 		/// Читает UInt16 из двух байт в указанном порядке.
 		/// </summary>
-        public static bool DataToUInt16(byte[] data, ref int offset, bool firstHigh, out ushort value)
+        public static bool DataToUInt16(this byte[] data, ref int offset, bool firstHigh, out ushort value)
 		{
             value = 0;
 
@@ -929,7 +929,7 @@ namespace Syretec.Types
 		/// <summary>
 		/// Читает Int16 из двух байт в указанном порядке.
 		/// </summary>
-        public static bool DataToInt16(byte[] data, ref int offset, bool firstHigh, out short value)
+        public static bool DataToInt16(this byte[] data, ref int offset, bool firstHigh, out short value)
 		{
             value = 0;
 
@@ -975,7 +975,7 @@ namespace Syretec.Types
 		/// <summary>
 		/// Читает UInt32 из четырех байт в указанном порядке.
 		/// </summary>
-		public static bool DataToUInt32(byte[] data, ref int offset, bool firstHigh, out uint value)
+		public static bool DataToUInt32(this byte[] data, ref int offset, bool firstHigh, out uint value)
 		{
 			value = 0;
 
@@ -1171,7 +1171,7 @@ namespace Syretec.Types
 		/// <summary>
 		/// Читает байт.
 		/// </summary>
-		public static bool DataToByte(byte[] data, ref int offset, out byte value)
+		public static bool DataToByte(this byte[] data, ref int offset, out byte value)
 		{
             value = 0;
 
@@ -1202,7 +1202,7 @@ namespace Syretec.Types
 		/// <summary>
 		/// Читает signed byte.
 		/// </summary>
-        public static bool DataToSByte(byte[] data, ref int offset, out sbyte value)
+        public static bool DataToSByte(this byte[] data, ref int offset, out sbyte value)
 		{
 			value = 0;
 
@@ -1282,7 +1282,7 @@ namespace Syretec.Types
         /// <summary>
         /// Читает массив.
         /// </summary>
-        public static bool DataToArray(byte[] data, ref int dataOffset, ref byte[] value, int valueOffset, int count)
+        public static bool DataToArray(this byte[] data, ref int dataOffset, ref byte[] value, int valueOffset, int count)
         {
             // The target is grown to its exact size, without doubling, even if the read then fails
             // for a short source.
@@ -1302,14 +1302,14 @@ namespace Syretec.Types
         /// <summary>
 		/// Записывает строку в UTF8. Используется количество байт для хранения строки.
 		/// </summary>
-        public static void StringToData(string value, ref byte[] data, ref int offset)
+        public static void StringToData(this string value, ref byte[] data, ref int offset)
 		{
             StringToData(value, ref data, ref offset, Encoding.UTF8);
 		}
         /// <summary>
         /// Записывает строку. Используется количество байт для хранения строки.
         /// </summary>
-        public static void StringToData(string value, ref byte[] data, ref int offset, Encoding encoding)
+        public static void StringToData(this string value, ref byte[] data, ref int offset, Encoding encoding)
         {
             if (value == null)
                 value = String.Empty;
@@ -1329,7 +1329,7 @@ namespace Syretec.Types
         /// <summary>
         /// Записывает строку. Первые 2 байта длина строки, далее строка.
         /// </summary>
-        public static void StringToData(string value, ref byte[] data, ref int offset, Encoding encoding, bool firstHigh)
+        public static void StringToData(this string value, ref byte[] data, ref int offset, Encoding encoding, bool firstHigh)
         {
             if (value == null)
                 value = String.Empty;
@@ -1352,7 +1352,7 @@ namespace Syretec.Types
         /// <summary>
         /// Читает строку. Первые 2 байта — длина строки.
         /// </summary>
-        public static bool DataToString(byte[] data, ref int offset, Encoding encoding, bool firstHigh, out string value)
+        public static bool DataToString(this byte[] data, ref int offset, Encoding encoding, bool firstHigh, out string value)
         {
             value = String.Empty;
 
@@ -1374,7 +1374,7 @@ namespace Syretec.Types
             return true;
         }
 
-        public static byte[] StringToData(string value)
+        public static byte[] StringToData(this string value)
 		{
 			return StringToData(value, Encoding.UTF8);
 		}
@@ -1383,7 +1383,7 @@ namespace Syretec.Types
 		/// Starting from a null buffer gives an array of exactly the encoded size, because the
 		/// first allocation is not doubled.
 		/// </summary>
-		public static byte[] StringToData(string value, Encoding encoding)
+		public static byte[] StringToData(this string value, Encoding encoding)
 		{
 			byte[] data = null;
 			int offset = 0;
@@ -1396,7 +1396,7 @@ namespace Syretec.Types
         /// <summary>
 		/// Считывает строку из UTF8.
 		/// </summary>
-		public static bool DataToString(byte[] data, ref int offset, int count, out string value)
+		public static bool DataToString(this byte[] data, ref int offset, int count, out string value)
 		{
             return DataToString(data, ref offset, count, Encoding.UTF8, out value);
 		}
@@ -1404,7 +1404,7 @@ namespace Syretec.Types
         /// <summary>
         /// Считывает строку.
         /// </summary>
-        public static bool DataToString(byte[] data, ref int offset, int count, bool filter, out string value)
+        public static bool DataToString(this byte[] data, ref int offset, int count, bool filter, out string value)
         {
             return DataToString(data, ref offset, count, Encoding.UTF8, filter, out value);
         }
@@ -1412,14 +1412,14 @@ namespace Syretec.Types
 		/// <summary>
 		/// Считывает строку.
 		/// </summary>
-		public static bool DataToString(byte[] data, ref int offset, int count, Encoding encoding, out string value)
+		public static bool DataToString(this byte[] data, ref int offset, int count, Encoding encoding, out string value)
 		{
             return DataToString(data, ref offset, count, encoding, false, out value);
 		}
         /// <summary>
         /// Считывает строку.
         /// </summary>
-        public static bool DataToString(byte[] data, ref int offset, int count, Encoding encoding, bool filter, out string value)
+        public static bool DataToString(this byte[] data, ref int offset, int count, Encoding encoding, bool filter, out string value)
         {
             value = String.Empty;
 
@@ -1442,7 +1442,7 @@ namespace Syretec.Types
             return true;
         }
 
-		public static string DataToString(byte[] data)
+		public static string DataToString(this byte[] data)
 		{
 			return DataToString(data, Encoding.UTF8);
 		}
@@ -1451,7 +1451,7 @@ namespace Syretec.Types
 		/// Null or empty input gives an empty string. Otherwise every byte is decoded, including
 		/// any zeros.
 		/// </summary>
-		public static string DataToString(byte[] data, Encoding encoding)
+		public static string DataToString(this byte[] data, Encoding encoding)
 		{
 			if (data == null || Utils.Length(data) == 0)
 				return String.Empty;

@@ -76,7 +76,7 @@ namespace Syretec.Mercury.LpWan.Protocol
             // decoded with default contents. Callers must inspect header.ErrorCode before using
             // meterState. The same pattern is followed by every Decode method here except
             // DecodeReboot.
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToEnum(command, ref offset, 2, FirstHigh, out meterState.State))
                 return false;
@@ -110,7 +110,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.MeterPassport)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             // The passport fields are read strictly in order: two versions, creation date, archive
             // descriptions, readable instant types, writable instant types and typed parameters. A
@@ -185,7 +185,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.Archive)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out archiveNumber))
                 return false;
@@ -283,7 +283,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.Instants)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out byte countTariffs))
                 return false;
@@ -323,7 +323,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.Events)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             // The event reply starts with the cause of the transfer and the time of the last
             // transfer, and only then gives the event count.
@@ -374,7 +374,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.Configs)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out byte countConfigs))
                 return false;
@@ -404,7 +404,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.LcdParams)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             // The reply holds two value lists in a fixed order: first the values currently on the
             // display, then all the values the display can show.
@@ -434,7 +434,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.TariffSchedule)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ProtocolSchedule.DataToScheduleParams(command, ref offset, out tariffSchedule))
                 return false;
@@ -466,7 +466,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteConfigs)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out byte countConfigTypes))
                 return false;
@@ -504,7 +504,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteTimeStart)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToUInt32(command, ref offset, FirstHigh, out timeParams.MaxShiftTime))
                 return false;
@@ -536,7 +536,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteTimeEnd)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ProtocolHelper.DataToDateTime(command, ref offset, FirstHigh, out resultParams.WriteTime))
                 return false;
@@ -575,7 +575,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteLoadState)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToEnum(command, ref offset, 1, out loadState.LoadState))
                 return false;
@@ -609,7 +609,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteTariffSchedule)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ProtocolHelper.DataToDateTime(command, ref offset, FirstHigh, out startTime))
                 return false;
@@ -649,7 +649,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWritePushSchedule)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ProtocolHelper.DataToDateTime(command, ref offset, FirstHigh, out startTime))
                 return false;
@@ -692,7 +692,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteInstants)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out byte countValues))
                 return false;
@@ -732,7 +732,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteLcdParams)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!DataToLcdValues(command, ref offset, out lcdValues))
                 return false;
@@ -791,7 +791,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.TransparentData)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out byte countAnswers))
                 return false;
@@ -841,7 +841,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultSetTcpConnect)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out byte ipLength))
                 return false;
@@ -925,7 +925,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 return false;
             if (header.Command != CommandFromMeter.ResultWriteFirmware)
                 return false;
-            if (header.ErrorCode != ErrorCode.ErrCodeOK)
+            if (header.ErrorCode != ErrorCode.NoError)
                 return true;
             if (!ValueUtils.DataToByte(command, ref offset, out byte dfuAck))
                 return false;
