@@ -308,7 +308,7 @@ public static class Utils
         }
     }
 
-    public static string ValueToStr(object? objectInstance)
+    public static string ValueToStr(this object? objectInstance)
     {
         if (objectInstance == null) return "null";
 

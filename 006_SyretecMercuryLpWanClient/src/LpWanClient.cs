@@ -160,7 +160,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.ReadState;
+                CommandToMeter cmndToMeter = CommandToMeter.ReadMeterState;
                 byte[] command = _protocol.CommandReadMeterState();
 
                 AddCommand(cmndParams, cmndToMeter, command, out commandId);
@@ -190,7 +190,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.ReadPassport;
+                CommandToMeter cmndToMeter = CommandToMeter.ReadMeterPassport;
                 byte[] command = _protocol.CommandReadMeterPassport();
 
                 AddCommand(cmndParams, cmndToMeter, command, out commandId);
@@ -354,7 +354,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.ReadConfig;
+                CommandToMeter cmndToMeter = CommandToMeter.ReadConfigs;
                 byte[] command = _protocol.CommandReadConfiguration(configTypes);
 
                 AddCommand(cmndParams, cmndToMeter, command, out commandId);
@@ -384,7 +384,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.ReadConfig;
+                CommandToMeter cmndToMeter = CommandToMeter.ReadConfigs;
                 byte[] command = _protocol.CommandAllConfiguration();
 
                 AddCommand(cmndParams, cmndToMeter, command, out commandId);
@@ -478,7 +478,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.WriteConfig;
+                CommandToMeter cmndToMeter = CommandToMeter.WriteConfigs;
                 byte[] command = _protocol.CommandWriteConfiguration(writePassword, configParams);
 
                 AddCommand(cmndParams, cmndToMeter, command, out commandId);
@@ -724,7 +724,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.TransparentData;
+                CommandToMeter cmndToMeter = CommandToMeter.SendTransparentData;
                 byte[] command = _protocol.CommandSendTransparentData(writePassword, destination, commands);
 
                 AddCommand(cmndParams, cmndToMeter, command, out commandId);
@@ -758,7 +758,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.TcpConnect;
+                CommandToMeter cmndToMeter = CommandToMeter.SetTcpConnect;
                 byte[] command = _protocol.CommandSetTcpConnect(writePassword, connectParams);
 
                 AddCommand(cmndParams, cmndToMeter, command, out commandId);
@@ -792,7 +792,7 @@ namespace Syretec.Mercury.LpWan.Client
 
                 InitServer();
 
-                CommandToMeter cmndToMeter = CommandToMeter.LoadFirmware;
+                CommandToMeter cmndToMeter = CommandToMeter.WriteFirmware;
                 byte[] command = _protocol.CommandWriteFirmware(writePassword, dataParams);
 
                 if (!dataParams.AnswerRequired)
@@ -964,12 +964,12 @@ namespace Syretec.Mercury.LpWan.Client
             };
             switch (command.Command)
             {
-                case CommandToMeter.ReadState:
+                case CommandToMeter.ReadMeterState:
                 {
                     _clientParams.CommandComplete.OnReadMeterState(commandComplete, default(MeterStateParams));
                     break;
                 }
-                case CommandToMeter.ReadPassport:
+                case CommandToMeter.ReadMeterPassport:
                 {
                     _clientParams.CommandComplete.OnReadMeterPassport(commandComplete, default(MeterPassport));
                     break;
@@ -989,7 +989,7 @@ namespace Syretec.Mercury.LpWan.Client
                     _clientParams.CommandComplete.OnReadEvents(commandComplete, null);
                     break;
                 }
-                case CommandToMeter.ReadConfig:
+                case CommandToMeter.ReadConfigs:
                 {
                     _clientParams.CommandComplete.OnReadConfiguration(commandComplete, null);
                     break;
@@ -1000,7 +1000,7 @@ namespace Syretec.Mercury.LpWan.Client
                     break;
                 }
 
-                case CommandToMeter.WriteConfig:
+                case CommandToMeter.WriteConfigs:
                 {
                     _clientParams.CommandComplete.OnWriteConfiguration(commandComplete, null);
                     break;
@@ -1037,17 +1037,17 @@ namespace Syretec.Mercury.LpWan.Client
                     break;
                 }
 
-                case CommandToMeter.TransparentData:
+                case CommandToMeter.SendTransparentData:
                 {
                     _clientParams.CommandComplete.OnSendTransparentData(commandComplete, null);
                     break;
                 }
-                case CommandToMeter.TcpConnect:
+                case CommandToMeter.SetTcpConnect:
                 {
                     _clientParams.CommandComplete.OnSetTcpConnect(commandComplete, default(ConnectParams), default(ConnectState));
                     break;
                 }
-                case CommandToMeter.LoadFirmware:
+                case CommandToMeter.WriteFirmware:
                 {
                     _clientParams.CommandComplete.OnWriteFirmware(commandComplete, default(FirmwareReceiveParams));
                     break;
@@ -1124,7 +1124,7 @@ namespace Syretec.Mercury.LpWan.Client
                 {
                     switch (commandSettings.Command)
                     {
-                        case CommandToMeter.ReadPassport:
+                        case CommandToMeter.ReadMeterPassport:
                         {
                             OnReadMeterPassport(commandComplete, header, command);
                             break;
@@ -1144,12 +1144,12 @@ namespace Syretec.Mercury.LpWan.Client
                             OnReadEvents(commandComplete, header, command);
                             break;
                         }
-                        case CommandToMeter.ReadState:
+                        case CommandToMeter.ReadMeterState:
                         {
                             OnReadState(commandComplete, header, command);
                             break;
                         }
-                        case CommandToMeter.ReadConfig:
+                        case CommandToMeter.ReadConfigs:
                         {
                             OnReadConfiguration(commandComplete, header, command);
                             break;
@@ -1165,7 +1165,7 @@ namespace Syretec.Mercury.LpWan.Client
                             break;
                         }
 
-                        case CommandToMeter.WriteConfig:
+                        case CommandToMeter.WriteConfigs:
                         {
                             OnWriteConfiguration(commandComplete, header, command);
                             break;
@@ -1206,17 +1206,17 @@ namespace Syretec.Mercury.LpWan.Client
                             break;
                         }
 
-                        case CommandToMeter.TransparentData:
+                        case CommandToMeter.SendTransparentData:
                         {
                             OnSendTransparentData(commandComplete, header, command);
                             break;
                         }
-                        case CommandToMeter.TcpConnect:
+                        case CommandToMeter.SetTcpConnect:
                         {
                             OnSetTcpConnect(commandComplete, header, command, out deleteCommand);
                             break;
                         }
-                        case CommandToMeter.LoadFirmware:
+                        case CommandToMeter.WriteFirmware:
                         {
                             OnWriteFirmware(commandComplete, header, command);
                             break;
@@ -1270,7 +1270,7 @@ namespace Syretec.Mercury.LpWan.Client
 
             completeParams.CommandState = CommandState.Complete;
 
-            if (header.Command != CommandFromMeter.Reboot)
+            if (header.Command != CommandFromMeter.ResultReboot)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1317,7 +1317,7 @@ namespace Syretec.Mercury.LpWan.Client
 
             FirmwareReceiveParams receiveParams = new FirmwareReceiveParams();
 
-            if (header.Command != CommandFromMeter.LoadFirmware)
+            if (header.Command != CommandFromMeter.ResultWriteFirmware)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1325,7 +1325,7 @@ namespace Syretec.Mercury.LpWan.Client
             {
                 completeParams.CommandState = CommandState.Error;
             }
-            else if (!_protocol.DecodeWriteFirmware(command, ref header, ref receiveParams))
+            else if (!_protocol.DecodeWriteFirmware(command, out header, out receiveParams))
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1369,7 +1369,7 @@ namespace Syretec.Mercury.LpWan.Client
             ConnectParams connectParams = new ConnectParams();
             ConnectState connectState = default(ConnectState);
 
-            if (header.Command != CommandFromMeter.TcpConnect)
+            if (header.Command != CommandFromMeter.ResultSetTcpConnect)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1394,7 +1394,7 @@ namespace Syretec.Mercury.LpWan.Client
                 );
             }
 
-            if (connectState == ConnectState.Pending)
+            if (connectState == ConnectState.Init)
             {
                 deleteCommand = false;
             }
@@ -1469,7 +1469,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             LcdValueParams[] lcdValues = new LcdValueParams[0];
 
-            if (header.Command != CommandFromMeter.WriteLcdParams)
+            if (header.Command != CommandFromMeter.ResultWriteLcdParams)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1515,7 +1515,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             Mercury.LpWan.Protocol.ValueType[] valueTypes = new Mercury.LpWan.Protocol.ValueType[0];
 
-            if (header.Command != CommandFromMeter.WriteInstants)
+            if (header.Command != CommandFromMeter.ResultWriteInstants)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1562,7 +1562,7 @@ namespace Syretec.Mercury.LpWan.Client
             DateTime startTime = new DateTime();
             WriteScheduleParams pushSchedule = default(WriteScheduleParams);
 
-            if (header.Command != CommandFromMeter.WritePushSchedule)
+            if (header.Command != CommandFromMeter.ResultWritePushSchedule)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1613,7 +1613,7 @@ namespace Syretec.Mercury.LpWan.Client
             DateTime startTime = new DateTime();
             WriteScheduleParams tariffSchedule = default(WriteScheduleParams);
 
-            if (header.Command != CommandFromMeter.WriteTariffSchedule)
+            if (header.Command != CommandFromMeter.ResultWriteTariffSchedule)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1663,7 +1663,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             LoadStateParams loadState = default(LoadStateParams);
 
-            if (header.Command != CommandFromMeter.WriteLoadState)
+            if (header.Command != CommandFromMeter.ResultWriteLoadState)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1712,7 +1712,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             WriteTimeResultParams resultParams = default(WriteTimeResultParams);
 
-            if (header.Command != CommandFromMeter.WriteTimeEnd)
+            if (header.Command != CommandFromMeter.ResultWriteTimeEnd)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1762,7 +1762,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             WriteTimeParams timeParams = default(WriteTimeParams);
 
-            if (header.Command != CommandFromMeter.WriteTimeStart)
+            if (header.Command != CommandFromMeter.ResultWriteTimeStart)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1830,7 +1830,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             ConfigType[] configTypes = null;
 
-            if (header.Command != CommandFromMeter.WriteConfig)
+            if (header.Command != CommandFromMeter.ResultWriteConfigs)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1879,7 +1879,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             ScheduleParams<byte> tariffSchedule = default(ScheduleParams<byte>);
 
-            if (header.Command != CommandFromMeter.ReadTariffSchedule)
+            if (header.Command != CommandFromMeter.TariffSchedule)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1928,7 +1928,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             LcdParams lcdParams = default(LcdParams);
 
-            if (header.Command != CommandFromMeter.ReadLcdParams)
+            if (header.Command != CommandFromMeter.LcdParams)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -1977,7 +1977,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             ConfigParams[] configParams = null;
 
-            if (header.Command != CommandFromMeter.ReadConfig)
+            if (header.Command != CommandFromMeter.Configs)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -2026,7 +2026,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             EventsParams events = null;
 
-            if (header.Command != CommandFromMeter.ReadEvents)
+            if (header.Command != CommandFromMeter.Events)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -2075,7 +2075,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             InstantaneousValue[] instantValues = null;
 
-            if (header.Command != CommandFromMeter.ReadInstants)
+            if (header.Command != CommandFromMeter.Instants)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -2126,7 +2126,7 @@ namespace Syretec.Mercury.LpWan.Client
             byte archiveNumber = 0;
             ArchiveValue[] archiveValues = null;
 
-            if (header.Command != CommandFromMeter.ReadArchive)
+            if (header.Command != CommandFromMeter.Archive)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -2176,7 +2176,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             MeterPassport meterPassport = default(MeterPassport);
 
-            if (header.Command != CommandFromMeter.ReadPassport)
+            if (header.Command != CommandFromMeter.MeterPassport)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -2225,7 +2225,7 @@ namespace Syretec.Mercury.LpWan.Client
             completeParams.CommandState = CommandState.Complete;
             MeterStateParams meterState = default(MeterStateParams);
 
-            if (header.Command != CommandFromMeter.ReadState)
+            if (header.Command != CommandFromMeter.MeterState)
             {
                 completeParams.CommandState = CommandState.IncorrectAnswer;
             }
@@ -2690,7 +2690,7 @@ namespace Syretec.Mercury.LpWan.Client
                     );
             }
 
-            if ((packageParams.PackageOptions & PackageOptions.ToMeter) != 0)
+            if ((packageParams.PackageOptions & PackageOptions.PacketToMeter) != 0)
             {
                 throw new Exception(
                     String.Format("Invalid package direction, PackageParams={0}, RemoteEndPoint={1}", 
@@ -2747,7 +2747,7 @@ namespace Syretec.Mercury.LpWan.Client
 
             if (decodeCommand)
             {
-                if ((firstPackage.PackageOptions & PackageOptions.Answer) != 0)
+                if ((firstPackage.PackageOptions & PackageOptions.Response) != 0)
                 {
                     ReceiveAnswer(firstPackage, header, command);
                 }
@@ -2789,27 +2789,27 @@ namespace Syretec.Mercury.LpWan.Client
 
                 switch (header.Command)
                 {
-                    case CommandFromMeter.ReadState:
+                    case CommandFromMeter.MeterState:
                     {
                         OnMeterState(commandParams, command);
                         break;
                     }
-                    case CommandFromMeter.ReadPassport:
+                    case CommandFromMeter.MeterPassport:
                     {
                         OnMeterPassport(commandParams, command);
                         break;
                     }
-                    case CommandFromMeter.ReadArchive:
+                    case CommandFromMeter.Archive:
                     {
                         OnArchive(commandParams, command);
                         break;
                     }
-                    case CommandFromMeter.ReadInstants:
+                    case CommandFromMeter.Instants:
                     {
                         OnInstants(commandParams, command);
                         break;
                     }
-                    case CommandFromMeter.ReadEvents:
+                    case CommandFromMeter.Events:
                     {
                         OnEvents(commandParams, command);
                         break;

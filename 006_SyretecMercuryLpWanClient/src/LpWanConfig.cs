@@ -693,7 +693,7 @@ namespace Syretec.Mercury.LpWan.Client
                     // with an unreadable configuration can still connect.
                     return force;
                 }
-                if (commandHeader.ErrorCode != ErrorCode.None)                                          // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError)                                          // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.ReadConfiguration - Fail, Answer error");
@@ -809,7 +809,7 @@ namespace Syretec.Mercury.LpWan.Client
                     _configParams.ConfigCallback.OnDisconnected(false, LocalizedTextHelper.ErrorAnswerDecode);
                     return;
                 }
-                if (commandHeader.ErrorCode != ErrorCode.None)                                  // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError)                                  // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.OnDisconnect - Fail, Answer error");
@@ -855,7 +855,7 @@ namespace Syretec.Mercury.LpWan.Client
                     _configParams.ConfigCallback.OnRebooted(false, LocalizedTextHelper.ErrorAnswerDecode);
                     return;
                 }
-                if (commandHeader.ErrorCode != ErrorCode.None)                                  // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError)                                  // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.OnReboot - Fail, Answer error");
@@ -940,7 +940,7 @@ namespace Syretec.Mercury.LpWan.Client
                     _configParams.ConfigCallback.OnWriteConfig(false, LocalizedTextHelper.ErrorAnswerDecode);
                     return;
                 }
-                if (commandHeader.ErrorCode != ErrorCode.None)                                          // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError)                                          // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.OnWriteConfig - Fail, Answer error");
@@ -977,7 +977,7 @@ namespace Syretec.Mercury.LpWan.Client
                 {
                     new TransparentCommand {
                         Command = null,
-                        Timeout = new Period { Type=PeriodType.seconds, Value=_configParams.AnswerTimeout }
+                        Timeout = new Period { Type=PeriodType.Seconds, Value=_configParams.AnswerTimeout }
                     }
                 };
                 switch (modemCommandParams.Command)
@@ -1016,7 +1016,7 @@ namespace Syretec.Mercury.LpWan.Client
                 }
                 // Success needs exactly one non-empty answer, which matches the single command
                 // sent.
-                if (commandHeader.ErrorCode != ErrorCode.None || Utils.Length(transparentAnswers) != 1 || Utils.Length(transparentAnswers[0].Answer) == 0)                      // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError || Utils.Length(transparentAnswers) != 1 || Utils.Length(transparentAnswers[0].Answer) == 0)                      // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.OnSendModemCommand - Fail, Answer error");
@@ -1066,7 +1066,7 @@ namespace Syretec.Mercury.LpWan.Client
                 {
                     new TransparentCommand {
                         Command = commmandParams.CommandBytes,
-                        Timeout = new Period { Type=PeriodType.seconds, Value=_configParams.AnswerTimeout }
+                        Timeout = new Period { Type=PeriodType.Seconds, Value=_configParams.AnswerTimeout }
                     }
                 };
                 var cmd = _protocol.CommandSendTransparentData(_configParams.PasswordWrite, TransparentDestination.Meter, transparentCommands);       // Создаем команду
@@ -1088,7 +1088,7 @@ namespace Syretec.Mercury.LpWan.Client
                     _configParams.ConfigCallback.OnSendMeterCommand(false, null, null, LocalizedTextHelper.ErrorAnswerDecode, null, null, null);
                     return;
                 }
-                if (commandHeader.ErrorCode != ErrorCode.None || Utils.Length(transparentAnswers) != 1 || Utils.Length(transparentAnswers[0].Answer) == 0)                      // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError || Utils.Length(transparentAnswers) != 1 || Utils.Length(transparentAnswers[0].Answer) == 0)                      // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.OnSendMeterCommand2 - Fail, Answer error");
@@ -1141,7 +1141,7 @@ namespace Syretec.Mercury.LpWan.Client
                         _configParams.ConfigCallback.OnWriteFirmware(false, LocalizedTextHelper.ErrorAnswerDecode, default);
                         return;
                     }
-                    if (commandHeader.ErrorCode != ErrorCode.None)                                  // В ответе присутствует ошибка
+                    if (commandHeader.ErrorCode != ErrorCode.NoError)                                  // В ответе присутствует ошибка
                     {
                         if (_log.IsTrace(TraceLevel.Error))
                             _log.Log("LpWanConfig.OnWriteFirmware - Fail, Answer error");
@@ -1191,7 +1191,7 @@ namespace Syretec.Mercury.LpWan.Client
                     _configParams.ConfigCallback.OnSetTcpConnect(false, LocalizedTextHelper.ErrorAnswerDecode, default, default);
                     return;
                 }
-                if (commandHeader.ErrorCode != ErrorCode.None)                                                              // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError)                                                              // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.OnSetTcpConnect - Fail, Answer error");
@@ -1259,7 +1259,7 @@ namespace Syretec.Mercury.LpWan.Client
                     _configParams.ConfigCallback.OnConnectionLost();                                        // Пропало соединение
                     return;
                 }
-                if (commandHeader.ErrorCode != ErrorCode.None)                                              // В ответе присутствует ошибка
+                if (commandHeader.ErrorCode != ErrorCode.NoError)                                              // В ответе присутствует ошибка
                 {
                     if (_log.IsTrace(TraceLevel.Error))
                         _log.Log("LpWanConfig.OnKeepAliveTimer - Fail, Answer error");
@@ -1345,7 +1345,7 @@ namespace Syretec.Mercury.LpWan.Client
                 // meter number is put in the serial number field. The serial number returned to
                 // the caller is then overwritten by the one from each decoded package.
                 if (Utils.Length(serialNumber) > 0)
-                    meterType = MeterType.Mercury_230_LC_C;
+                    meterType = MeterType.MeterNumber;
                 // Reset before any send, so a pure listen with an empty command waits with -1.
                 _waitCommandNumber = -1;
                 for (var stepWrite = 0; stepWrite < _configParams.CountTrySend; ++stepWrite)    // Выполняем команду несколько раз

@@ -9,7 +9,7 @@ namespace Syretec.Types.Log
     /// </summary>
     public interface ILog
     {
-        bool IsTrace(TraceLevel traceLevel);
+        bool IsTrace(TraceLevel traceLevel = TraceLevel.Info);
         void Log(string message, params object[] args);
         void LogWarning(string message, params object[] args);
         void LogError(string message, params object[] args);

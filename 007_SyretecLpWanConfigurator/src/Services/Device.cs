@@ -34,7 +34,7 @@ namespace Syretec.LpWan.Configurator.Services
             // along with the settings.
             _params.PasswordWrite = password;
 
-            var operationResult = _clientConfig.WriteConfig(writeConfigCommandRequired: true, 
+            var operationResult = _clientConfig.WriteConfig(clearConfig: true, 
                 configParams.Concat(CreatePasswordsConfigParams(password)).ToArray(), out var localizedText);
 
             
@@ -55,7 +55,7 @@ namespace Syretec.LpWan.Configurator.Services
             // A null parameter list with the config-write command requested is what this treats as
             // a factory reset.
             var operationResult = _clientConfig.WriteConfig(
-                writeConfigCommandRequired: true,
+                clearConfig: true,
                 configParams: default(ConfigParams[]),
                 out var localizedText
             );
@@ -69,7 +69,7 @@ namespace Syretec.LpWan.Configurator.Services
             // Writes only the new password, without requesting the config-write command.
             var operationResult = _clientConfig.WriteConfig
             (
-                writeConfigCommandRequired: false, 
+                clearConfig: false, 
                 CreatePasswordsConfigParams(newPassword), 
                 out var localizedText
             );

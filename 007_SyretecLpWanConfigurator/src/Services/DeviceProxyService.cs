@@ -252,7 +252,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterStatusCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterStatus;
+                _currentMeterCommand = MeterCommand.Status;
                 return device.SendMeterCommand(meterNumber, _currentMeterCommand);
 
             }, CommandWaitTimeoutMs);
@@ -266,7 +266,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterInstantaneousCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterInstantaneous;
+                _currentMeterCommand = MeterCommand.ReadInstantaneous;
                 return device.SendMeterCommand(meterNumber, _currentMeterCommand);
 
             }, CommandWaitTimeoutMs);
@@ -281,7 +281,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterEnergyCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterEnergy;
+                _currentMeterCommand = MeterCommand.ReadEnergy;
                 return device.SendMeterCommand(meterNumber, _currentMeterCommand);
 
             }, CommandWaitTimeoutMs);
@@ -296,7 +296,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterArchiveCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterArchive;
+                _currentMeterCommand = MeterCommand.ReadArchive;
                 // Archive and event-journal reads pass a params object that already carries the
                 // meter number. _currentMeterCommand is still set so the shared callback can route
                 // the answer.
@@ -314,7 +314,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterPassportCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterPassport;
+                _currentMeterCommand = MeterCommand.ReadPassport;
                 return device.SendMeterCommand(meterNumber, _currentMeterCommand);
 
             }, CommandWaitTimeoutMs);
@@ -331,7 +331,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _writeMeterTimeStartCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.WriteMeterTimeStart;
+                _currentMeterCommand = MeterCommand.WriteTimeStart;
                 return device.SendMeterCommand(new MeterWriteTimeStartCommandParams(meterNumber, _currentMeterCommand, writePassword, @params));
             }, CommandWaitTimeoutMs);
         }
@@ -347,7 +347,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _writeMeterTimeEndCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.WriteMeterTimeEnd;
+                _currentMeterCommand = MeterCommand.WriteTimeEnd;
                 return device.SendMeterCommand(new MeterWriteTimeEndCommandParams(meterNumber, _currentMeterCommand, writePassword, time));
             }, CommandWaitTimeoutMs);
         }
@@ -360,7 +360,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterLoadStateCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterLoadState;
+                _currentMeterCommand = MeterCommand.ReadLoadState;
                 return device.SendMeterCommand(meterNumber, _currentMeterCommand);
 
             }, CommandWaitTimeoutMs);
@@ -375,7 +375,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _writeMeterLoadStateCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.WriteMeterLoadState;
+                _currentMeterCommand = MeterCommand.WriteLoadState;
                 return device.SendMeterCommand(new MeterWriteLoadStateCommandParams(meterNumber, _currentMeterCommand, writePassword, loadState));
 
             }, CommandWaitTimeoutMs);
@@ -390,7 +390,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterPowerLimitCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterPowerLimit;
+                _currentMeterCommand = MeterCommand.ReadPowerLimit;
                 return device.SendMeterCommand(meterNumber, _currentMeterCommand);
 
             }, CommandWaitTimeoutMs);
@@ -406,7 +406,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _writeMeterPowerLimitCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.WriteMeterPowerLimit;
+                _currentMeterCommand = MeterCommand.WritePowerLimit;
                 return device.SendMeterCommand(new WritePowerLimitCommandParams(meterNumber, _currentMeterCommand, writePassword, value, duration));
 
             }, CommandWaitTimeoutMs);
@@ -421,7 +421,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterTariffScheduleCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterTariffSchedule;
+                _currentMeterCommand = MeterCommand.ReadTariffSchedule;
                 return device.SendMeterCommand(meterNumber, _currentMeterCommand);
 
             }, CommandWaitTimeoutMs);
@@ -437,7 +437,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _writeMeterTariffScheduleCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.WriteMeterTariffSchedule;
+                _currentMeterCommand = MeterCommand.WriteTariffSchedule;
                 return device.SendMeterCommand(new WriteTariffScheduleCommandParams(meterNumber, _currentMeterCommand, writePassword, startTime, tariffSchedule));
 
             }, CommandWaitTimeoutMs);
@@ -454,7 +454,7 @@ namespace Syretec.LpWan.Configurator.Services
         {
             return await _readMeterEventsCommand.Execute(() =>
             {
-                _currentMeterCommand = MeterCommand.ReadMeterEventJournal;
+                _currentMeterCommand = MeterCommand.ReadEvents;
                 return device.SendMeterCommand(new MeterEventsCommandParams(meterNumber, dateRange.From, dateRange.To, maxCount, journalType));
 
             }, CommandWaitTimeoutMs);
@@ -479,33 +479,37 @@ namespace Syretec.LpWan.Configurator.Services
                           $", resultString = {resultString?.Text}" +
                           $", answerBytes = {answerBytesStr}");
 
-            switch (_currentMeterCommand)
+            // Read and cleared before any wait is completed: the released caller may already record
+            // its next command.
+            var currentMeterCommand = _currentMeterCommand;
+            _currentMeterCommand = default(MeterCommand);
+            switch (currentMeterCommand)
             {
-                case MeterCommand.ReadMeterStatus:
+                case MeterCommand.Status:
                     // The "as" casts yield null when data has a different shape, so the result
                     // object receives null payload instead of throwing. The explicit casts below
                     // throw instead.
                     _readMeterStatusCommand.Completed(new DeviceProxyMeterStatusResult(result, meterTime, meterSerial, data as MeterStateParams?, errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterInstantaneous:
+                case MeterCommand.ReadInstantaneous:
                     _readMeterInstantaneousCommand.Completed(new DeviceProxyMeterReadInstantaneousResult(result, meterTime, meterSerial, data as System.Collections.Generic.IEnumerable<InstantaneousValue>,  errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterEnergy:
+                case MeterCommand.ReadEnergy:
                     _readMeterEnergyCommand.Completed(new DeviceProxyMeterReadEnergyResult(result, meterTime, meterSerial, data as System.Collections.Generic.IEnumerable<InstantaneousValue>, errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterArchive:
+                case MeterCommand.ReadArchive:
                     _readMeterArchiveCommand.Completed(new DeviceProxyMeterReadArchiveResult(result, meterTime, meterSerial, data as System.Collections.Generic.IEnumerable<ArchiveValue>, errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterPassport:
+                case MeterCommand.ReadPassport:
                     _readMeterPassportCommand.Completed(new DeviceProxyMeterReadPassportResult(result, meterTime, meterSerial, (MeterPassport)data, errorString?.Text));
                     break;
-                case MeterCommand.WriteMeterTimeStart:
+                case MeterCommand.WriteTimeStart:
                     _writeMeterTimeStartCommand.Completed(new DeviceProxyMeterWriteTimeStartResult(result, meterTime, meterSerial, (WriteTimeParams?)data, errorString?.Text));
                     break;
-                case MeterCommand.WriteMeterTimeEnd:
+                case MeterCommand.WriteTimeEnd:
                     _writeMeterTimeEndCommand.Completed(new DeviceProxyMeterWriteTimeEndResult(result, meterTime, meterSerial, (WriteTimeResultParams?)data, errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterLoadState:
+                case MeterCommand.ReadLoadState:
                     var loadState = data as System.Collections.Generic.IEnumerable<InstantaneousValue>;
                     // Every malformed answer below completes the wait with a failed result, so the
                     // caller does not hang until the timeout.
@@ -553,12 +557,12 @@ namespace Syretec.LpWan.Configurator.Services
                         RaiseException();
                         break;
                     }
-                    _readMeterLoadStateCommand.Completed(new DeviceProxyMeterReadLoadStateResult(result, meterTime, meterSerial, distanceConnectState == LoadState.Enable, errorString?.Text));
+                    _readMeterLoadStateCommand.Completed(new DeviceProxyMeterReadLoadStateResult(result, meterTime, meterSerial, distanceConnectState == LoadState.LoadOn, errorString?.Text));
                     break;
-                case MeterCommand.WriteMeterLoadState:
+                case MeterCommand.WriteLoadState:
                     _writeMeterLoadStateCommand.Completed(new DeviceProxyMeterWriteLoadStateResult(result, meterTime, meterSerial, (LoadStateParams?)data, errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterPowerLimit:
+                case MeterCommand.ReadPowerLimit:
                     var powerLimit = data as System.Collections.Generic.IEnumerable<InstantaneousValue>;
                     void RaisePowerLimitException() => _readMeterPowerLimitCommand.Completed(new DeviceProxyMeterReadPowerLimitResult(false, null, null, null, null, "Unexpected answer"));
                     // Power limit needs both code 205 (the limit) and code 206 (its duration),
@@ -581,24 +585,20 @@ namespace Syretec.LpWan.Configurator.Services
                     // thread, leaving the wait to time out.
                     _readMeterPowerLimitCommand.Completed(new DeviceProxyMeterReadPowerLimitResult(result, meterTime, meterSerial, Convert.ToUInt16(powerLimitValue.Values[0]), Convert.ToUInt16(powerLimitTimeValue.Values[0]), errorString?.Text));
                     break;
-                case MeterCommand.WriteMeterPowerLimit:
+                case MeterCommand.WritePowerLimit:
                     _writeMeterPowerLimitCommand.Completed(new DeviceProxyMeterWritePowerLimitResult(result, meterTime, meterSerial, (ValueType[])data, errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterTariffSchedule:
+                case MeterCommand.ReadTariffSchedule:
                     _readMeterTariffScheduleCommand.Completed(new DeviceProxyMeterReadTariffScheduleResult(result, meterTime, meterSerial, data as ScheduleParams<byte>?, errorString?.Text));
                     break;
-                case MeterCommand.WriteMeterTariffSchedule:
+                case MeterCommand.WriteTariffSchedule:
                     var tariffScheduleResult = data as WriteTariffScheduleCommandResult;
                     _writeMeterTariffScheduleCommand.Completed(new DeviceProxyMeterWriteTariffScheduleResult(result, meterTime, meterSerial, tariffScheduleResult, errorString?.Text));
                     break;
-                case MeterCommand.ReadMeterEventJournal:
+                case MeterCommand.ReadEvents:
                     _readMeterEventsCommand.Completed(new DeviceProxyMeterReadEventsResult(result, meterTime, meterSerial, data as EventsParams, errorString?.Text));
                     break;
             }
-
-            // Cleared after every dispatch so a stray later callback does not complete a command
-            // that is no longer pending.
-            _currentMeterCommand = default(MeterCommand);
         }
 
         #region SetTcpConnect

@@ -47,10 +47,10 @@ namespace Syretec.LpWan.Configurator.Services
                 mainDataChannelsMaxCount: 2, 
                 reserveDataChannelsMaxCount: 2, 
                 simCount: 1,
-                supportsEventReader: true,
-                supportsSerialReader: true,
-                serialReaderRetries: 4,
-                slots: new MeterPorts[] { MeterPorts.Internal, MeterPorts.External }
+                dataChannelsHasIp: true,
+                dataChannelsSupportsAck: true,
+                maxMetersCount: 4,
+                meterPorts: new MeterPorts[] { MeterPorts.Internal, MeterPorts.External }
             );
 
             var communicateOsVersion = commonParams.Find(config => config is ConfigCommunicateOsVersion);
@@ -102,10 +102,10 @@ namespace Syretec.LpWan.Configurator.Services
                         mainDataChannelsMaxCount: 1, 
                         reserveDataChannelsMaxCount: 0, 
                         simCount: 0,
-                        supportsEventReader: false,
-                        supportsSerialReader: false,
-                        serialReaderRetries: 1,
-                        slots: new MeterPorts[] { MeterPorts.Internal }
+                        dataChannelsHasIp: false,
+                        dataChannelsSupportsAck: false,
+                        maxMetersCount: 1,
+                        meterPorts: new MeterPorts[] { MeterPorts.Internal }
                     );
                     configuration.DeviceInfo.ModuleCompany = "Contoso";
                     configuration.DeviceInfo.ModuleName = "XNB";
@@ -202,11 +202,11 @@ namespace Syretec.LpWan.Configurator.Services
 
                                 switch (gsmChannel.ChannelType)
                                 {
-                                    case CommChannelType.MainSim:
+                                    case CommChannelType.Main:
                                         configuration.GsmChannels.MainSim = (byte) (i + 1);
                                         break;
 
-                                    case CommChannelType.ReserveSim:
+                                    case CommChannelType.Reserve:
                                         configuration.GsmChannels.ReturnToMainTimeout = gsmChannel.ReturnToMainTimeout;
                                         break;
                                 }
@@ -227,7 +227,7 @@ namespace Syretec.LpWan.Configurator.Services
                             {
                                 var gsmChannel = gsmChannels.Channels[i];
 
-                                if (gsmChannel.ChannelKind == CommChannelKind.Simple)
+                                if (gsmChannel.ChannelKind == CommChannelKind.Ipv4)
                                 {
                                     sim.Apn = gsmChannel.Apn;
                                     sim.ApnUser = gsmChannel.ApnUser;
@@ -240,7 +240,7 @@ namespace Syretec.LpWan.Configurator.Services
                                     mainPresent = true;
                                 }
 
-                                if (gsmChannel.ChannelKind == CommChannelKind.UDP)
+                                if (gsmChannel.ChannelKind == CommChannelKind.NIDD)
                                 {
                                     sim.NiddApn = gsmChannel.Apn;
                                     sim.NiddApnUser = gsmChannel.ApnUser;
@@ -293,7 +293,7 @@ namespace Syretec.LpWan.Configurator.Services
                             Address = src.Address,
                             Port = src.Port,
                             MeterStatePeriod = src.MeterStatePeriod,
-                            UseAck = src.Settings == DataChannelSettings.AckEnabled,
+                            UseAck = src.Settings == DataChannelSettings.Acknowledgment,
                             AckTimeout = src.AckTimeout,
                             AckTryCount = src.AckTryCount                            
                         }).ToList(),
@@ -303,7 +303,7 @@ namespace Syretec.LpWan.Configurator.Services
                             Address = src.Address,
                             Port = src.Port,
                             MeterStatePeriod = src.MeterStatePeriod,
-                            UseAck = src.Settings == DataChannelSettings.AckEnabled,
+                            UseAck = src.Settings == DataChannelSettings.Acknowledgment,
                             AckTimeout = src.AckTimeout,
                             AckTryCount = src.AckTryCount                            
                         }).ToList()
@@ -363,7 +363,7 @@ namespace Syretec.LpWan.Configurator.Services
                         meterParams.PortName = (MeterPorts)Convert.ToByte(meterConfigMeter.PortName);
                         meterParams.PortParity = meterConfigMeter.PortParity;
                         meterParams.PortStopBits = meterConfigMeter.PortStopBits;
-                        meterParams.Protocol = MeterProtocol.DLMS;
+                        meterParams.Protocol = MeterProtocol.Spodes;
 
                         continue;
                     }

@@ -43,13 +43,13 @@ namespace Syretec.LpWan.Configurator.Services
                                 Apn = sim.Apn,
                                 ApnPassword = sim.ApnPassword,
                                 ApnUser = sim.ApnUser,
-                                ChannelType = number == configuration.GsmChannels.MainSim ? CommChannelType.MainSim : CommChannelType.ReserveSim,
+                                ChannelType = number == configuration.GsmChannels.MainSim ? CommChannelType.Main : CommChannelType.Reserve,
                                 NtpPeriod = sim.NtpPeriod,
                                 NtpPort = sim.NtpPort,
                                 PinCode = sim.PinCode,
                                 NtpServer = sim.NtpServer,
                                 ReturnToMainTimeout = (number == configuration.GsmChannels.MainSim ? (ushort)0 : configuration.GsmChannels.ReturnToMainTimeout),
-                                ChannelKind = CommChannelKind.Simple
+                                ChannelKind = CommChannelKind.Ipv4
                             });
                             // Incremented inside the lambda so each SIM is compared with MainSim
                             // by its position; the main SIM gets a zero return timeout because
@@ -70,8 +70,8 @@ namespace Syretec.LpWan.Configurator.Services
                             case SimModes.IPV4:
                                 gsmChannels.Add(new GsmChannel()
                                 {
-                                    ChannelType = CommChannelType.MainSim,
-                                    ChannelKind = CommChannelKind.Simple,
+                                    ChannelType = CommChannelType.Main,
+                                    ChannelKind = CommChannelKind.Ipv4,
                                     Apn = sim.Apn,
                                     ApnPassword = sim.ApnPassword,
                                     ApnUser = sim.ApnUser,
@@ -89,8 +89,8 @@ namespace Syretec.LpWan.Configurator.Services
                                 // instead of the SIM's own.
                                 gsmChannels.Add(new GsmChannel()
                                 {
-                                    ChannelType = CommChannelType.MainSim,
-                                    ChannelKind = CommChannelKind.UDP,
+                                    ChannelType = CommChannelType.Main,
+                                    ChannelKind = CommChannelKind.NIDD,
                                     Apn = sim.NiddApn,
                                     ApnPassword = sim.NiddApnPassword,
                                     ApnUser = sim.NiddApnUser,
@@ -108,8 +108,8 @@ namespace Syretec.LpWan.Configurator.Services
                             case SimModes.MIXED:
                                 gsmChannels.Add(new GsmChannel()
                                 {
-                                    ChannelType = CommChannelType.MainSim,
-                                    ChannelKind = CommChannelKind.UDP,
+                                    ChannelType = CommChannelType.Main,
+                                    ChannelKind = CommChannelKind.NIDD,
                                     Apn = sim.NiddApn,
                                     ApnPassword = sim.NiddApnPassword,
                                     ApnUser = sim.NiddApnUser,
@@ -122,8 +122,8 @@ namespace Syretec.LpWan.Configurator.Services
                                 
                                 gsmChannels.Add(new GsmChannel()
                                 {
-                                    ChannelType = CommChannelType.ReserveSim,
-                                    ChannelKind = CommChannelKind.Simple,
+                                    ChannelType = CommChannelType.Reserve,
+                                    ChannelKind = CommChannelKind.Ipv4,
                                     Apn = sim.Apn,
                                     ApnPassword = sim.ApnPassword,
                                     ApnUser = sim.ApnUser,
@@ -152,13 +152,13 @@ namespace Syretec.LpWan.Configurator.Services
                         Apn = "",
                         ApnPassword = "",
                         ApnUser = "",
-                        ChannelType = CommChannelType.MainSim,
+                        ChannelType = CommChannelType.Main,
                         NtpPeriod = 1440,
                         NtpPort = 0,
                         PinCode = "",
                         NtpServer = "",
                         ReturnToMainTimeout = 0,
-                        ChannelKind = CommChannelKind.Simple
+                        ChannelKind = CommChannelKind.Ipv4
                     }
                 }});
             }
@@ -177,10 +177,10 @@ namespace Syretec.LpWan.Configurator.Services
                             Address = String.IsNullOrWhiteSpace(src.Address) ? "0.0.0.0" : src.Address,
                             Port = src.Port,
                             MeterStatePeriod = src.MeterStatePeriod,
-                            Settings = (src.UseAck ? DataChannelSettings.AckEnabled : DataChannelSettings.Default),
+                            Settings = (src.UseAck ? DataChannelSettings.Acknowledgment : DataChannelSettings.None),
                             AckTimeout = src.AckTimeout,
                             AckTryCount = src.AckTryCount,
-                            Protocol = DataChannelProtocol.WithMeterNumber
+                            Protocol = DataChannelProtocol.LpWan
                         })
                         .ToList();
                 }
@@ -196,10 +196,10 @@ namespace Syretec.LpWan.Configurator.Services
                             Address = String.IsNullOrWhiteSpace(src.Address) ? "0.0.0.0" : src.Address,
                             Port = src.Port,
                             MeterStatePeriod = src.MeterStatePeriod,
-                            Settings = (src.UseAck ? DataChannelSettings.AckEnabled : DataChannelSettings.Default) ,
+                            Settings = (src.UseAck ? DataChannelSettings.Acknowledgment : DataChannelSettings.None) ,
                             AckTimeout = src.AckTimeout,
                             AckTryCount = src.AckTryCount,
-                            Protocol = DataChannelProtocol.WithMeterNumber
+                            Protocol = DataChannelProtocol.LpWan
                         })
                         .ToList();
                 }
@@ -216,7 +216,7 @@ namespace Syretec.LpWan.Configurator.Services
                 {
                     MeterNumber = CommonMeterNumber,
                     Channels = configuration.DirectChannels
-                        .Select(src => new DirectChannel()
+                        .Select(src => new Mercury.LpWan.Protocol.DirectChannel()
                         {
                             ChannelNumber = src.ChannelNumber,                            
                             Address = src.Address,
@@ -243,7 +243,7 @@ namespace Syretec.LpWan.Configurator.Services
                     {
                         MeterNumber = meterNumber,
                         MeterAddress = meter.Address,
-                        MeterProtocol = MeterProtocol.DLMS,
+                        MeterProtocol = MeterProtocol.Spodes,
                         MeterType = meter.Type,
                         Password = meter.PasswordHex ? AsHexString(meter.Password, "") : meter.Password,
                         PortBaud = meter.PortBaud,
@@ -294,7 +294,7 @@ namespace Syretec.LpWan.Configurator.Services
                                 // A missing list is written with a zero hour period; Deserialize
                                 // treats a zero period as "not set" and reads the list back as
                                 // null.
-                                eventsParams.PushPeriod = new Period() { Type = PeriodType.Hour, Value = 0 };
+                                eventsParams.PushPeriod = new Period() { Type = PeriodType.Hours, Value = 0 };
                             }
 
                             if (meter.Events.RealtimeEvents != null)
@@ -313,8 +313,8 @@ namespace Syretec.LpWan.Configurator.Services
                             {
                                 // Both realtime periods are zeroed so Deserialize, which needs
                                 // both to be positive, drops the realtime list.
-                                eventsParams.RealTimePeriod = new Period() { Type = PeriodType.Hour, Value = 0 };
-                                eventsParams.RealTimePushPeriod = new Period() { Type = PeriodType.Hour, Value = 0 };
+                                eventsParams.RealTimePeriod = new Period() { Type = PeriodType.Hours, Value = 0 };
+                                eventsParams.RealTimePushPeriod = new Period() { Type = PeriodType.Hours, Value = 0 };
                             }
 
                             result.Add(eventsParams);

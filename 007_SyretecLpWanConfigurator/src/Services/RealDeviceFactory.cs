@@ -31,13 +31,13 @@ namespace Syretec.LpWan.Configurator.Services
                 switch (mode)
                 {
                     case ConnectionMode.OptoPort:
-                        return LpWanConfigMode.OptoPort;
+                        return LpWanConfigMode.OpticalPort;
                     case ConnectionMode.RS485:
-                        return LpWanConfigMode.Rs485;
+                        return LpWanConfigMode.None;
                     case ConnectionMode.NIDD:
-                        return LpWanConfigMode.NiddScef;
+                        return LpWanConfigMode.SCEF;
                     default:
-                        return LpWanConfigMode.LpWan;
+                        return LpWanConfigMode.None;
                 }
             }
             
@@ -58,8 +58,8 @@ namespace Syretec.LpWan.Configurator.Services
                                 Parity.None,
                                 8,
                                 StopBits.One,
-                                true,
-                                true,
+                                pm.Rts,
+                                pm.Dtr,
                                 Log
                             ),
                             PasswordDecrypt = string.Empty,

@@ -26,14 +26,14 @@ namespace Syretec.LpWan.Configurator.Domain.Scef
 
 
         /// <summary>
-        /// Returns false when Params is null or has no entry of ConfigType.Meter.
+        /// Returns false when Params is null or has no entry of ConfigType.MeterParams.
         /// </summary>
         public bool HasMeters()
         {
             if (Params == null)
                 return false;
 
-            return Params.Where(p => p.ConfigType == ConfigType.Meter).Any();
+            return Params.Where(p => p.ConfigType == ConfigType.MeterParams).Any();
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Syretec.LpWan.Configurator.Domain.Scef
         /// </summary>
         public HashSet<byte> MetersIds()
         {
-            return new HashSet<byte>(Params.Where(p => p.ConfigType == ConfigType.Meter).Select(p => p.MeterNumber).Distinct());
+            return new HashSet<byte>(Params.Where(p => p.ConfigType == ConfigType.MeterParams).Select(p => p.MeterNumber).Distinct());
         }
     }
 }

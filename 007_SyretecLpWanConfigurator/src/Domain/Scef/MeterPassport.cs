@@ -22,10 +22,10 @@ namespace Syretec.LpWan.Configurator.Domain.Scef
         {
             return FindArchiveNumber(new Period
             {
-                Type = PeriodType.Month,
+                Type = PeriodType.Months,
                 Value = 1
             },
-            VT.Energy);
+            VT.EnergyActiveImport);
         }
 
         /// <summary>
@@ -35,10 +35,10 @@ namespace Syretec.LpWan.Configurator.Domain.Scef
         {
             return FindArchiveNumber(new Period
             {
-                Type = PeriodType.Day,
+                Type = PeriodType.Days,
                 Value = 1
             },
-            VT.Energy);
+            VT.EnergyActiveImport);
         }
 
         /// <summary>
@@ -48,10 +48,10 @@ namespace Syretec.LpWan.Configurator.Domain.Scef
         {
             return FindArchiveNumber(new Period
             {
-                Type = PeriodType.Minute,
+                Type = PeriodType.Minutes,
                 Value = 30
             },
-            VT.PowerProfile);
+            VT.PowerPeriodAverageActiveImport);
         }
 
         /// <summary>

@@ -169,7 +169,7 @@ namespace Syretec.LpWan.Configurator.Repository.Scef
         public void UpdateMeterState(string externalId, byte meterId, string serial, DateTime dateMeter, MeterStateParams value, DateTimeOffset dateReadStart, DateTimeOffset dateReadEnd)
         {
             // The read-end time is not used, and only the read start is kept on the state.
-            UpdateMeterData<MeterState>(externalId, meterId, serial, new MeterState(DateTimeOffset.Now, dateReadStart, dateMeter, value));
+            UpdateMeterData<Domain.Scef.MeterState>(externalId, meterId, serial, new Domain.Scef.MeterState(DateTimeOffset.Now, dateReadStart, dateMeter, value));
         }
 
         public void UpdateMeterLoadState(string externalId, byte meterId, string serial, DateTime dateMeter, bool value)
@@ -225,7 +225,7 @@ namespace Syretec.LpWan.Configurator.Repository.Scef
                     data.Add(new MeterData(meterId, serial, energy));
                 if (value is MeterPassport passport)
                     data.Add(new MeterData(meterId, serial, passport));
-                if (value is MeterState state)
+                if (value is Domain.Scef.MeterState state)
                     data.Add(new MeterData(meterId, serial, state));
                 if (value is MeterLoadState loadState)
                     data.Add(new MeterData(meterId, serial, loadState));
@@ -243,7 +243,7 @@ namespace Syretec.LpWan.Configurator.Repository.Scef
                     data[i] = new MeterData(meterId, serial, metData.Instants, itemEnergy, metData.Passport, metData.State, metData.LoadState, metData.PowerLimit, metData.TariffSchdule);
                 if (value is MeterPassport itemPassport)
                     data[i] = new MeterData(meterId, serial, metData.Instants, metData.Energy, itemPassport, metData.State, metData.LoadState, metData.PowerLimit, metData.TariffSchdule);
-                if (value is MeterState itemState)
+                if (value is Domain.Scef.MeterState itemState)
                     data[i] = new MeterData(meterId, serial, metData.Instants, metData.Energy, metData.Passport, itemState, metData.LoadState, metData.PowerLimit, metData.TariffSchdule);
                 if (value is MeterLoadState itemLoadState)
                     data[i] = new MeterData(meterId, serial, metData.Instants, metData.Energy, metData.Passport, metData.State, itemLoadState, metData.PowerLimit, metData.TariffSchdule);

@@ -1,0 +1,9 @@
+namespace Syretec.LpWan.Configurator.Domain
+{
+    public enum ConnectionAlertType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

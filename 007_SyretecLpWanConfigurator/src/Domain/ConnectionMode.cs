@@ -1,0 +1,10 @@
+namespace Syretec.LpWan.Configurator.Domain
+{
+    public enum ConnectionMode
+    {
+        RS485,
+        OptoPort,
+        NIDD,
+        SingleDevice
+    }
+}

@@ -1,0 +1,7 @@
+namespace Syretec.LpWan.Configurator.Domain
+{
+    public enum OpticalPortMeterType
+    {
+        MercuryIq
+    }
+}

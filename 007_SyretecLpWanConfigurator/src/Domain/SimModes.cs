@@ -1,0 +1,9 @@
+namespace Syretec.LpWan.Configurator.Domain
+{
+    public enum SimModes
+    {
+        IPV4,
+        MIXED,
+        NIDD
+    }
+}

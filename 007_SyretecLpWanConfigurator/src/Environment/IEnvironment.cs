@@ -1,0 +1,7 @@
+namespace Syretec.LpWan.Configurator.Environment
+{
+    public interface IEnvironment
+    {
+        string GetUserDataPath();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Syretec.LpWan.Configurator.Services
+{
+    public interface IConnectionLostHandler
+    {
+        void Handle();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Syretec.LpWan.Configurator.Services
+{
+    public enum ProgressOperationStatuses
+    {
+        Planned,
+        Executing,
+        Completed,
+        Failed
+    }
+}

@@ -1,0 +1,199 @@
+// Stand-in for the LPWAN communication module and the meters behind it. It is no emulation of
+// the real firmware: it answers the configurator's requests with the project's own device-side
+// codec (Syretec.Mercury.LpWan.Protocol.ProtocolServer) from values it keeps in memory.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Syretec.Mercury.LpWan.Protocol;
+using Syretec.Types;
+using ValueType = Syretec.Mercury.LpWan.Protocol.ValueType;
+
+namespace LpWanDevice
+{
+    public sealed class LpWanModuleStandIn : IDisposable
+    {
+        public const string ModuleSerial = "00012345";
+        private const int MaxPackageSize = 100;
+
+        private readonly ProtocolServer _protocol = new ProtocolServer();
+        private readonly Stream _port;
+        private readonly Thread _thread;
+        private readonly object _lock = new object();
+        private volatile bool _stop;
+        private Dictionary<string, ConfigParams> _configs = DefaultConfigs();
+
+        public LpWanModuleStandIn(Stream port)
+        {
+            _port = port;
+            _thread = new Thread(Run) { IsBackground = true, Name = "LpWanModuleStandIn" };
+            _thread.Start();
+        }
+
+        /// <summary>Opens the device end of a raw pty pair (or any character device).</summary>
+        public static LpWanModuleStandIn Open(string path)
+        {
+            return new LpWanModuleStandIn(new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1));
+        }
+
+        public string WritePassword { get; private set; } = string.Empty;
+        public int RebootCount { get; private set; }
+        /// <summary>Stays silent while set, as a module that is switched off.</summary>
+        public bool Silent { get; set; }
+        /// <summary>Answers transparent data sent to the meter port; null: the meter does not answer.</summary>
+        public Func<byte[], byte[]> MeterTransparent { get; set; }
+        public Dictionary<byte, MeterStandIn> Meters { get; } = new Dictionary<byte, MeterStandIn> { { 1, new MeterStandIn("41000001") } };
+
+        public ConfigParams[] Configs
+        {
+            get { lock (_lock) return _configs.Values.ToArray(); }
+        }
+
+        private static string Key(ConfigParams c) => c.MeterNumber + "/" + c.ConfigType + "/" + (c as ConfigStringParam)?.Name;
+
+        private static Dictionary<string, ConfigParams> DefaultConfigs()
+        {
+            var list = new ConfigParams[]
+            {
+                new ConfigCommunicateSerial { SerialNumber = ModuleSerial },
+                new ConfigCommunicateOsVersion { OsVersion = "BC66NBR01A10" },
+                new ConfigCommunicateSoftVersion { SoftVersion = "1.0.21" },
+                new ConfigCommunicateHardVersion { HardVersion = "2.1" },
+                new ConfigTimezone { Timezone = 180 },
+                new ConfigDataChannels2
+                {
+                    MainChannels = new[] { new DataChannelParams2 { Protocol = DataChannelProtocol.LpWan, Address = "127.0.0.1", Port = 5000, MeterStatePeriod = new Period { Type = PeriodType.Hours, Value = 1 }, AckTimeout = 30 } },
+                    ReserveChannels = new DataChannelParams2[0]
+                },
+                new ConfigGsmChannels
+                {
+                    Channels = new[] { new GsmChannel { ChannelType = CommChannelType.Main, ChannelKind = CommChannelKind.Ipv4, Apn = "internet", ApnUser = string.Empty, ApnPassword = string.Empty, PinCode = string.Empty, NtpServer = "pool.ntp.org", NtpPort = 123, NtpPeriod = 1440 } }
+                },
+                new ConfigDirectChannels { Channels = new DirectChannel[0] },
+                new ConfigMeterParams { MeterNumber = 1, MeterType = MeterType.Mercury234Art, MeterProtocol = MeterProtocol.Mercury3Phase, MeterAddress = 1, Password = "111111", PortName = "0", PortBaud = 9600, PortParity = PortParity.None, PortDataBits = 8, PortStopBits = PortStopBits.One }
+            };
+            return list.ToDictionary(Key);
+        }
+
+        private void Run()
+        {
+            var buffer = new byte[4096];
+            int length = 0;
+            var packages = new List<PackageParams>();
+            var read = new byte[512];
+            while (!_stop)
+            {
+                int n;
+                try { n = _port.Read(read, 0, read.Length); }
+                catch (Exception) { if (_stop) return; Thread.Sleep(50); continue; }
+                if (n <= 0) { Thread.Sleep(10); continue; }
+                if (length + n > buffer.Length) length = 0;
+                Buffer.BlockCopy(read, 0, buffer, length, n);
+                length += n;
+                int size;
+                while ((size = _protocol.ReceivePackage(buffer, ref length, -1, true, MaxPackageSize)) > 0)
+                {
+                    if (_protocol.DecodePackage(buffer, 0, size, out var package)) packages.Add(package);
+                    length -= size;
+                    Buffer.BlockCopy(buffer, size, buffer, 0, length);
+                    if (_protocol.DecodeCommand(packages, null, out var first, out var command))
+                    {
+                        packages.Clear();
+                        Answer(first, command);
+                    }
+                }
+            }
+        }
+
+        private void Answer(PackageParams first, byte[] command)
+        {
+            if (Silent) return;
+            bool toMeter = first.MeterType == MeterType.MeterNumber;
+            MeterStandIn meter = null;
+            if (toMeter && (!byte.TryParse(first.SerialNumber, out var number) || !Meters.TryGetValue(number, out meter)))
+                return; // no meter with this number: nobody answers
+            byte[] answer;
+            lock (_lock) answer = meter != null ? meter.Answer(_protocol, command, this) : AnswerModule(command);
+            if (answer == null) return;
+            var packages = _protocol.CreatePackages(new CommandParams
+            {
+                MeterType = first.MeterType,
+                SerialNumber = meter != null ? meter.Serial : ModuleSerial,
+                CommandNumber = first.CommandNumber,
+                Response = true,
+                MaxPackageSize = MaxPackageSize
+            }, answer);
+            foreach (var package in packages) _port.Write(package, 0, package.Length);
+            _port.Flush();
+        }
+
+        internal bool PasswordFits(ushort crc)
+        {
+            var data = Encoding.UTF8.GetBytes(WritePassword);
+            return Utils.Crc16(data, 0, data.Length) == crc;
+        }
+
+        internal static byte[] Error(CommandFromMeter command, ErrorCode error)
+        {
+            return new ProtocolServer().CommandError(new CommandHeaderFromMeter { DateTime = DateTime.Now, Command = command, ErrorCode = error });
+        }
+
+        private byte[] AnswerModule(byte[] command)
+        {
+            var now = DateTime.Now;
+            if (!_protocol.DecodeHeader(command, out var header)) return null;
+            switch (header.Command)
+            {
+                case CommandToMeter.ReadMeterState:
+                    return _protocol.CommandMeterState(now, new MeterStateParams { LastConfig = now });
+                case CommandToMeter.ReadConfigs:
+                    if (!_protocol.DecodeReadConfiguration(command, out _, out var types)) return Error(CommandFromMeter.Configs, ErrorCode.IncorrectCommandFormat);
+                    var configs = _configs.Values.Where(c => types.Length == 0 || types.Contains(c.ConfigType)).ToArray();
+                    return _protocol.CommandReadConfiguration(now, configs);
+                case CommandToMeter.WriteConfigs:
+                    if (!_protocol.DecodeWriteConfiguration(command, out _, out var crc, out var written)) return Error(CommandFromMeter.ResultWriteConfigs, ErrorCode.IncorrectCommandFormat);
+                    if (!PasswordFits(crc)) return Error(CommandFromMeter.ResultWriteConfigs, ErrorCode.IncorrectPassword);
+                    // An empty write is the factory reset: the default configuration comes back.
+                    if (written.Length == 0) _configs = DefaultConfigs();
+                    foreach (var config in written)
+                    {
+                        if (config is ConfigPasswords passwords) WritePassword = passwords.WritePassword ?? string.Empty;
+                        else _configs[Key(config)] = config;
+                    }
+                    return _protocol.CommandWriteConfiguration(now, written.Select(c => c.ConfigType).ToArray());
+                case CommandToMeter.Reboot:
+                    if (!_protocol.DecodeReboot(command, out _, out var rebootCrc)) return Error(CommandFromMeter.ResultReboot, ErrorCode.IncorrectCommandFormat);
+                    if (!PasswordFits(rebootCrc)) return Error(CommandFromMeter.ResultReboot, ErrorCode.IncorrectPassword);
+                    RebootCount++;
+                    return _protocol.CommandSuccess(now, CommandFromMeter.ResultReboot);
+                case CommandToMeter.SendTransparentData:
+                    if (!_protocol.DecodeTransparentData(command, out _, out _, out var destination, out var commands)) return Error(CommandFromMeter.TransparentData, ErrorCode.IncorrectCommandFormat);
+                    if (destination == TransparentDestination.Modem)
+                        return _protocol.CommandTransparentData(commands.Select(c => new TransparentAnswer { Answer = Encoding.ASCII.GetBytes(ModemAnswer(Encoding.ASCII.GetString(c.Command ?? new byte[0]))) }).ToArray());
+                    if (MeterTransparent == null) return Error(CommandFromMeter.TransparentData, ErrorCode.ErrorMeterNoResponse);
+                    return _protocol.CommandTransparentData(commands.Select(c => new TransparentAnswer { Answer = MeterTransparent(c.Command) }).ToArray());
+                default:
+                    return Error(CommandFromMeter.None, ErrorCode.UnknownCommand);
+            }
+        }
+
+        private static string ModemAnswer(string atCommand)
+        {
+            switch (atCommand.Trim().ToUpperInvariant())
+            {
+                case "AT": return "OK\n";
+                case "AT+CSQ": return "+CSQ: 23,99\n\nOK\n";
+                case "AT+CEREG?": return "+CEREG: 0,1\n\nOK\n";
+                default: return atCommand.Trim().StartsWith("AT", StringComparison.OrdinalIgnoreCase) ? "OK\n" : "ERROR\n";
+            }
+        }
+
+        public void Dispose()
+        {
+            _stop = true;
+            _port.Dispose();
+        }
+    }
+}
