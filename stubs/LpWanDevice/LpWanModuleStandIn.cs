@@ -20,6 +20,7 @@ namespace LpWanDevice
 
         private readonly ProtocolServer _protocol = new ProtocolServer();
         private readonly Stream _port;
+        public Stream Port => _port;
         private readonly Thread _thread;
         private readonly object _lock = new object();
         private volatile bool _stop;
@@ -101,7 +102,8 @@ namespace LpWanDevice
                     if (_protocol.DecodeCommand(packages, null, out var first, out var command))
                     {
                         packages.Clear();
-                        Answer(first, command);
+                        try { Answer(first, command); }
+                        catch (Exception ex) { Console.Error.WriteLine("LpWanModuleStandIn: " + ex.Message); }
                     }
                 }
             }

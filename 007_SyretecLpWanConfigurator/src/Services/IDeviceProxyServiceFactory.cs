@@ -1,0 +1,7 @@
+namespace Syretec.LpWan.Configurator.Services
+{
+    public interface IDeviceProxyServiceFactory
+    {
+        DeviceProxyService Create();
+    }
+}
