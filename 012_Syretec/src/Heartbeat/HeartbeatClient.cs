@@ -152,7 +152,7 @@ namespace Heartbeat
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void IR2Protocol.R0AF2lagkL(ref SocketConnection connection)
+		void IR2Protocol.ProcessClient(ref SocketConnection connection)
 		{
 		}
 
@@ -276,7 +276,7 @@ namespace Heartbeat
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void IR2Protocol.TRoFIEZask(ByteCountCallback callback)
+		void IR2Protocol.SubscribeReceivedByteCount(ByteCountCallback callback)
 		{
 			this.receivedBytesCallback = callback;
 		}

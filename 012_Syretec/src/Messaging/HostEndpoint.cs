@@ -242,7 +242,7 @@ namespace Messaging
             SendPending(ref c);
         }
 
-        void IR2Protocol.R0AF2lagkL(ref SocketConnection c)
+        void IR2Protocol.ProcessClient(ref SocketConnection c)
         {
             if (IsStopped())
             {
@@ -331,7 +331,7 @@ namespace Messaging
             buffer.A3rBKnw3Tj();
         }
 
-        void IR2Protocol.TRoFIEZask(ByteCountCallback callback)
+        void IR2Protocol.SubscribeReceivedByteCount(ByteCountCallback callback)
         {
             bytesReceivedCallback = callback;
         }

@@ -103,7 +103,7 @@ namespace PipeProtocol
             Write(ref c, PacketType.OpenPipe);
         }
 
-        void IR2Protocol.ClosePipe(ref SocketConnection c)
+        void IR2Protocol.ProcessClient(ref SocketConnection c)
         {
             Write(ref c, PacketType.ClosePipe);
         }

@@ -25,6 +25,6 @@ namespace R2Protocols
         void Reset();
         void AddFrameHandler(R2ProtocolHandler aClientConnected);
         void SubscribeByteCount(ByteCountCallback aBytesReadFromClient);
-        void UnsubscribeByteCount(ByteCountCallback aBytesReadFromClient);
+        void SubscribeReceivedByteCount(ByteCountCallback aBytesReadFromClient);
     }
 }

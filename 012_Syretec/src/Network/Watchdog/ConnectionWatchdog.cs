@@ -119,7 +119,7 @@ namespace Network.Watchdog {
         /// Передать кадр.
         /// </summary>
         /// <param name="connection">Контекст операции.</param>
-        void IR2Protocol.SendFrame(ref SocketConnection connection) {
+        void IR2Protocol.ProcessClient(ref SocketConnection connection) {
 
         }
         /// <summary>

@@ -133,7 +133,7 @@ namespace Serial.Client2
       this.state = AuthPayload.ConnectionState.Unknown;
     }
 
-    void IR2Protocol.ResetConnection(ref SocketConnection connection)
+    void IR2Protocol.ProcessClient(ref SocketConnection connection)
     {
       this.state = AuthPayload.ConnectionState.Unknown;
     }

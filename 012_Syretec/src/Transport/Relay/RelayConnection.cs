@@ -50,7 +50,7 @@ namespace Transport.Relay
         void IR2Protocol.ReceiveFrame(ref SocketConnection connection)
         {
         }
-        void IR2Protocol.SendFrame(ref SocketConnection connection)
+        void IR2Protocol.ProcessClient(ref SocketConnection connection)
         {
         }
         void IR2Protocol.Check(ref SocketConnection connection)

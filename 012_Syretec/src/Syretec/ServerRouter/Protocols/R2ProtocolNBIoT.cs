@@ -62,7 +62,7 @@ namespace Syretec.ServerRouter.Protocols
         {
         }
 
-        void IR2Protocol.ClearING(ref SocketConnection socket)
+        void IR2Protocol.ProcessClient(ref SocketConnection socket)
         {
         }
 
@@ -180,7 +180,7 @@ namespace Syretec.ServerRouter.Protocols
             this.onConnectionClosed = target;
         }
 
-        void IR2Protocol.SubscribeOnDataReceived(ByteCountCallback target)
+        void IR2Protocol.SubscribeReceivedByteCount(ByteCountCallback target)
         {
             this.onDataReceived = target;
         }

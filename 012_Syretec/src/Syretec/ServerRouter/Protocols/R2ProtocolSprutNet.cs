@@ -53,7 +53,7 @@ namespace Syretec.ServerRouter.Protocols
     {
     }
 
-    void IR2Protocol.OnClientDisconected(ref SocketConnection socket)
+    void IR2Protocol.ProcessClient(ref SocketConnection socket)
     {
     }
 

@@ -5,10 +5,10 @@ namespace Syretec.PaD.WebApp.Controllers {
     using Microsoft.AspNetCore.Authorization;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.SignalR;
-    using Syretec.PaD.Domain;
-    using Syretec.PaD.Repository;
-    using Syretec.PaD.WebApp.Dto;
-    using Syretec.PaD.WebApp.ViewModels;
+    using global::Syretec.PaD.Domain;
+    using global::Syretec.PaD.Repository;
+    using global::Syretec.PaD.WebApp.Dto;
+    using global::Syretec.PaD.WebApp.ViewModels;
     using ModelValidation;
     using Bootstrap2;
 

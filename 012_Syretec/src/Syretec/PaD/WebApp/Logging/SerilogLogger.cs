@@ -1,4 +1,4 @@
-namespace Syretec.PaD.WebApp.Logging
+namespace SerilogLogging
 {
     using Syretec.PaD.Logging;
     using Microsoft.Extensions.Configuration;
@@ -9,7 +9,7 @@ namespace Syretec.PaD.WebApp.Logging
     /// Adapts the application's ILogger to a Serilog logger whose sinks and levels come entirely
     /// from configuration.
     /// </summary>
-    internal class SerilogLogger : ILogger
+    internal class SerilogLogger : Syretec.PaD.Logging.ILogger
     {
         private readonly Logger _logger;
         public SerilogLogger(IConfiguration configuration)

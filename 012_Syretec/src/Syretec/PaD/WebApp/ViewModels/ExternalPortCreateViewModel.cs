@@ -1,7 +1,7 @@
 namespace Syretec.PaD.WebApp.ViewModels {
     using System.Linq;
     using Microsoft.AspNetCore.Mvc.ModelBinding;
-    using Syretec.PaD.Domain;
+    using global::Syretec.PaD.Domain;
 
     /// <summary>
     /// Raw form text is kept as strings; the parsed numbers are exposed read-only after Validate

@@ -1,6 +1,6 @@
 namespace Syretec.PaD.WebApp.Syretec.PaD.Services
 {
-    using Repository;
+    using global::Syretec.PaD.Repository;
     using global::Syretec.PaD.Domain;
     using global::Syretec.ServerRouter.Description;
 

@@ -1,0 +1,11 @@
+using TextStorage;
+
+namespace Stores.Files
+{
+    /// <summary>
+    /// One of the file stores the start registers, each at its own path; read and written whole.
+    /// </summary>
+    internal interface IFileStore : ITextStorage
+    {
+    }
+}

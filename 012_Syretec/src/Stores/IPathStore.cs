@@ -1,0 +1,11 @@
+using TextStorage;
+
+namespace Stores.Paths
+{
+    /// <summary>
+    /// One of the file stores the start registers, each at its own path; read and written whole.
+    /// </summary>
+    internal interface IPathStore : ITextStorage
+    {
+    }
+}
