@@ -609,7 +609,7 @@ namespace TPLLibrary {
                 // carry their own identPassivDayRasp values.
                 if (class_id == 20 && attribute_id == 9)
                 {
-                    blckStrCom10 = ClassBasicFunction.listBlockStringCommand(ClassBasicFunction.listBlockCommand(BasicClass.listCommandFor20_09(listStringCommand), nBlockTotal, -1));
+                    blckStrCom10 = ClassBasicFunction.listBlockStringCommand(ClassBasicFunction.listBlockCommand(ClassBasicFunction.listCommandFor20_09(listStringCommand), nBlockTotal, -1));
                 }
                 else
                 {
@@ -737,7 +737,7 @@ namespace TPLLibrary {
                 List<ClassBlockCommand> blckStrCom10 = new List<ClassBlockCommand>();
                 if(class_id == 20 && attribute_id == 9)
                 {
-                    blckStrCom10 = ClassBasicFunction.listBlockStringCommand(ClassBasicFunction.listBlockCommand(BasicClass.listCommandFor20_09(listStringCommand), nBlockTotal,-1));
+                    blckStrCom10 = ClassBasicFunction.listBlockStringCommand(ClassBasicFunction.listBlockCommand(ClassBasicFunction.listCommandFor20_09(listStringCommand), nBlockTotal,-1));
                 }
                 else
                 {

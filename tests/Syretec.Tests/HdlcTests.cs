@@ -1,0 +1,50 @@
+using System.Linq;
+using DefinitionLibrary;
+using Xunit;
+
+namespace Syretec.Tests
+{
+    /// <summary>HDLC frames built by the DLMS definitions library.</summary>
+    public class HdlcTests
+    {
+        private static bool FcsFits(string frame)
+        {
+            var bytes = BasicClass.str_To_Byte(frame).ToArray();
+            // Between the flags: everything but the FCS gives the FCS that the frame carries.
+            var fcs = BasicClass.calulateCrc(BasicClass.pppfcs16(bytes, 1, bytes.Length - 4));
+            return fcs[0] == bytes[bytes.Length - 3] && fcs[1] == bytes[bytes.Length - 2];
+        }
+
+        [Fact]
+        public void SnrmAndDisconnectFramesCarryAddressesAndFcs()
+        {
+            Assert.Equal("7E A0 07 03 21 93 0F 01 7E", createCommnadHDLC.commandSNRM(0x21, 0x03));
+            var disc = createCommnadHDLC.commandDISCONECT(0x21, 0x03);
+            Assert.StartsWith("7E A0 07 03 21 53", disc);
+            Assert.True(FcsFits(disc));
+        }
+
+        [Fact]
+        public void ReadFramesAdvanceTheSequenceNumbers()
+        {
+            BasicClass.lastByteTypeFrame = 0x10;
+            var commands = createCommnadHDLC.createCommandForConnection(new[]
+            {
+                stCommand.createStCommand("8,0.0.1.0.0.255,2", 1),
+                stCommand.createStCommand("1,0.0.96.1.0.255,2", 1)
+            }.ToList(), 0, 0x21, 0x03);
+
+            Assert.Equal(2, commands.Count);
+            var clock = BasicClass.str_To_Byte(commands[0].commnad).ToArray();
+            // Header: format, length, addresses, I-frame control N(S)=0 N(R)=0; then the GET of
+            // class 8, OBIS 0.0.1.0.0.255, attribute 2.
+            Assert.Equal(new byte[] { 0x7E, 0xA0, (byte)(clock.Length - 2), 0x03, 0x21, 0x10 }, clock.Take(6).ToArray());
+            Assert.Equal("E6E600C001C100080000010000FF0200", BasicClass.massivByteToString(clock.Skip(8).Take(16).ToArray()).Replace(" ", ""));
+            Assert.True(FcsFits(commands[0].commnad));
+            Assert.Equal(0x32, BasicClass.str_To_Byte(commands[1].commnad)[5]);
+            Assert.Equal(0x54, BasicClass.lastByteTypeFrame);
+            for (int i = 0; i < 6; i++) BasicClass.nextInformByte();
+            Assert.Equal(0x10, BasicClass.lastByteTypeFrame);
+        }
+    }
+}
