@@ -642,7 +642,7 @@ namespace DecoderLibrary
             xDoc.XmlResolver = null;
             // The file must sit in the folder given by BasicClass.pathExecFile; a missing or
             // malformed file throws from Load, and this method has no catch of its own.
-            string pathString1 = BasicClass.pathExecFile + "\\valuesForPhysicalUnits.xml";
+            string pathString1 = System.IO.Path.Combine(BasicClass.pathExecFile, "valuesForPhysicalUnits.xml");
             xDoc.Load(pathString1);
             string S_physicalUnits = string.Empty;
             string Scaler_unit = string.Empty;

@@ -1,0 +1,72 @@
+using System.Linq;
+using DecoderLibrary;
+using DefinitionLibrary;
+using Xunit;
+
+namespace Syretec.Tests
+{
+    /// <summary>DLMS/COSEM answers, made with the A-XDR encoding, decoded by the decoder library.</summary>
+    public class DecoderTests
+    {
+        /// <summary>An HDLC I-frame from the meter (server 0x03 to client 0x21) around the APDU.</summary>
+        public static string Frame(string apdu)
+        {
+            var body = BasicClass.str_To_Byte("03 21 30 E6 E7 00 " + apdu).ToArray();
+            var header = new byte[] { 0xA0, (byte)(body.Length + 6) };
+            var frame = header.Concat(body).ToArray();
+            var fcs = BasicClass.calulateCrc(BasicClass.pppfcs16(frame, 0, frame.Length));
+            return "7E " + BasicClass.massivByteToString(frame.Concat(fcs).ToArray()) + " 7E";
+        }
+
+        [Fact]
+        public void ClockAndRegisterAnswersAreDecoded()
+        {
+            var clock = new decoderClassid8();
+            clock.createAllDictionary();
+            var decodeTime = clock.metodDecoder("08,00.00.01.00.00.255,02", (int)AnalysisDataDLMS.enumTypeRequest.typeRequestAttribute);
+            // GET-Response-Normal, success, octet-string(12): 2024-05-06, Monday, 12:34:56.
+            var time = decodeTime(Frame("C4 01 C1 00 09 0C 07 E8 05 06 01 0C 22 38 00 80 00 00"));
+            Assert.Equal(new System.DateTime(2024, 5, 6, 12, 34, 56).ToString(), time);
+            Assert.Equal("ERROR RESPONSE", decodeTime(Frame("C4 01 C1 01 04")));
+
+            // Register: double-long-unsigned 500, and scaler -1 with unit Wh.
+            Assert.Equal("500", decoderClassidG3.analysisValue03_00_00_00_00_00_255_02(Frame("C4 01 C1 00 06 00 00 01 F4")));
+            Assert.Equal("-1,Wh,active energy", decoderClassidG3.analysis03_00_00_00_00_00_255_03(Frame("C4 01 C1 00 02 02 0F FF 16 1E")));
+        }
+
+        [Fact]
+        public void ProfileRecordCutByTheBlockEndIsCarriedIntoTheNextBlock()
+        {
+            // Monthly records: structure of 9, a date-time and eight double-long-unsigned values.
+            string Record(int month, int value) => "0209090C07E8" + month.ToString("X2") + "0104000000008000FF"
+                + string.Concat(Enumerable.Range(0, 8).Select(i => "06" + (value + i).ToString("X8")));
+            var first = Record(1, 100);
+            var second = Record(2, 200);
+
+            var block1 = Frame("C4 02 C1 00 00 00 00 01 00 8C 01 02 " + first + second.Substring(0, 60));
+            var result1 = ClassFunctionDecoder.separationAnswer0702Month(block1);
+            Assert.Equal(first + "$", result1);
+            Assert.Equal(second.Substring(0, 60), RemainderAnswer.remainderAnswer0702);
+
+            var block2 = Frame("C4 02 C1 01 00 00 00 02 00 2A " + second.Substring(60));
+            var result2 = ClassFunctionDecoder.separationAnswer0702Month(block2);
+            Assert.StartsWith(second, result2);
+            Assert.Equal(string.Empty, RemainderAnswer.remainderAnswer0702);
+        }
+
+        [Fact]
+        public void ProfileAnswerGivesItsRecordsWithTheirValues()
+        {
+            // Array of two structures: date-time and four double-long-unsigned values.
+            var answer = Frame("C4 01 C1 00 01 02"
+                + " 02 05 09 0C 07 E8 05 06 01 0C 00 00 00 80 00 00 06 00 00 00 0A 06 00 00 00 0B 06 00 00 00 0C 06 00 00 00 0D"
+                + " 02 05 09 0C 07 E8 05 06 01 0C 1E 00 00 80 00 00 06 00 00 00 14 06 00 00 00 15 06 00 00 00 16 06 00 00 00 17");
+            var records = ClassFunctionDecoder.separationValueColumnsLoadProfil(ClassFunctionDecoder.separationAnswer0702(answer));
+
+            Assert.Equal(2, records.Count);
+            Assert.EndsWith("$10$11$12$13", records[0]);
+            Assert.EndsWith("$20$21$22$23", records[1]);
+            Assert.Contains("12:30", records[1]);
+        }
+    }
+}
