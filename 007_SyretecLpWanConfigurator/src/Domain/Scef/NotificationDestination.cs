@@ -10,10 +10,10 @@ namespace Syretec.LpWan.Configurator.Domain.Scef
         public NotificationDestination(Uri uri, DateTimeOffset duration)
         {
             Uri = uri;
-            Duration = duration;
+            DateTo = duration;
         }
 
         public Uri Uri { get; }
-        public DateTimeOffset Duration { get; }
+        public DateTimeOffset DateTo { get; }
     }
 }

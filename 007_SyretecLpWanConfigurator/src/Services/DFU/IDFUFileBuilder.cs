@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+
+namespace Syretec.LpWan.Configurator.Services.DFU
+{
+    /// <summary>The size of a firmware page, in bytes.</summary>
+    public enum PageSize
+    {
+        Size128 = 128,
+        Size256 = 256,
+        Size512 = 512,
+        Size1024 = 1024,
+        Size4096 = 4096,
+        Size8192 = 8192
+    }
+
+    /// <summary>A firmware file cut into the pages that are uploaded one by one.</summary>
+    public class DFUFile
+    {
+        public DFUFile(uint fileSize, uint crc, List<byte[]> pages)
+        {
+            FileSize = fileSize;
+            Crc = crc;
+            Pages = pages;
+        }
+
+        /// <summary>The size of the file the pages make up.</summary>
+        public uint FileSize { get; }
+        /// <summary>The CRC-32 of that file.</summary>
+        public uint Crc { get; }
+        public List<byte[]> Pages { get; }
+    }
+
+    public interface IDFUFileBuilder
+    {
+        DFUFile Build(PageSize pageSize, byte[] firmware);
+    }
+
+    /// <summary>CRC-32 (IEEE 802.3, reflected, as zip uses it).</summary>
+    public static class DFUCrc32
+    {
+        private static readonly uint[] Table = Enumerable();
+
+        private static uint[] Enumerable()
+        {
+            var table = new uint[256];
+            for (uint i = 0; i < 256; i++)
+            {
+                uint c = i;
+                for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
+                table[i] = c;
+            }
+            return table;
+        }
+
+        public static uint Compute(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in data) crc = Table[(crc ^ b) & 0xFF] ^ (crc >> 8);
+            return crc ^ 0xFFFFFFFF;
+        }
+    }
+}
