@@ -78,7 +78,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 if (!_dataStorage.Connection.IsConnected)
                 {
                     if (_dataStorage.Connection.Params != null &&
-                        _dataStorage.Connection.Params.Mode == ConnectionMode.GW)
+                        _dataStorage.Connection.Params.Mode == ConnectionMode.OptoPort)
                     {
                         await _connectionLostNotificationService.ConnectionLostAsync(_dataStorage.Connection.Params);
                     }
@@ -124,7 +124,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 // ScefWaitAfterReboot seconds so the reconnect does not reuse the pre-reboot
                 // device. For example, 30 gives a 30000 ms delay. This delay ignores
                 // cancellationToken.
-                if (_dataStorage.Connection.Params.Mode == ConnectionMode.SCEF)
+                if (_dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
                 {
                     _deviceFactory.Destroy();
                     await Task.Delay(_connectionOptions.Value.ScefWaitAfterReboot * 1000);

@@ -75,7 +75,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 if (!_dataStorage.Connection.IsConnected)
                 {
                     if (_dataStorage.Connection.Params != null &&
-                        _dataStorage.Connection.Params.Mode == ConnectionMode.GW)
+                        _dataStorage.Connection.Params.Mode == ConnectionMode.OptoPort)
                     {
                         await _connectionLostNotificationService.ConnectionLostAsync(_dataStorage.Connection.Params);
                     }
@@ -89,7 +89,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // In LTE mode a reboot with an empty password closes the session. Its failure or
                 // exception is only logged, so the session is still marked closed.
-                if (_dataStorage.Connection.Params.Mode == ConnectionMode.LTE)
+                if (_dataStorage.Connection.Params.Mode == ConnectionMode.RS485)
                 {
                     try
                     {
@@ -110,7 +110,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 // seconds so the meter can leave transparent mode. For example, 5 gives a 5000 ms
                 // sleep. The token only prevents the wait from starting; it cannot interrupt the
                 // sleep.
-                if (_dataStorage.Connection.Params.Mode == ConnectionMode.GW)
+                if (_dataStorage.Connection.Params.Mode == ConnectionMode.OptoPort)
                 {
                     _logger.Debug($"{logPrefix}: Destroying device ... ");
                     _deviceFactory.Destroy();
@@ -126,7 +126,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                     _logger.Debug($"{logPrefix}: Waiting for transparent mode to finish ({timeout} seconds): Done");
                 }
 
-                if (_dataStorage.Connection.Params.Mode == ConnectionMode.SCEF)
+                if (_dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
                 {
                     _logger.Debug($"{logPrefix}: Destroying device ... ");
                     _deviceFactory.Destroy();

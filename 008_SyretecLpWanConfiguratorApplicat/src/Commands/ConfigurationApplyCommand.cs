@@ -8,7 +8,6 @@ namespace Syretec.LpWan.Configurator.Application.Commands
     using Mercury.LpWan.Client;
     using Repository;
     using Services;
-    using Resources;
 
     /// <summary>
     /// Applies a configuration to the meter, with an optional password and an optional request to

@@ -65,7 +65,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 if (!_dataStorage.Connection.IsConnected)
                 {
                     if (_dataStorage.Connection.Params != null &&
-                        _dataStorage.Connection.Params.Mode == Domain.ConnectionMode.Nidd)
+                        _dataStorage.Connection.Params.Mode == Domain.ConnectionMode.NIDD)
                     {
                         await _connectionLostNotificationService.ConnectionLostAsync(_dataStorage.Connection.Params);
                     }
@@ -141,7 +141,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 {
                     // Only SCEF links drop the cached device and wait before reconnecting. Other
                     // modes reconnect at once through a new ConnectCommand.
-                    if (_dataStorage.Connection.Params.Mode == Domain.ConnectionMode.Scef)
+                    if (_dataStorage.Connection.Params.Mode == Domain.ConnectionMode.NIDD)
                     {
                         _deviceFactory.Destroy(); //F2F2 SCEF only fix
                         // ScefWaitAfterReboot is in seconds. For example, a value of 30 gives a

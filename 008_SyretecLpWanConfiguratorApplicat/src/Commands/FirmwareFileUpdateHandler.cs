@@ -7,8 +7,7 @@ using System.Threading.Tasks;
 using Syretec.LpWan.Configurator.Domain;
 using Syretec.LpWan.Configurator.Exceptions;
 using Syretec.LpWan.Configurator.Logging;
-using Syretec.LpWan.Configurator.Mappings;
-using Syretec.LpWan.Configurator.Options.ModuleFirmwareUpdateOptions;
+using static Syretec.LpWan.Configurator.Options.ModuleFirmwareUpdateOptions;
 using Syretec.LpWan.Configurator.Repository;
 using Syretec.LpWan.Configurator.Services;
 using Syretec.LpWan.Configurator.Services.DFU;
@@ -77,7 +76,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 {
                     // Over LoRaWAN, a missing connection is reported to the notification service
                     // before failing, while notifications are still enabled.
-                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.Lorawan)
+                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
                     {
                         await _connectionLostNotificationService.ConnectionLostAsync(_dataStorage.Connection.Params);
                     }
@@ -121,7 +120,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 var cmdGetState = new FirmwareDataParams
                 {
-                    RequestType = FirmwareRequestType.FU_GET_STATE_REQ,
+                    RequestType = FirmwareRequestType.FU_STATE_REQ,
                     AnswerRequired = true
                 };
 
@@ -185,7 +184,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // A module left in any non-IDLE state by an earlier session is killed first, so
                 // that INIT starts a fresh transfer.
-                if (state.Params.FU_STATE_RSP.Status != DFUStatus.DFU_STATUS_IDLE)
+                if (state.Params.FU_STATE_RSP.Status != DFUStatus.IDLE)
                 {
                     _logger.Debug(thisClassName + ": Not in IDLE state -> kill...");
                     var killResult = await _deviceProxyService.WriteFirmwareAsyc(device, r.Password, cmdKill);
@@ -231,7 +230,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                         _logger.Debug(thisClassName + ": State is " + Enum.GetName(typeof(DFUStatus), state.Params.FU_STATE_RSP.Status));
 
-                        if (state.Params.FU_STATE_RSP.Status == DFUStatus.DFU_STATUS_ERROR)
+                        if (state.Params.FU_STATE_RSP.Status == DFUStatus.EXCEPTION)
                             throw new ModuleFirmwareUpdateException($"Загрузка прервана из-за ошибки(Статус {Enum.GetName(typeof(DFUStatus), state.Params.FU_STATE_RSP.Status)})");
                     }
                 }
@@ -254,12 +253,12 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                     _logger.Debug(thisClassName + ": State is " + Enum.GetName(typeof(DFUStatus), state.Params.FU_STATE_RSP.Status));
 
-                    if (state.Params.FU_STATE_RSP.Status == DFUStatus.DFU_STATUS_COMPLETE)
+                    if (state.Params.FU_STATE_RSP.Status == DFUStatus.COMPLETE)
                     {
                         break;
                     }
 
-                    if (state.Params.FU_STATE_RSP.Status != DFUStatus.DFU_STATUS_RECEIVING)
+                    if (state.Params.FU_STATE_RSP.Status != DFUStatus.RECEIVING)
                     {
                         throw new ModuleFirmwareUpdateException($"Дозагрузка страниц невозможна. Ожидаемый статус RECEIVING, Фактический статус {Enum.GetName(typeof(DFUStatus), state.Params.FU_STATE_RSP.Status)}");
                     }
@@ -355,7 +354,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // Over LoRaWAN, a connection that never dropped means the module did not restart
                 // the new firmware, so the update is reported as failed.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.Lorawan && !_dataStorage.Connection.IsLostConnection)
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD && !_dataStorage.Connection.IsLostConnection)
                     throw new BusinessLogicException("Модуль не отвечает. Восстановите подключение и попробуйте ещё раз");
 
                 await _moduleFirmwareUpdateProgressService.
@@ -384,7 +383,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // For SCEF, the cached device is destroyed and an extra configured delay is added,
                 // so the reconnect below builds a fresh device.
-                if (_dataStorage.Connection.Params.Mode == ConnectionMode.Scef)
+                if (_dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
                 {
                     _deviceFactory.Destroy();
                     await Task.Delay(_connectionOptions.Value.ScefWaitAfterReboot * 1000);
@@ -427,7 +426,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
             {
                 // On any failure over LoRaWAN, the connection is marked lost so that later
                 // commands require a reconnect.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.Lorawan)
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD)
                     _dataStorage.UpdateConnection(Connection.Lost(_dataStorage.Connection));
 
                 _logger.Error(ex, thisClassName + ": Error: " + ex.Message);
@@ -471,12 +470,12 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
             Dictionary<ushort, (FwPageSize, PageSize)> sizes = new Dictionary<ushort, (FwPageSize, PageSize)>
             {
-                { 128, (FwPageSize._128, PageSize.Size128) },
-                { 256, (FwPageSize._256, PageSize.Size256) },
-                { 512, (FwPageSize._512, PageSize.Size512) },
-                { 1024, (FwPageSize._1024, PageSize.Size1024) },
-                { 4096, (FwPageSize._4096, PageSize.Size4096) },
-                { 8192, (FwPageSize._8192, PageSize.Size8192) }
+                { 128, (FwPageSize.PAGESIZE_128, PageSize.Size128) },
+                { 256, (FwPageSize.PAGESIZE_256, PageSize.Size256) },
+                { 512, (FwPageSize.PAGESIZE_512, PageSize.Size512) },
+                { 1024, (FwPageSize.PAGESIZE_1024, PageSize.Size1024) },
+                { 4096, (FwPageSize.PAGESIZE_4096, PageSize.Size4096) },
+                { 8192, (FwPageSize.PAGESIZE_8192, PageSize.Size8192) }
             };
 
             return !sizes.ContainsKey(optionsPageSize) ?
@@ -491,7 +490,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
         {
             return new FirmwareDataParams
             {
-                RequestType = FirmwareRequestType.FU_DATA_REQ,
+                RequestType = FirmwareRequestType.FU_DATA,
                 AnswerRequired = false,
                 FU_DATA = new FirmwareDataParams.FU_DATA_Params()
                 {

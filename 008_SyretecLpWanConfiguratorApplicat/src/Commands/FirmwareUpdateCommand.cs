@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Options;
 using Syretec.LpWan.Configurator.Domain;
 using Syretec.LpWan.Configurator.Docs;
-using Syretec.LpWan.Configurator.Dto.Device;
 using Syretec.LpWan.Configurator.Exceptions;
 using Syretec.LpWan.Configurator.Logging;
 using Syretec.LpWan.Configurator.Options;
@@ -99,7 +98,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 // the caller is notified in the same way as a drop detected elsewhere.
                 if (!_dataStorage.Connection.IsConnected)
                 {
-                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.Remote)
+                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
                     {
                         await _connectionLostNotificationService.ConnectionLostAsync(_dataStorage.Connection.Params);
                     }
@@ -154,7 +153,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // On a remote link, a connection still up after the wait means the module never
                 // rebooted, so the command fails instead of reconnecting.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.Remote &&
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD &&
                     !_dataStorage.Connection.IsLostConnection)
                 {
                     throw new BusinessLogicException("Модуль не отвечает. Восстановите подключение и попробуйте ещё раз");
@@ -171,7 +170,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // In Nidd mode the cached device is discarded so that ConnectCommand builds a new
                 // one instead of reusing the one from before the reboot.
-                if (_dataStorage.Connection.Params.Mode == ConnectionMode.Nidd)
+                if (_dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
                 {
                     _deviceFactory.Destroy();
                 }
@@ -211,7 +210,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
             {
                 // After any failure on a remote link, the stored connection is marked lost so the
                 // rest of the app stops treating the module as reachable.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.Remote)
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD)
                 {
                     _dataStorage.UpdateConnection(Connection.Lost(_dataStorage.Connection));
                 }

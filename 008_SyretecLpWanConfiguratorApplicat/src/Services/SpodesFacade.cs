@@ -233,12 +233,12 @@ namespace Syretec.LpWan.Configurator.Application.Services
 
                     var result = resultList[0];
                     
-                    if (result.AnswerError.typeError != DLMSError.TypeError.ErrorOk)
-                        throw new BusinessLogicException($"Result has error: {result.AnswerError.typeError}");
+                    if (!string.IsNullOrEmpty(result.DesribError))
+                        throw new BusinessLogicException($"Result has error: {result.DesribError}");
 
                     // Succeeds only if every received byte is zero; an empty data list also
                     // passes.
-                    foreach (var value in result.receivedData)
+                    foreach (var value in result.ReadAnswer)
                     {
                         if (value != 0)
                             continue;

@@ -6,7 +6,6 @@ using Syretec.Mercury.LpWan.Client;
 using Syretec.LpWan.Configurator.Adapters;
 using Syretec.LpWan.Configurator.Application;
 using Syretec.LpWan.Configurator.Application.Services;
-using Syretec.LpWan.Configurator.Application.Services.Scef;
 using Syretec.LpWan.Configurator.Domain;
 using Syretec.LpWan.Configurator.Docs.Scef;
 using Syretec.LpWan.Configurator.Docs.Excel.Scef;

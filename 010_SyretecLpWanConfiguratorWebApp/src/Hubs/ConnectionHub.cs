@@ -1,4 +1,4 @@
-using Syretec.LpWan.Configurator.Domain.Connection;
+using static Syretec.LpWan.Configurator.Domain.Connection;
 using Microsoft.AspNetCore.SignalR;
 using System.Threading.Tasks;
 

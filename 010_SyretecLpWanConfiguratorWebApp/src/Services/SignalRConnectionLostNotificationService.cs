@@ -1,4 +1,4 @@
-using Syretec.LpWan.Configurator.Domain.Connection;
+using static Syretec.LpWan.Configurator.Domain.Connection;
 using Syretec.LpWan.Configurator.Services;
 using Syretec.LpWan.Configurator.WebApp.Hubs;
 using System;

@@ -50,7 +50,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
                 var channel = CreateChannel(externalDevice);
                 var proxy = _deviceProxyServiceFactory.Create();
                 var clientParams = GetConfigParams(channel, proxy);
-                device = new Services.Device(clientParams, new LpWanConfig(clientParams));
+                device = new LpWan.Configurator.Services.Device(clientParams, new LpWanConfig(clientParams));
 
                 await action.Invoke(proxy, device);
             }
@@ -87,7 +87,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
                 CountTrySend = _connectionOptions.Value.ScefCountTrySend,
                 Log = _log,                
                 ConfigCallback = configCallback,
-                Mode = LpWanConfigMode.Server,
+                Mode = LpWanConfigMode.SCEF,
             };
         }
 

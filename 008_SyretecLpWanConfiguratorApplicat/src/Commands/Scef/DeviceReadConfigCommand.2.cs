@@ -1,3 +1,4 @@
+using Device = Syretec.LpWan.Configurator.Domain.Scef.Device;
 using System;
 using System.Threading.Tasks;
 using MediatR;
@@ -19,7 +20,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
     /// </summary>
     public class DeviceReadConfigCommand: IRequest
     {
-        public DeviceReadConfigModel Model { get; set; }
+        public DeviceReadConfigCommandModel Model { get; set; }
     }
 
     public class DeviceReadConfigHandler : DeviceReadCommand, IRequestHandler<DeviceReadConfigCommand>
@@ -79,5 +80,10 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
             await DoActionAsync(OnDevice, externalDevice);
             return Unit.Value;
         }
+    }
+
+    public class DeviceReadConfigCommandModel
+    {
+        public string ExternalId { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Device = Syretec.LpWan.Configurator.Domain.Scef.Device;
 using System;
 using System.Collections.Generic;
 using System.Linq;

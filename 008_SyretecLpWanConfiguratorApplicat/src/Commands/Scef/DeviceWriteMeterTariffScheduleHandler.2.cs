@@ -1,12 +1,11 @@
+using Device = Syretec.LpWan.Configurator.Domain.Scef.Device;
 using Syretec.LpWan.Configurator.Domain.Scef;
 using Syretec.LpWan.Configurator.Exceptions;
 using Syretec.LpWan.Configurator.Exceptions.Scef;
 using Syretec.LpWan.Configurator.Options;
 using Syretec.LpWan.Configurator.Repository.Scef;
-using Syretec.LpWan.Configurator.Resources;
 using Syretec.LpWan.Configurator.Services;
 using Syretec.LpWan.Configurator.Validation;
-using Syretec.LpWan.Protocol.ASDU.APDU;
 using Syretec.Channels.Nidd;
 using MediatR;
 using Microsoft.Extensions.Options;
@@ -62,19 +61,27 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
 
             // The schedule is written with a start time of midnight today, taken as UTC without
             // converting from local time.
+            var scheduleParams = r.Model.ExtractScheduleParams();
             await DoActionAsync(async (deviceProxyService, lDevice) =>
             {
                 var startTimeStartRes = await deviceProxyService.WriteMeterTariffScheduleAsync(lDevice,
                                                                                                meterNumber,
                                                                                                password,
                                                                                                startTime,
-                                                                                               r.Model.ExtractScheduleParams());
+                                                                                               scheduleParams);
                 // A failed write surfaces as an exception, so the handler returns Unit only when
                 // the meter accepted the schedule.
                 if (!startTimeStartRes.IsOk)
                 {
                     throw new MeterDataWriteException("Тарифное распсание: " + startTimeStartRes.ErrorMessage);
                 }
+
+                // The schedule the meter accepted is kept in storage.
+                _connectionStorage.UpdateMeterTariffSchedule(device.ExternalId,
+                                                                meterNumber,
+                                                                startTimeStartRes.Serial,
+                                                                startTimeStartRes.DateMeter.Value,
+                                                                scheduleParams);
             }, device);
 
             return Unit.Value;

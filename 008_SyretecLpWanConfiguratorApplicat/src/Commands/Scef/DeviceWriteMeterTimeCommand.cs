@@ -1,12 +1,11 @@
+using Device = Syretec.LpWan.Configurator.Domain.Scef.Device;
 using Syretec.LpWan.Configurator.Domain.Scef;
 using Syretec.LpWan.Configurator.Exceptions;
 using Syretec.LpWan.Configurator.Exceptions.Scef;
 using Syretec.LpWan.Configurator.Options;
 using Syretec.LpWan.Configurator.Repository.Scef;
-using Syretec.LpWan.Configurator.Resources;
 using Syretec.LpWan.Configurator.Services;
 using Syretec.LpWan.Configurator.Validation;
-using Syretec.LpWan.Protocol.ASDU.APDU;
 using Syretec.Channels.Nidd;
 using MediatR;
 using Microsoft.Extensions.Options;
@@ -165,7 +164,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
 
                 // The end call can succeed and still report that the shift was over the maximum;
                 // that case is raised as an error.
-                if (writeTimeEndRes.Params?.WriteResult == WriteTimeResult.ShiftMoreThanMax)
+                if (writeTimeEndRes.Params?.WriteResult == WriteTimeResult.ShiftTimeMin)
                 {
                     throw new MeterDataWriteException(string.Format("Установка времени не выполнена. Разбег времени {0} мс.", writeTimeEndRes.Params?.ShiftTime));
                 }

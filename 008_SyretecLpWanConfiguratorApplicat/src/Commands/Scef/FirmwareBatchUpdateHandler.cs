@@ -14,7 +14,7 @@ using Syretec.LpWan.Configurator.Domain.Scef;
 using Syretec.LpWan.Configurator.Exceptions;
 using Syretec.LpWan.Configurator.Logging;
 using Syretec.LpWan.Configurator.Options;
-using Syretec.LpWan.Configurator.Options.ModuleFirmwareUpdateOptions;
+using static Syretec.LpWan.Configurator.Options.ModuleFirmwareUpdateOptions;
 using Syretec.LpWan.Configurator.Repository.Scef;
 using Syretec.LpWan.Configurator.Services;
 using Syretec.LpWan.Configurator.Services.DFU;
@@ -208,7 +208,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
 
                     var reqKill = new FirmwareDataParams
                     {
-                        RequestType = FirmwareRequestType.FU_CANCEL_REQ,
+                        RequestType = FirmwareRequestType.FU_KILL_REQ,
                         AnswerRequired = true,
                     };
 
@@ -329,7 +329,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
                             }
 
                             _logger.Debug($"{logPrefix}: State is {Enum.GetName(typeof(FU_STATE_RSP_Params.DFUStatus), res.Params.FU_STATE_RSP.Status)}");
-                            if (res.Params.FU_STATE_RSP.Status == FU_STATE_RSP_Params.DFUStatus.DFU_ABORT)
+                            if (res.Params.FU_STATE_RSP.Status == FU_STATE_RSP_Params.DFUStatus.EXCEPTION)
                             {
                                 throw new ModuleFirmwareUpdateException(
                                     "Загрузка прервана из-за ошибки" +
@@ -622,7 +622,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
                 MaxPackageSize = 100,
                 Log = _log,
                 ConfigCallback = configCallback,
-                Mode = LpWanConfigMode.Master
+                Mode = LpWanConfigMode.SCEF
 
             };
 
@@ -640,12 +640,12 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
 
             var pageSizeMap = new Dictionary<ushort, (FwPageSize, PageSize)>
             {
-                [128] = (FwPageSize.FW_SIZE_128, PageSize.FW_SIZE_128),
-                [256] = (FwPageSize.FW_SIZE_256, PageSize.FW_SIZE_256),
-                [512] = (FwPageSize.FW_SIZE_512, PageSize.FW_SIZE_512),
-                [1024] = (FwPageSize.FW_SIZE_1024, PageSize.FW_SIZE_1024),
-                [4096] = (FwPageSize.FW_SIZE_4096, PageSize.FW_SIZE_4096),
-                [8192] = (FwPageSize.FW_SIZE_8192, PageSize.FW_SIZE_8192)
+                [128] = (FwPageSize.PAGESIZE_128, PageSize.Size128),
+                [256] = (FwPageSize.PAGESIZE_256, PageSize.Size256),
+                [512] = (FwPageSize.PAGESIZE_512, PageSize.Size512),
+                [1024] = (FwPageSize.PAGESIZE_1024, PageSize.Size1024),
+                [4096] = (FwPageSize.PAGESIZE_4096, PageSize.Size4096),
+                [8192] = (FwPageSize.PAGESIZE_8192, PageSize.Size8192)
             };
 
             if(!pageSizeMap.ContainsKey(optionsPageSize))

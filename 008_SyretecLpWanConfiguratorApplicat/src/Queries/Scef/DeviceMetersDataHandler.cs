@@ -1,3 +1,8 @@
+using MeterLoadStateDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterLoadStateDto;
+using MeterPowerLimitDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterPowerLimitDto;
+using MeterEnergyDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterEnergyDto;
+using MeterPassportDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterPassportDto;
+using MeterTariffScheduleDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterTariffScheduleDto;
 using Syretec.LpWan.Configurator.Repository.Scef;
 using MediatR;
 using System;
@@ -84,7 +89,7 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
                 energy.DateRead.ToUnixTimeSeconds(),
                 new MeterEnergyDto.ValuesDto(
                     energy.DateMeter.ToUnixTimeSecondsAsUnspecified(),
-                    Domain.MeterEnergySlices.BalancePp,
+                    Domain.Scef.MeterEnergySlices.BalancePp,
                     MeterEnergyDto.ValuesDataDto.FromInstantValues(energy.Values),
                     null));
         }

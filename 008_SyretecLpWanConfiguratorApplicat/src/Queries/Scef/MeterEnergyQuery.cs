@@ -1,3 +1,4 @@
+using MeterEnergyDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterEnergyDto;
 using Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos;
 using Syretec.LpWan.Configurator.Repository.Scef;
 using Syretec.LpWan.Configurator.Domain;

@@ -1,3 +1,5 @@
+using MeterLoadStateDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterLoadStateDto;
+using MeterPowerLimitDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterPowerLimitDto;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;

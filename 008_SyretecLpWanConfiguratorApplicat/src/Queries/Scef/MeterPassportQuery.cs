@@ -1,3 +1,4 @@
+using MeterPassportDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterPassportDto;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;

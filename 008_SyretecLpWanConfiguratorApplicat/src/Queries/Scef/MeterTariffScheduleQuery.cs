@@ -1,3 +1,4 @@
+using MeterTariffScheduleDto = Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos.MeterTariffScheduleDto;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;

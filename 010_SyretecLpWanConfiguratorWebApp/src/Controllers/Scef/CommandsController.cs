@@ -31,7 +31,7 @@ namespace Syretec.LpWan.Configurator.WebApp.Controllers.Scef
         /// </summary>
         [HttpPost]
         [ProducesResponseType(204)]
-        public async Task<IActionResult> Connect([FromBody] ConnectCommand command)
+        public async Task<IActionResult> Connect([FromBody] Application.Commands.Scef.ConnectCommand command)
         {
             await _mediator.Send(command);
             return NoContent();
@@ -40,7 +40,7 @@ namespace Syretec.LpWan.Configurator.WebApp.Controllers.Scef
         [HttpPost]
         [ProducesResponseType(204)]
         [ActionName("close-session")]
-        public async Task<IActionResult> CloseSession([FromBody] CloseSessionCommand command)
+        public async Task<IActionResult> CloseSession([FromBody] Application.Commands.Scef.CloseSessionCommand command)
         {
             await _mediator.Send(command);
             return NoContent();

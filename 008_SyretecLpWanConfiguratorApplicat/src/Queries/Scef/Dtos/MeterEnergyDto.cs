@@ -140,13 +140,13 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos
             private static ValuesDataDto FromDictByValueType(
                Dictionary<ValueType, double[]> valueTypes2Values)
             {
-                var ap = AsDoubles(valueTypes2Values, ValueType.E_ImportedActive);
-                var am = AsDoubles(valueTypes2Values, ValueType.E_ExportedActive);
-                var rp = AsDoubles(valueTypes2Values, ValueType.E_ImportedReactiveTotal);
-                var rm = AsDoubles(valueTypes2Values, ValueType.E_ExportedReactiveTotal);
-                var sum = AsDoubles(valueTypes2Values, ValueType.E_ImportedTotal);
-                var loss = AsDoubles(valueTypes2Values, ValueType.E_LossImportedActive);
-                var diff = AsDoubles(valueTypes2Values, ValueType.E_DifferenceActive);
+                var ap = AsDoubles(valueTypes2Values, ValueType.EnergyActiveImport);
+                var am = AsDoubles(valueTypes2Values, ValueType.EnergyActiveExport);
+                var rp = AsDoubles(valueTypes2Values, ValueType.EnergyReactiveImport);
+                var rm = AsDoubles(valueTypes2Values, ValueType.EnergyReactiveExport);
+                var sum = AsDoubles(valueTypes2Values, ValueType.EnergyActiveImportL1);
+                var loss = AsDoubles(valueTypes2Values, ValueType.EnergyActiveImportL2);
+                var diff = AsDoubles(valueTypes2Values, ValueType.EnergyActiveImportL3);
 
                 // Row k takes element k of every kind's tuple. The Loss row is always all-null,
                 // because AsDoubles never fills the loss slot.

@@ -149,38 +149,38 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos
 
                 return new ValuesDataDto(
                     //voltage A, B, C
-                    AsDouble(vt, ValueType.D_VoltagePhaseL1),
-                    AsDouble(vt, ValueType.D_VoltagePhaseL2),
-                    AsDouble(vt, ValueType.D_VoltagePhaseL3),
+                    AsDouble(vt, ValueType.VoltageL1),
+                    AsDouble(vt, ValueType.VoltageL2),
+                    AsDouble(vt, ValueType.VoltageL3),
                     //current A, B, C
-                    AsDouble(vt, ValueType.D_CurrentPhaseL1),
-                    AsDouble(vt, ValueType.D_CurrentPhaseL2),
-                    AsDouble(vt, ValueType.D_CurrentPhaseL3),
+                    AsDouble(vt, ValueType.CurrentL1),
+                    AsDouble(vt, ValueType.CurrentL2),
+                    AsDouble(vt, ValueType.CurrentL3),
                     //frequency
-                    AsDouble(vt, ValueType.D_Frequency),
+                    AsDouble(vt, ValueType.Frequency),
                     //un-Squared angles
-                    AsDouble(vt, ValueType.D_UnsquaredAngle_L1L2),
-                    AsDouble(vt, ValueType.D_UnsquaredAngle_L1L3),
-                    AsDouble(vt, ValueType.D_UnsquaredAngle_L2L3),
+                    AsDouble(vt, ValueType.AngleVoltageL1VoltageL2),
+                    AsDouble(vt, ValueType.AngleVoltageL1VoltageL3),
+                    AsDouble(vt, ValueType.AngleVoltageL2VoltageL3),
                     //cos(phi) A, B, C
-                    AsDouble(vt, ValueType.D_CosPhiPhaseL1),
-                    AsDouble(vt, ValueType.D_CosPhiPhaseL2),
-                    AsDouble(vt, ValueType.D_CosPhiPhaseL3),
+                    AsDouble(vt, ValueType.PowerFactorL1),
+                    AsDouble(vt, ValueType.PowerFactorL2),
+                    AsDouble(vt, ValueType.PowerFactorL3),
                     //active power A, B, C, total
-                    Power(vt, ValueType.D_ImportActivePhaseL1, ValueType.D_ExportActivePhaseL1),
-                    Power(vt, ValueType.D_ImportActivePhaseL2, ValueType.D_ExportActivePhaseL2),
-                    Power(vt, ValueType.D_ImportActivePhaseL3, ValueType.D_ExportActivePhaseL3),
-                    Power(vt, ValueType.D_ImportActiveTotal, ValueType.D_ExportActiveTotal),
+                    Power(vt, ValueType.PowerActiveImportL1, ValueType.PowerActiveExportL1),
+                    Power(vt, ValueType.PowerActiveImportL2, ValueType.PowerActiveExportL2),
+                    Power(vt, ValueType.PowerActiveImportL3, ValueType.PowerActiveExportL3),
+                    Power(vt, ValueType.PowerActiveImport, ValueType.PowerActiveExport),
                     //reactive power A, B, C, total
-                    Power(vt, ValueType.D_ImportReactivePhaseL1, ValueType.D_ExportReactivePhaseL1),
-                    Power(vt, ValueType.D_ImportReactivePhaseL2, ValueType.D_ExportReactivePhaseL2),
-                    Power(vt, ValueType.D_ImportReactivePhaseL3, ValueType.D_ExportReactivePhaseL3),
-                    Power(vt, ValueType.D_ImportReactiveTotal, ValueType.D_ExportReactiveTotal),
+                    Power(vt, ValueType.PowerReactiveImportL1, ValueType.PowerReactiveExportL1),
+                    Power(vt, ValueType.PowerReactiveImportL2, ValueType.PowerReactiveExportL2),
+                    Power(vt, ValueType.PowerReactiveImportL3, ValueType.PowerReactiveExportL3),
+                    Power(vt, ValueType.PowerReactiveImport, ValueType.PowerReactiveExport),
                     //full power A, B, C, total
-                    Power(vt, ValueType.D_ImportFullPhaseL1, ValueType.D_ExportFullPhaseL1),
-                    Power(vt, ValueType.D_ImportFullPhaseL2, ValueType.D_ExportFullPhaseL2),
-                    Power(vt, ValueType.D_ImportFullPhaseL3, ValueType.D_ExportFullPhaseL3),
-                    Power(vt, ValueType.D_ImportFullTotal, ValueType.D_ExportFullTotal)
+                    Power(vt, ValueType.PowerApparentImportL1, ValueType.PowerApparentExportL1),
+                    Power(vt, ValueType.PowerApparentImportL2, ValueType.PowerApparentExportL2),
+                    Power(vt, ValueType.PowerApparentImportL3, ValueType.PowerApparentExportL3),
+                    Power(vt, ValueType.PowerApparentImport, ValueType.PowerApparentExport)
                     );
             }
 

@@ -1,3 +1,4 @@
+using MeterPassport = Syretec.LpWan.Configurator.Domain.Scef.MeterPassport;
 using Syretec.LpWan.Configurator.Domain;
 using Syretec.LpWan.Configurator.Domain.Scef;
 using Syretec.Mercury.LpWan.Protocol;

@@ -39,16 +39,16 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef.Dtos
                 ValueDto epri = null;
                 ValueDto epre = null;
 
-                if (v_g.TryGetValue(ValueType.E_ImportActivePhaseL1, out var epai1))
+                if (v_g.TryGetValue(ValueType.PowerPeriodAverageActiveImport, out var epai1))
                 {
                     // Only the first element is used; an empty Values array throws.
                     epai = new ValueDto(epai1.Value.Values[0], epai1.Value.Quality);
                 }
-                if (v_g.TryGetValue(ValueType.E_ImportReactivePhaseL1, out var epri1))
+                if (v_g.TryGetValue(ValueType.PowerPeriodAverageReactiveImport, out var epri1))
                 {
                     epri = new ValueDto(epri1.Value.Values[0], epri1.Value.Quality);
                 }
-                if (v_g.TryGetValue(ValueType.E_ImportReactivePhaseL1, out var epre1))
+                if (v_g.TryGetValue(ValueType.PowerPeriodAverageReactiveExport, out var epre1))
                 {
                     epre = new ValueDto(epre1.Value.Values[0], epre1.Value.Quality);
                 }
