@@ -40,6 +40,8 @@ namespace LpWanDevice
         }
 
         public string WritePassword { get; private set; } = string.Empty;
+        /// <summary>A written password takes effect at the next reboot.</summary>
+        private string _pendingPassword;
         public int RebootCount { get; private set; }
         /// <summary>Stays silent while set, as a module that is switched off.</summary>
         public bool Silent { get; set; }
@@ -93,6 +95,11 @@ namespace LpWanDevice
                 if (length + n > buffer.Length) length = 0;
                 Buffer.BlockCopy(read, 0, buffer, length, n);
                 length += n;
+                if (AnswerMeterOnOpticalPort(buffer, length))
+                {
+                    length = 0;
+                    continue;
+                }
                 int size;
                 while ((size = _protocol.ReceivePackage(buffer, ref length, -1, true, MaxPackageSize)) > 0)
                 {
@@ -112,12 +119,14 @@ namespace LpWanDevice
         private void Answer(PackageParams first, byte[] command)
         {
             if (Silent) return;
-            bool toMeter = first.MeterType == MeterType.MeterNumber;
+            // Meter number 0 addresses the module itself; an unaddressed write clears the configuration first.
+            bool addressed = first.MeterType == MeterType.MeterNumber;
+            byte.TryParse(first.SerialNumber, out var number);
             MeterStandIn meter = null;
-            if (toMeter && (!byte.TryParse(first.SerialNumber, out var number) || !Meters.TryGetValue(number, out meter)))
+            if (addressed && number != 0 && !Meters.TryGetValue(number, out meter))
                 return; // no meter with this number: nobody answers
             byte[] answer;
-            lock (_lock) answer = meter != null ? meter.Answer(_protocol, command, this) : AnswerModule(command);
+            lock (_lock) answer = meter != null ? meter.Answer(_protocol, command, this) : AnswerModule(command, clear: !addressed);
             if (answer == null) return;
             var packages = _protocol.CreatePackages(new CommandParams
             {
@@ -131,6 +140,33 @@ namespace LpWanDevice
             _port.Flush();
         }
 
+        /// <summary>Commands that switch the meter on the optical port into transparent mode.</summary>
+        public int TransparentModeCount { get; private set; }
+
+        /// <summary>
+        /// Answers a Mercury meter frame (address, command, data, CRC-16 low byte first) that the
+        /// optical-port connection sends before the module's packages: the channel test, the
+        /// channel open with the meter password and the transparent mode enable. The answer is
+        /// the address, a result code (0: done, 5: access denied) and the CRC.
+        /// </summary>
+        private bool AnswerMeterOnOpticalPort(byte[] buffer, int length)
+        {
+            ConfigMeterParams meter;
+            lock (_lock) meter = _configs.Values.OfType<ConfigMeterParams>().FirstOrDefault(m => m.MeterNumber == 1);
+            if (meter == null || length < 4 || buffer[0] != (byte)meter.MeterAddress || buffer[1] > 0x03) return false;
+            if (Utils.Crc16(buffer, 0, length - 2) != (ushort)(buffer[length - 2] | buffer[length - 1] << 8)) return false;
+            byte result = 0;
+            if (buffer[1] == 0x01 && Encoding.UTF8.GetString(buffer, 3, length - 5) != meter.Password) result = 5;
+            if (buffer[1] == 0x03 && result == 0) TransparentModeCount++;
+            var answer = new byte[] { buffer[0], result, 0, 0 };
+            var crc = Utils.Crc16(answer, 0, 2);
+            answer[2] = (byte)(crc & 0xFF);
+            answer[3] = (byte)(crc >> 8);
+            _port.Write(answer, 0, answer.Length);
+            _port.Flush();
+            return true;
+        }
+
         internal bool PasswordFits(ushort crc)
         {
             var data = Encoding.UTF8.GetBytes(WritePassword);
@@ -142,7 +178,7 @@ namespace LpWanDevice
             return new ProtocolServer().CommandError(new CommandHeaderFromMeter { DateTime = DateTime.Now, Command = command, ErrorCode = error });
         }
 
-        private byte[] AnswerModule(byte[] command)
+        private byte[] AnswerModule(byte[] command, bool clear)
         {
             var now = DateTime.Now;
             if (!_protocol.DecodeHeader(command, out var header)) return null;
@@ -157,11 +193,11 @@ namespace LpWanDevice
                 case CommandToMeter.WriteConfigs:
                     if (!_protocol.DecodeWriteConfiguration(command, out _, out var crc, out var written)) return Error(CommandFromMeter.ResultWriteConfigs, ErrorCode.IncorrectCommandFormat);
                     if (!PasswordFits(crc)) return Error(CommandFromMeter.ResultWriteConfigs, ErrorCode.IncorrectPassword);
-                    // An empty write is the factory reset: the default configuration comes back.
-                    if (written.Length == 0) _configs = DefaultConfigs();
+                    // An unaddressed write replaces the configuration: an empty one is the factory reset.
+                    if (clear) _configs = DefaultConfigs();
                     foreach (var config in written)
                     {
-                        if (config is ConfigPasswords passwords) WritePassword = passwords.WritePassword ?? string.Empty;
+                        if (config is ConfigPasswords passwords) _pendingPassword = passwords.WritePassword ?? string.Empty;
                         else _configs[Key(config)] = config;
                     }
                     return _protocol.CommandWriteConfiguration(now, written.Select(c => c.ConfigType).ToArray());
@@ -169,6 +205,7 @@ namespace LpWanDevice
                     if (!_protocol.DecodeReboot(command, out _, out var rebootCrc)) return Error(CommandFromMeter.ResultReboot, ErrorCode.IncorrectCommandFormat);
                     if (!PasswordFits(rebootCrc)) return Error(CommandFromMeter.ResultReboot, ErrorCode.IncorrectPassword);
                     RebootCount++;
+                    WritePassword = _pendingPassword ?? WritePassword;
                     return _protocol.CommandSuccess(now, CommandFromMeter.ResultReboot);
                 case CommandToMeter.SendTransparentData:
                     if (!_protocol.DecodeTransparentData(command, out _, out _, out var destination, out var commands)) return Error(CommandFromMeter.TransparentData, ErrorCode.IncorrectCommandFormat);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -19,23 +20,28 @@ namespace Syretec.Tests
         private readonly string _contentRoot = Path.Combine(Path.GetTempPath(), "configurator-" + Guid.NewGuid().ToString("N"));
         protected HttpClient Http;
 
-        public async Task InitializeAsync()
+        protected string Url;
+
+        /// <summary>Settings given on the command line, as a user would start the app.</summary>
+        protected virtual string[] Settings => new string[0];
+
+        public virtual async Task InitializeAsync()
         {
             Directory.CreateDirectory(_contentRoot);
-            var url = $"http://127.0.0.1:{NiddTests.FreePort()}";
-            _host = Syretec.LpWan.Configurator.Program.CreateWebHostBuilder(new[] { "--urls", url, "--contentRoot", _contentRoot, "--environment", "Development" }).Build();
+            var url = Url = $"http://127.0.0.1:{NiddTests.FreePort()}";
+            _host = Syretec.LpWan.Configurator.Program.CreateWebHostBuilder(new[] { "--urls", url, "--contentRoot", _contentRoot, "--environment", "Development" }.Concat(Settings).ToArray()).Build();
             await _host.StartAsync();
             Http = new HttpClient { BaseAddress = new Uri(url) };
         }
 
-        public async Task DisposeAsync()
+        public virtual async Task DisposeAsync()
         {
             await _host.StopAsync();
             _host.Dispose();
             Directory.Delete(_contentRoot, true);
         }
 
-        private async Task<JToken> Get(string path)
+        protected async Task<JToken> Get(string path)
         {
             var response = await Http.GetAsync(path);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
