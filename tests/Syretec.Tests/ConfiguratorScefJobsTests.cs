@@ -1,0 +1,129 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using ScefServer;
+using Xunit;
+
+namespace Syretec.Tests
+{
+    /// <summary>The configurator's SCEF jobs: the app, the SCEF stand-in and the module stand-ins behind it.</summary>
+    public class ConfiguratorScefJobsTests : ConfiguratorWebAppTests
+    {
+        private WebApplication _scef;
+        private readonly ScefStandIn _scefStandIn = new ScefStandIn();
+        private string _scefUrl;
+        private readonly string _notificationUri = $"http://127.0.0.1:{NiddTests.FreePort()}/notify/";
+
+        protected override string[] Settings => new[]
+        {
+            "--Connection:ScefApiBaseUri=" + _scefUrl + ScefStandIn.BasePath, "--Connection:ScefAnswerTimeout=8", "--Connection:ScefWaitAfterReboot=0"
+        };
+
+        public override async Task InitializeAsync()
+        {
+            _scefUrl = $"http://127.0.0.1:{NiddTests.FreePort()}";
+            _scef = WebApplication.CreateBuilder(new[] { "--urls", _scefUrl }).Build();
+            _scefStandIn.Map(_scef);
+            await _scef.StartAsync();
+            await base.InitializeAsync();
+        }
+
+        public override async Task DisposeAsync()
+        {
+            await base.DisposeAsync();
+            await _scef.DisposeAsync();
+        }
+
+        private Task<HttpResponseMessage> Post(string command, string body) =>
+            Http.PostAsync("api/Commands/scef/" + command, new StringContent(body, Encoding.UTF8, "application/json"));
+
+        private async Task PostOk(string command, string body)
+        {
+            var response = await Post(command, body);
+            Assert.True(response.StatusCode == HttpStatusCode.NoContent, command + ": " + await response.Content.ReadAsStringAsync());
+        }
+
+        private string Connect(string password) =>
+            "{\"model\":{\"notificationUri\":\"" + _notificationUri + "\",\"scsAsId\":\"scsas\",\"username\":\"user\",\"password\":\"" + password + "\"}}";
+
+        private async Task ConnectWithTwoDevices()
+        {
+            await PostOk("Connect", Connect("password"));
+            var duration = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds();
+            foreach (var id in new[] { "dev-1", "dev-2" })
+                await PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"" + id + "\",\"duration\":" + duration + ",\"notificationDestinations\":[\"" + _notificationUri + "\"]}}");
+        }
+
+        private const string Meter = "\"deviceId\":1,\"meterId\":1";
+
+        [Fact]
+        public async Task SessionAndConfigurations()
+        {
+            var wrong = await Post("Connect", Connect("wrong"));
+            Assert.False(wrong.IsSuccessStatusCode);
+            Assert.Contains("учётные данные", await wrong.Content.ReadAsStringAsync());
+
+            await ConnectWithTwoDevices();
+            Assert.Equal(2, ((JArray)await Get("api/Queries/scef/devices-state")).Count);
+            Assert.Equal("scsas", (string)(await Get("api/Queries/scef/connection-params"))["scsAsId"]);
+
+            await PostOk("configuration-delete", "{\"model\":{\"externalId\":\"dev-2\"}}");
+            await PostOk("configurations-read", "{}");
+            Assert.Equal("dev-1", (string)((JArray)await Get("api/Queries/scef/devices-state")).Single()["externalId"]);
+
+            await PostOk("close-session", "{}");
+            Assert.False((await Http.GetAsync("api/Queries/scef/devices-state")).IsSuccessStatusCode);
+        }
+
+        [Fact]
+        public async Task DeviceConfigAndSingleDeviceConnect()
+        {
+            await ConnectWithTwoDevices();
+            await PostOk("device-read-config", "{\"model\":{\"externalId\":\"dev-1\"}}");
+            var state = await Get("api/Queries/scef/device-state?ExternalId=dev-1");
+            Assert.Equal("00012345", (string)state["serial"]);
+
+            await PostOk("connect-single-mode", "{\"model\":{\"externalId\":\"dev-1\"}}");
+            Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
+        }
+
+        [Fact]
+        public async Task MeterReadsAreStoredAndWritesReadBack()
+        {
+            await ConnectWithTwoDevices();
+            await PostOk("device-read-config", "{\"model\":{\"externalId\":\"dev-1\"}}");
+            foreach (var kind in new[] { "instant-values", "time", "load-state", "power-limit", "tariff-schedule", "passport" })
+                await PostOk("device-read-meter-" + kind, "{\"model\":{" + Meter + "}}");
+            await PostOk("device-read-meter-energy", "{\"model\":{" + Meter + ",\"slice\":0}}");
+            var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            await PostOk("device-read-meter-power-profile", "{\"model\":{" + Meter + ",\"dateFrom\":" + (now - 7200) + ",\"dateTo\":" + now + "}}");
+
+            var data = (JArray)await Get("api/Queries/scef/device-meters-data?DeviceId=1");
+            var meter = data[0];
+            Assert.Equal("41000001", (string)meter["serial"]);
+            Assert.Equal(230.1, (double)meter["instants"]["values"]["data"]["u1"]);
+            Assert.Equal(15, (int)meter["loadControl"]["powerLimit"]["value"]);
+            Assert.NotNull(meter["energy"]);
+            Assert.NotNull(await Get("api/Queries/scef/meter-passport?DeviceId=1&MeterId=1"));
+
+            await PostOk("device-write-meter-load-state", "{\"model\":{" + Meter + ",\"password\":\"\",\"value\":false}}");
+            await PostOk("device-write-meter-power-limit", "{\"model\":{" + Meter + ",\"password\":\"\",\"value\":20,\"duration\":10}}");
+            await PostOk("device-write-meter-time", "{\"model\":{" + Meter + ",\"password\":\"\",\"timeUtc\":" + (now + 3600) + "}}");
+            await PostOk("device-write-meter-tariff-schedule", "{\"model\":{" + Meter + ",\"password\":\"\",\"seasons\":[{\"month\":1,\"day\":1,\"weekId\":1}],"
+                + "\"weeks\":[{\"weekId\":1,\"dayIds\":[1,1,1,1,1,2,2]}],\"days\":[{\"dayId\":1,\"hour\":8,\"minute\":0},{\"dayId\":2,\"hour\":0,\"minute\":0}],\"specialDays\":[]}}");
+            var control = (await Get("api/Queries/scef/meter-load-control?DeviceId=1&MeterId=1"))["loadControl"];
+            Assert.False((bool)control["loadState"]["value"]);
+            Assert.Equal((20, 10), ((int)control["powerLimit"]["value"], (int)control["powerLimit"]["duration"]));
+            Assert.Equal(2, (int)(await Get("api/Queries/scef/meter-tariff-schedule?DeviceId=1&MeterId=1"))["tariffSchedule"]["value"]["weeks"][0]["dayIds"][6]);
+
+            // A write its model's validation refuses reaches no meter.
+            var refused = await Post("device-write-meter-power-limit", "{\"model\":{" + Meter + ",\"password\":\"\"}}");
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        }
+    }
+}
