@@ -39,7 +39,7 @@ namespace LpWanDevice
             return new LpWanModuleStandIn(new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1));
         }
 
-        public string WritePassword { get; private set; } = string.Empty;
+        public string WritePassword { get; set; } = string.Empty;
         /// <summary>A written password takes effect at the next reboot.</summary>
         private string _pendingPassword;
         public int RebootCount { get; private set; }
@@ -210,12 +210,43 @@ namespace LpWanDevice
                 case CommandToMeter.SendTransparentData:
                     if (!_protocol.DecodeTransparentData(command, out _, out _, out var destination, out var commands)) return Error(CommandFromMeter.TransparentData, ErrorCode.IncorrectCommandFormat);
                     if (destination == TransparentDestination.Modem)
-                        return _protocol.CommandTransparentData(commands.Select(c => new TransparentAnswer { Answer = Encoding.ASCII.GetBytes(ModemAnswer(Encoding.ASCII.GetString(c.Command ?? new byte[0]))) }).ToArray());
+                    {
+                        var texts = commands.Select(c => Encoding.ASCII.GetString(c.Command ?? new byte[0])).ToArray();
+                        // A firmware download by URL: the modem answers, then fetches and installs it and restarts.
+                        foreach (var url in texts.Where(t => t.StartsWith("AT+QFOTADL=", StringComparison.OrdinalIgnoreCase)))
+                        {
+                            FirmwareUrls.Add(url.Substring("AT+QFOTADL=".Length).Trim().Trim('"'));
+                            System.Threading.Tasks.Task.Delay(200).ContinueWith(_ => Restart());
+                        }
+                        return _protocol.CommandTransparentData(texts.Select(t => new TransparentAnswer { Answer = Encoding.ASCII.GetBytes(ModemAnswer(t)) }).ToArray());
+                    }
                     if (MeterTransparent == null) return Error(CommandFromMeter.TransparentData, ErrorCode.ErrorMeterNoResponse);
                     return _protocol.CommandTransparentData(commands.Select(c => new TransparentAnswer { Answer = MeterTransparent(c.Command) }).ToArray());
+                case CommandToMeter.WriteFirmware:
+                    if (!_protocol.DecodeWriteFirmware(command, out _, out var firmwareCrc, out var request)) return Error(CommandFromMeter.ResultWriteFirmware, ErrorCode.IncorrectCommandFormat);
+                    if (!PasswordFits(firmwareCrc)) return Error(CommandFromMeter.ResultWriteFirmware, ErrorCode.IncorrectPassword);
+                    var firmwareAnswer = Firmware.Handle(request);
+                    if (request.RequestType == FirmwareRequestType.FU_EXEC_REQ && Firmware.Status == FirmwareReceiveParams.FU_STATE_RSP_Params.DFUStatus.UPGRADE)
+                        Restart();
+                    return request.AnswerRequired ? _protocol.CommandWriteFirmware(firmwareAnswer) : null;
                 default:
                     return Error(CommandFromMeter.None, ErrorCode.UnknownCommand);
             }
+        }
+
+        /// <summary>The firmware upload (DFU) the module receives.</summary>
+        public FirmwareReceiver Firmware { get; } = new FirmwareReceiver();
+
+        /// <summary>How long a restart (after a firmware update) keeps the module silent.</summary>
+        public TimeSpan RestartTime { get; set; } = TimeSpan.FromSeconds(3);
+        public int RestartCount { get; private set; }
+        public List<string> FirmwareUrls { get; } = new List<string>();
+
+        private void Restart()
+        {
+            RestartCount++;
+            Silent = true;
+            System.Threading.Tasks.Task.Delay(RestartTime).ContinueWith(_ => Silent = false);
         }
 
         private static string ModemAnswer(string atCommand)

@@ -5,8 +5,10 @@ using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using ScefServer;
+using Syretec.LpWan.Configurator.Services.Scef;
 using Xunit;
 
 namespace Syretec.Tests
@@ -22,7 +24,7 @@ namespace Syretec.Tests
         protected override string[] Settings => new[]
         {
             "--Connection:ScefApiBaseUri=" + _scefUrl + ScefStandIn.BasePath, "--Connection:ScefAnswerTimeout=8", "--Connection:ScefWaitAfterReboot=0"
-        };
+        }.Concat(FirmwareServer.ShortModuleUpdate).ToArray();
 
         public override async Task InitializeAsync()
         {
@@ -124,6 +126,33 @@ namespace Syretec.Tests
             // A write its model's validation refuses reaches no meter.
             var refused = await Post("device-write-meter-power-limit", "{\"model\":{" + Meter + ",\"password\":\"\"}}");
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        }
+
+        [Fact]
+        public async Task FirmwareBatchUpdateReportsEachDeviceOnTheHub()
+        {
+            await ConnectWithTwoDevices();
+            await PostOk("device-read-config", "{\"model\":{\"externalId\":\"dev-1\"}}");
+            _scefStandIn.Module("dev-1").WritePassword = "fw";
+            var progress = new System.Collections.Concurrent.ConcurrentQueue<System.Text.Json.JsonElement>();
+            var hub = new HubConnectionBuilder().WithUrl(Url + "/scefDeviceProgressHub").Build();
+            hub.On<System.Text.Json.JsonElement>("Changed", p => progress.Enqueue(p));
+            await hub.StartAsync();
+
+            var firmware = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+            var form = FirmwareServer.Upload("fw", firmware);
+            form.Add(new StringContent("dev-1"), "externalIds");
+            form.Add(new StringContent("dev-2"), "externalIds");
+            var response = await Http.PostAsync("api/Commands/scef/firmware-batch-update", form);
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+            await Task.Delay(500);
+
+            Assert.Equal(firmware, _scefStandIn.Module("dev-1").Firmware.File);
+            string Last(string id) => progress.Last(p => p.GetProperty("externalId").GetString() == id).GetProperty("status").ToString();
+            // dev-2 never had its configuration read, so it alone ends in an error.
+            Assert.Equal(((int)DeviceProgressStatus.Completed).ToString(), Last("dev-1"));
+            Assert.Equal(((int)DeviceProgressStatus.Error).ToString(), Last("dev-2"));
+            await hub.DisposeAsync();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -18,11 +19,13 @@ namespace Syretec.Tests
         protected override string[] Settings => new[]
         {
             "--Connection:KeepAliveInterval=1", "--Connection:AnswerTimeout=1", "--Connection:CountTrySend=1",
-            "--Connection:CallbackWaitTimeout=10", "--Connection:Timeout=5", "--Connection:TransparentModeIdleTimeoutWaitAfter=0"
-        };
+            "--Connection:CallbackWaitTimeout=10", "--Connection:Timeout=5", "--Connection:TransparentModeIdleTimeoutWaitAfter=0",
+            "--FirmwareUpdate:BaseUrl=" + FirmwareServer.Url, "--FirmwareUpdate:WaitRebootTimeout=10", "--FirmwareUpdate:WaitAfterCommand=4"
+        }.Concat(FirmwareServer.ShortModuleUpdate).ToArray();
 
         public override async Task InitializeAsync()
         {
+            await FirmwareServer.StartAsync();
             _pty = new PtyPair();
             _module = LpWanModuleStandIn.Open(_pty.Device);
             await base.InitializeAsync();
@@ -114,6 +117,41 @@ namespace Syretec.Tests
             Assert.Equal(_pty.App, lost.Task.Result.GetProperty("port").GetString());
             Assert.False((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
             await hub.DisposeAsync();
+        }
+
+        [Fact]
+        public async Task FirmwareVersionsAndUpdateByUrl()
+        {
+            await PostOk("ConnectCommand", ConnectRs485);
+            var versions = await Get("api/Queries/FirmwareUpdateQuery");
+            Assert.Equal("BC66NBR01A10", (string)versions["os"]["from"]);
+            var url = (string)versions["os"]["to"][0]["url"];
+
+            await PostOk("FirmwareUpdateCommand", "{\"model\":{\"url\":\"" + url + "\",\"version\":\"BC66NBR01A11\"}}");
+            Assert.Equal(new[] { url }, _module.FirmwareUrls);
+            Assert.Equal(1, _module.RestartCount);
+            Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
+        }
+
+        [Fact]
+        public async Task FirmwareFileIsUploadedPageByPage()
+        {
+            await PostOk("ConnectCommand", ConnectRs485);
+            _module.WritePassword = "fw";
+            var restarts = _module.RestartCount;
+            var firmware = Enumerable.Range(0, 1000).Select(i => (byte)(i * 7)).ToArray();
+
+            var wrong = await Http.PostAsync("api/Commands/FirmwareFileUpdateCommand", FirmwareServer.Upload("bad", firmware));
+            Assert.False(wrong.IsSuccessStatusCode);
+            Assert.Null(_module.Firmware.File);
+            await PostOk("ConnectCommand", ConnectRs485);
+
+            var upload = await Http.PostAsync("api/Commands/FirmwareFileUpdateCommand", FirmwareServer.Upload("fw", firmware));
+            Assert.True(upload.IsSuccessStatusCode, await upload.Content.ReadAsStringAsync());
+            Assert.Equal(firmware, _module.Firmware.File);
+            Assert.Equal(8, _module.Firmware.Pages.Count);
+            Assert.Equal(restarts + 1, _module.RestartCount);
+            Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
         }
     }
 }

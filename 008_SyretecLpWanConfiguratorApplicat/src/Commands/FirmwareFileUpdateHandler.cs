@@ -76,7 +76,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 {
                     // Over LoRaWAN, a missing connection is reported to the notification service
                     // before failing, while notifications are still enabled.
-                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
+                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.RS485)
                     {
                         await _connectionLostNotificationService.ConnectionLostAsync(_dataStorage.Connection.Params);
                     }
@@ -354,7 +354,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // Over LoRaWAN, a connection that never dropped means the module did not restart
                 // the new firmware, so the update is reported as failed.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD && !_dataStorage.Connection.IsLostConnection)
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.RS485 && !_dataStorage.Connection.IsLostConnection)
                     throw new BusinessLogicException("Модуль не отвечает. Восстановите подключение и попробуйте ещё раз");
 
                 await _moduleFirmwareUpdateProgressService.
@@ -426,7 +426,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
             {
                 // On any failure over LoRaWAN, the connection is marked lost so that later
                 // commands require a reconnect.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD)
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.RS485)
                     _dataStorage.UpdateConnection(Connection.Lost(_dataStorage.Connection));
 
                 _logger.Error(ex, thisClassName + ": Error: " + ex.Message);

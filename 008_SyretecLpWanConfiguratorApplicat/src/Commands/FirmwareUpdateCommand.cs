@@ -98,7 +98,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 // the caller is notified in the same way as a drop detected elsewhere.
                 if (!_dataStorage.Connection.IsConnected)
                 {
-                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.NIDD)
+                    if (_dataStorage.Connection.Params != null && _dataStorage.Connection.Params.Mode == ConnectionMode.RS485)
                     {
                         await _connectionLostNotificationService.ConnectionLostAsync(_dataStorage.Connection.Params);
                     }
@@ -153,7 +153,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
                 // On a remote link, a connection still up after the wait means the module never
                 // rebooted, so the command fails instead of reconnecting.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD &&
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.RS485 &&
                     !_dataStorage.Connection.IsLostConnection)
                 {
                     throw new BusinessLogicException("Модуль не отвечает. Восстановите подключение и попробуйте ещё раз");
@@ -210,7 +210,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
             {
                 // After any failure on a remote link, the stored connection is marked lost so the
                 // rest of the app stops treating the module as reachable.
-                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.NIDD)
+                if (_dataStorage.Connection?.Params?.Mode == ConnectionMode.RS485)
                 {
                     _dataStorage.UpdateConnection(Connection.Lost(_dataStorage.Connection));
                 }
