@@ -154,5 +154,44 @@ namespace Syretec.Tests
             Assert.Equal(((int)DeviceProgressStatus.Error).ToString(), Last("dev-2"));
             await hub.DisposeAsync();
         }
+
+        private async Task<HttpResponseMessage> Import(byte[] workbook)
+        {
+            var form = new MultipartFormDataContent { { new ByteArrayContent(workbook), "file", "configurations.xlsx" } };
+            return await Http.PostAsync("api/Commands/scef/configurations-import-file", form);
+        }
+
+        [Fact]
+        public async Task ConfigurationsImportExportAndTemplate()
+        {
+            await PostOk("Connect", Connect("password"));
+            var duration = DateTime.UtcNow.AddDays(30).ToString("yyyy-MM-ddTHH:mm:ssZ");
+            byte[] Fill(params string[][] rows)
+            {
+                using var template = new ClosedXML.Excel.XLWorkbook(new System.IO.MemoryStream(Http.GetByteArrayAsync("api/Queries/scef/configurations-import-template-file").Result));
+                var sheet = template.Worksheets.First();
+                for (int r = 0; r < rows.Length; r++)
+                    for (int c = 0; c < 3; c++) sheet.Cell(r + 2, c + 1).Value = rows[r][c];
+                var ms = new System.IO.MemoryStream();
+                template.SaveAs(ms);
+                return ms.ToArray();
+            }
+
+            var import = await Import(Fill(new[] { "dev-1", _notificationUri, duration }, new[] { "dev-2", _notificationUri, duration }));
+            Assert.True(import.IsSuccessStatusCode, await import.Content.ReadAsStringAsync());
+            Assert.Equal(2, ((JArray)await Get("api/Queries/scef/devices-state")).Count);
+
+            using (var export = new ClosedXML.Excel.XLWorkbook(new System.IO.MemoryStream(await Http.GetByteArrayAsync("api/Queries/scef/configurations-file"))))
+            {
+                var rows = export.Worksheets.First().RowsUsed().Skip(1).Select(r => (r.Cell(1).GetString(), r.Cell(2).GetString(), r.Cell(3).GetString())).OrderBy(r => r.Item1);
+                Assert.Equal(new[] { ("dev-1", _notificationUri, duration), ("dev-2", _notificationUri, duration) }, rows);
+            }
+
+            // A row without a notification destination is refused and nothing changes.
+            var bad = await Import(Fill(new[] { "dev-3", "", duration }));
+            Assert.False(bad.IsSuccessStatusCode);
+            await PostOk("configurations-read", "{}");
+            Assert.Equal(2, ((JArray)await Get("api/Queries/scef/devices-state")).Count);
+        }
     }
 }

@@ -108,5 +108,21 @@ namespace Syretec.LpWan.Configurator.WebApp.Controllers.Scef
         {
             return await _mediator.Send(query);
         }
+
+        [HttpGet]
+        [ActionName("configurations-file")]
+        public async Task<IActionResult> ConfigurationsFile([FromQuery] ConfigurationsFileQuery query)
+        {
+            var result = await _mediator.Send(query);
+            return File(result.Content, result.ContentType, result.FileName);
+        }
+
+        [HttpGet]
+        [ActionName("configurations-import-template-file")]
+        public async Task<IActionResult> ConfigurationsImportTemplateFile([FromQuery] ConfigurationsImportTemplateFileQuery query)
+        {
+            var result = await _mediator.Send(query);
+            return File(result.Content, result.ContentType, result.FileName);
+        }
     }
 }
