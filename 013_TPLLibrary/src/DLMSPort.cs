@@ -50,13 +50,31 @@ namespace TPLLibrary
                 var failed = answers.FirstOrDefault(a => a.ReadAnswer == null || a.ReadAnswer.Length == 0);
                 if (failed != null)
                     error = new DLMSError(DLMSError.TypeError.ErrorConnectNoMeter, failed.DesribError ?? "The meter does not answer " + failed.WtriteCommand?.describCommand);
-                return answers;
+                return answers.Select(ReceivedData).ToList();
             }
             catch (Exception ex)
             {
                 error = new DLMSError(DLMSError.TypeError.ErrorSendAndRead, ex.Message);
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The data an answer brings: for a GET, SET or ACTION response (tags C4, C5, C7 after the
+        /// LLC header E6 E7 00), what follows its tag, choice and invoke-id; otherwise the frame.
+        /// </summary>
+        private static AnswerResult ReceivedData(AnswerResult answer)
+        {
+            var frame = answer.ReadAnswer;
+            for (int i = 0; frame != null && i + 6 < frame.Length - 3; i++)
+            {
+                if (frame[i] != 0xE6 || frame[i + 1] != 0xE7 || frame[i + 2] != 0x00) continue;
+                if (frame[i + 3] != 0xC4 && frame[i + 3] != 0xC5 && frame[i + 3] != 0xC7) break;
+                var result = AnswerResult.createAnswerResult(frame.Skip(i + 6).Take(frame.Length - 3 - i - 6).ToArray(), answer.WtriteCommand);
+                result.DesribError = answer.DesribError;
+                return result;
+            }
+            return answer;
         }
     }
 

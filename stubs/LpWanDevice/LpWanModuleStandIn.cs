@@ -100,6 +100,7 @@ namespace LpWanDevice
                     length = 0;
                     continue;
                 }
+                if (DlmsMeter.TryAnswer(buffer, ref length, _port)) continue;
                 int size;
                 while ((size = _protocol.ReceivePackage(buffer, ref length, -1, true, MaxPackageSize)) > 0)
                 {
@@ -139,6 +140,9 @@ namespace LpWanDevice
             foreach (var package in packages) _port.Write(package, 0, package.Length);
             _port.Flush();
         }
+
+        /// <summary>The SPODES meter on the optical port.</summary>
+        public DlmsMeterStandIn DlmsMeter { get; } = new DlmsMeterStandIn();
 
         /// <summary>Commands that switch the meter on the optical port into transparent mode.</summary>
         public int TransparentModeCount { get; private set; }

@@ -95,6 +95,15 @@ namespace Syretec.Tests
         }
 
         [Fact]
+        public async Task SpodesMeterOnOpticalPortIsSwitchedToTransparentMode()
+        {
+            await PostOk("ConnectCommand", "{\"model\":{\"mode\":1,\"meterType\":1,\"port\":\"" + _pty.App + "\",\"meterAddress\":1,\"transparentModePortNumber\":2}}");
+            // The method call carries the transparent-mode object and its parameters (port 2, 300 s, 15 s).
+            Assert.Equal("F0 00 00 01 FF 21 2C", DefinitionLibrary.BasicClass.massivByteToString(_module.DlmsMeter.Actions.Single()));
+            Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
+        }
+
+        [Fact]
         public async Task AbsentPortGivesTheErrorAnswer()
         {
             var response = await Post("ConnectCommand", "{\"model\":{\"mode\":0,\"port\":\"/dev/no-such-port\"}}");

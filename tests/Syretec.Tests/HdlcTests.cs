@@ -46,5 +46,26 @@ namespace Syretec.Tests
             for (int i = 0; i < 6; i++) BasicClass.nextInformByte();
             Assert.Equal(0x10, BasicClass.lastByteTypeFrame);
         }
+
+        [Fact]
+        public void CommandListFollowsTheBlocksOfAProfileOverTheSerialPort()
+        {
+            using var pty = new PtyPair();
+            using var module = LpWanDevice.LpWanModuleStandIn.Open(pty.Device);
+            using var port = new System.IO.Ports.SerialPort(pty.App, 9600);
+            port.Open();
+            BasicClass.logger = new TestLog();
+            BasicClass.lastByteTypeFrame = 0x10;
+            var commands = createCommnadHDLC.createCommandForConnection(new[] { stCommand.createStCommand("07,1.0.99.1.0.255,02", 1) }.ToList(), 0, 0x61, 0x03);
+
+            var answers = new TPLLibrary.ClassTasks(null, port, m => { }, 0x61, 0x03, m => { }).executeFlowCmmand(commands);
+
+            // Six records of 21 bytes and the array header make 128 bytes: three blocks of at most 48.
+            Assert.Equal(3, answers.Count);
+            Assert.Equal("07,1.0.99.1.0.255,02$00000002", answers[2].WtriteCommand.describCommand);
+            var data = answers.SelectMany(a => { var s = BasicClass.massivByteToString(a.ReadAnswer).Replace(" ", ""); var i = s.IndexOf("C402C1"); return BasicClass.str_To_Byte(s.Substring(i + 20, s.Length - i - 26)); }).ToArray();
+            Assert.Equal(128, data.Length);
+            Assert.Equal(new byte[] { 0x06, 0x00, 0x00, 0x03, 0xE8 }, data.Skip(2 + 16).Take(5).ToArray());
+        }
     }
 }

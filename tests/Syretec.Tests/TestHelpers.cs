@@ -32,7 +32,7 @@ namespace Syretec.Tests
         }
     }
 
-    public class TestLog : ILog, Syretec.LpWan.Configurator.Logging.ILogger
+    public class TestLog : ILog, Syretec.LpWan.Configurator.Logging.ILogger, DefinitionLibrary.ILogger
     {
         public bool IsTrace(TraceLevel traceLevel) => true;
         public void Log(string message, params object[] args) { }
@@ -44,5 +44,6 @@ namespace Syretec.Tests
         public void Warn(string message) { }
         public void Error(string message) { }
         public void Error(Exception exception, string message) { }
+        public void Trace(string message) { }
     }
 }

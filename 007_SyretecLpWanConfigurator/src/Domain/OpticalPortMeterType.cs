@@ -2,6 +2,7 @@ namespace Syretec.LpWan.Configurator.Domain
 {
     public enum OpticalPortMeterType
     {
-        MercuryIq
+        MercuryIq,
+        Spodes
     }
 }

@@ -92,12 +92,13 @@ namespace Syretec.LpWan.Configurator.Application.Commands
         private readonly IClientConfigCallback _clientConfigCallback;
         private readonly IProtocolParamsSerializer _protocolParamsSerializer;
         private readonly IMercuryFacade _mercuryFacade;
+        private readonly ISpodesFacade _spodesFacade;
         private readonly IOptions<ConnectionOptions> _connectionOptions;
         private readonly ILogger _logger;
 
         public ConnectHandler(IDataStorage dataStorage, IDeviceFactory deviceFactory, IDeviceProxyService deviceProxyService,
             IClientConfigCallback clientConfigCallback, IProtocolParamsSerializer protocolParamsSerializer,
-            IMercuryFacade mercuryFacade, IOptions<ConnectionOptions> connectionOptions, ILogger logger)
+            IMercuryFacade mercuryFacade, ISpodesFacade spodesFacade, IOptions<ConnectionOptions> connectionOptions, ILogger logger)
         {
             _dataStorage = dataStorage ?? throw new ArgumentNullException(nameof(dataStorage));
             _deviceFactory = deviceFactory ?? throw new ArgumentNullException(nameof(deviceFactory));
@@ -105,6 +106,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands
             _clientConfigCallback = clientConfigCallback ?? throw new ArgumentNullException(nameof(clientConfigCallback));
             _protocolParamsSerializer = protocolParamsSerializer ?? throw new ArgumentNullException(nameof(protocolParamsSerializer));
             _mercuryFacade = mercuryFacade ?? throw new ArgumentNullException(nameof(mercuryFacade));
+            _spodesFacade = spodesFacade ?? throw new ArgumentNullException(nameof(spodesFacade));
             _connectionOptions = connectionOptions ?? throw new ArgumentNullException(nameof(connectionOptions));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         }
@@ -125,10 +127,20 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 var options = _connectionOptions.Value;
                 var connection = new OptoPortConnection(@params.Port, 9600, 8, PortParity.None, PortStopBits.One,
                     @params.MeterPassword, @params.MeterAddress, @params.Dtr, @params.Rts);
-                if (!await _mercuryFacade.ConnectAsync(connection))
-                    throw new BusinessLogicException("Нет связи со счётчиком");
-                await _mercuryFacade.SetupTransparentModeAsync(@params.TransparentModePortNumber, options.TransparentModeDuration, options.TransparentModeIdleTimeout);
-                await _mercuryFacade.CloseAsync();
+                if (@params.MeterType == OpticalPortMeterType.Spodes)
+                {
+                    if (!await _spodesFacade.ConnectAsync(connection))
+                        throw new BusinessLogicException("Нет связи со счётчиком");
+                    await _spodesFacade.SetupTransparentModeAsync(@params.TransparentModePortNumber, options.TransparentModeDuration, options.TransparentModeIdleTimeout);
+                    await _spodesFacade.CloseAsync();
+                }
+                else
+                {
+                    if (!await _mercuryFacade.ConnectAsync(connection))
+                        throw new BusinessLogicException("Нет связи со счётчиком");
+                    await _mercuryFacade.SetupTransparentModeAsync(@params.TransparentModePortNumber, options.TransparentModeDuration, options.TransparentModeIdleTimeout);
+                    await _mercuryFacade.CloseAsync();
+                }
             }
 
             IDevice device = _deviceFactory.GetOrCreate(@params, _clientConfigCallback);

@@ -240,7 +240,7 @@ namespace Syretec.LpWan.Configurator.Application.Services
                     // passes.
                     foreach (var value in result.ReadAnswer)
                     {
-                        if (value != 0)
+                        if (value == 0)
                             continue;
 
                         throw new BusinessLogicException("Result value must be equal zero");
