@@ -1,0 +1,16 @@
+namespace GEuMw4EMttymK7i2ZX
+{
+    /// <summary>What failed on a socket connection, carried by ProcessException.</summary>
+    internal enum ErrorDetails
+    {
+        Error,
+        NotConnected,
+        NotReadable,
+        NotWritable,
+        CannotConnect,
+        CannotDisconnect,
+        CannotSend,
+        ReceiveFail,
+        Timeout
+    }
+}
