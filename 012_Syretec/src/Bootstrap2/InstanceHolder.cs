@@ -5,4 +5,5 @@ namespace Bootstrap2;
 /// </summary>
 internal class InstanceHolder : App.Errors.ServiceException
 {
+    public InstanceHolder(int id) : base($"Модем {id} не найден") { }
 }

@@ -6,14 +6,12 @@ using App.Connections;
 using App.Logging;
 using App.Mapping;
 using App.Messaging2;
-using App.Networking;
 using App.Profiles;
 using App.Routing;
 using App.Scheduling;
 using App.Sessions;
 using App.Storage;
 using App.Validation;
-using BTtI8g6LWxFNNoEmays;
 using ClientNotifications2;
 using ClientRegistry;
 using DtoSerialization;
@@ -25,7 +23,6 @@ using Syretec.PaD.Repository;
 using Syretec.PaD.UseCases;
 using Syretec.PaD.WebApp.Syretec.PaD.Services;
 using ResultCodes;
-using VAecsf6WTTP3YTB0Cdy;
 
 namespace PortClientManagement
 {
@@ -81,7 +78,7 @@ namespace PortClientManagement
                 // The router registers the port before it is stored locally. If the router
                 // refuses, nothing is stored.
                 _executor.RegisterClient(out result, exernalPort.PortNumber, exernalPort.ClientType);
-                if (result != ResultCode.Successfully)
+                if (result != ResultCode.Ok)
                     throw new ConnectionFactory(result, exernalPort);
 
                 _repository.AddPort(exernalPort);
@@ -113,7 +110,7 @@ namespace PortClientManagement
                 // The router is asked first, and the local record and backup are removed only
                 // after it succeeds.
                 _executor.UnregisterClient(out result, externalPort.PortNumber);
-                if (result != ResultCode.Successfully)
+                if (result != ResultCode.Ok)
                     throw new InputValidator(result, externalPort.PortNumber);
 
                 _repository.DeleteExternalPort(externalPort);
@@ -183,7 +180,7 @@ namespace PortClientManagement
 
                 ResultCode result;
                 _executor.UpdateClient(out result, exernalPortNumber, result2.LocalPort, result2.SerialNumber, result2.Params);
-                if (result != ResultCode.Successfully)
+                if (result != ResultCode.Ok)
                 {
                     _repository.DeleteClient(result2);
                     throw new ConnectionPool(result, exernalPortNumber, result2);
@@ -244,7 +241,7 @@ namespace PortClientManagement
                     // MoveClient with the old external and local port takes the client off the
                     // router before it is re-added under the new local port.
                     _executor.MoveClient(out result, client.ExternalPortNumber, client.LocalPort);
-                    if (result != ResultCode.Successfully)
+                    if (result != ResultCode.Ok)
                         throw new JobScheduler(result, client.ExternalPortNumber, client.LocalPort);
 
                     _repository.DeleteClient(client);
@@ -256,7 +253,7 @@ namespace PortClientManagement
                     _repository.AddClient(externalPort, client);
 
                     _executor.UpdateClient(out result, externalPort.PortNumber, client.LocalPort, client.SerialNumber, client.Params);
-                    if (result != ResultCode.Successfully)
+                    if (result != ResultCode.Ok)
                     {
                         // If the router refuses the re-added client, the new record is removed
                         // from the repository before the error is thrown.
@@ -272,7 +269,7 @@ namespace PortClientManagement
 
                     ResultCode result;
                     _executor.UpdateClient(out result, client.ExternalPortNumber, localPort, serialNumber, @params);
-                    if (result != ResultCode.Successfully)
+                    if (result != ResultCode.Ok)
                         throw new ConnectionPool(result, client.ExternalPortNumber, new Client { Name = clientName, SerialNumber = serialNumber, LocalPort = localPort });
 
                     // Fields are copied only after the router has accepted the update, so on
@@ -313,7 +310,7 @@ namespace PortClientManagement
                 // Removal from the router comes first. The repository and backup change only if
                 // the router succeeds.
                 _executor.MoveClient(out result, client.ExternalPortNumber, client.LocalPort);
-                if (result != ResultCode.Successfully)
+                if (result != ResultCode.Ok)
                     throw new JobScheduler(result, client.ExternalPortNumber, client.LocalPort);
 
                 _repository.DeleteClient(client);
@@ -439,7 +436,7 @@ namespace PortClientManagement
 
                 ResultCode result;
                 _executor.UpdateClient(out result, externalPort.PortNumber, unknownClient.LocalPort, unknownClient.SerialNumber, unknownClient.Params);
-                if (result != ResultCode.Successfully)
+                if (result != ResultCode.Ok)
                 {
                     // If the router refuses, the accepted client is removed from the repository
                     // rather than returned to the unknown list.
