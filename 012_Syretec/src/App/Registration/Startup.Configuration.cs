@@ -110,7 +110,7 @@ namespace App.Registration
             serviceCollection.AddSingleton<ClientMonitorBase, ClientStatusTracker>();
             // The event sink is the ClientMonitorBase singleton itself, so router events sent
             // through IRouterEventSink reach the client status tracker.
-            serviceCollection.AddSingleton<IRouterEventSink>(sp => sp.GetService<ClientMonitorBase>());
+            serviceCollection.AddSingleton<IRouterEventSink>(sp => (IRouterEventSink)sp.GetService<ClientMonitorBase>());
             // DeviceInfoProbe is built by hand so it gets the shared event sink registered above.
             serviceCollection.AddSingleton<IClientRegistry, DeviceInfoProbe>(
                 sp => new DeviceInfoProbe(string.Empty, sp.GetService<IRouterEventSink>()));
