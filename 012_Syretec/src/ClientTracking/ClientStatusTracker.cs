@@ -8,6 +8,7 @@ using Syretec.ServerRouter;
 using Syretec.ServerRouter.Description;
 using ClientNotifications2;
 using RouterEvents;
+using ClientMonitoring;
 
 namespace ClientTracking
 {
