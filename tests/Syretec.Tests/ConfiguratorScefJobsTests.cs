@@ -73,6 +73,7 @@ namespace Syretec.Tests
             await ConnectWithTwoDevices();
             Assert.Equal(2, ((JArray)await Get("api/Queries/scef/devices-state")).Count);
             Assert.Equal("scsas", (string)(await Get("api/Queries/scef/connection-params"))["scsAsId"]);
+            Assert.Equal(_notificationUri, (string)(await Get("api/Queries/scef/configuration-edit?ExternalId=dev-1"))["notificationDestinations"][0]);
 
             await PostOk("configuration-delete", "{\"model\":{\"externalId\":\"dev-2\"}}");
             await PostOk("configurations-read", "{}");
@@ -112,6 +113,8 @@ namespace Syretec.Tests
             Assert.Equal(15, (int)meter["loadControl"]["powerLimit"]["value"]);
             Assert.NotNull(meter["energy"]);
             Assert.NotNull(await Get("api/Queries/scef/meter-passport?DeviceId=1&MeterId=1"));
+            Assert.Equal(230.1, (double)(await Get("api/Queries/scef/meter-instant-values?DeviceId=1&MeterId=1"))["instants"]["values"]["data"]["u1"]);
+            Assert.NotNull(await Get("api/Queries/scef/meter-events?DeviceId=1&MeterId=1&DateFrom=" + (now - 86400) + "&DateTo=" + now));
 
             await PostOk("device-write-meter-load-state", "{\"model\":{" + Meter + ",\"password\":\"\",\"value\":false}}");
             await PostOk("device-write-meter-power-limit", "{\"model\":{" + Meter + ",\"password\":\"\",\"value\":20,\"duration\":10}}");
