@@ -54,6 +54,12 @@ namespace LpWanDevice
             get { lock (_lock) return _configs.Values.ToArray(); }
         }
 
+        /// <summary>The modem's OS version the module reports (its modem follows from it).</summary>
+        public string OsVersion
+        {
+            set { var os = new ConfigCommunicateOsVersion { OsVersion = value }; lock (_lock) _configs[Key(os)] = os; }
+        }
+
         private static string Key(ConfigParams c) => c.MeterNumber + "/" + c.ConfigType + "/" + (c as ConfigStringParam)?.Name;
 
         private static Dictionary<string, ConfigParams> DefaultConfigs()

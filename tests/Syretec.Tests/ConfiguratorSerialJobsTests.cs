@@ -161,6 +161,13 @@ namespace Syretec.Tests
             Assert.Equal(8, _module.Firmware.Pages.Count);
             Assert.Equal(restarts + 1, _module.RestartCount);
             Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
+
+            // A module whose modem has no firmware file format is refused before anything is sent.
+            _module.OsVersion = "BG95M3LAR02A03";
+            await PostOk("ConnectCommand", ConnectRs485);
+            var unsupported = await Http.PostAsync("api/Commands/FirmwareFileUpdateCommand", FirmwareServer.Upload("fw", new byte[] { 1, 2, 3 }));
+            Assert.Contains("BG95M3LAR02A03 is not supported", await unsupported.Content.ReadAsStringAsync());
+            Assert.Equal(firmware, _module.Firmware.File);
         }
     }
 }
