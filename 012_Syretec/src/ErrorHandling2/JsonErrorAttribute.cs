@@ -28,7 +28,7 @@ namespace ErrorHandling2
                 context.HttpContext.Response.ContentType = "application/json";
                 context.HttpContext.Response.StatusCode = (int)HttpStatusCode.BadRequest;
                 context.Result = new JsonResult(
-                    ModelStateErrorExtensions.ToApiError(exModelState.GetModelState()));
+                    ModelStateErrorExtensions.ToErrorDictionary(exModelState.GetModelState()));
                 return;
             }
 

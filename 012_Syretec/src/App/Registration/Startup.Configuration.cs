@@ -119,14 +119,14 @@ namespace App.Registration
             serviceCollection.AddSingleton<IAuthService, AuthServices.AuthService>();
             serviceCollection.AddSingleton<IStringTransformer, Md5Hasher>();
             serviceCollection.AddSingleton<IVersionCheckService, VersionCheck.VersionCheckService>();
-            // Trial limits are fixed here at 2 days and 100 minutes, and the service reads them
+            // Trial limits are fixed here at 2 ports and 100 clients, and the service reads them
             // through the shared IDataStorage.
             serviceCollection
                 .AddSingleton(
                     sp => new TrialVersionService(
                         sp.GetService<IDataStorage>(),
-                        daysNumber: 2,
-                        minutesNumber: 100) as ITrialVersionService);
+                        trialVersionMaxPorts: 2,
+                        trialVersionMaxClients: 100) as ITrialVersionService);
             serviceCollection.AddTransient<ISmsService, SmsService>();
             // Transient, so every resolution of IBackgroundTask yields a new ModemMonitorWorker.
             serviceCollection.AddTransient<IBackgroundTask, ModemMonitorWorker>();
@@ -170,14 +170,14 @@ namespace App.Registration
             this IServiceCollection serviceCollection)
         {
             TokenAuthExtensions.AddTokenAuth(
-                serviceCollection.AddAuthentication("Bearer"),
+                serviceCollection.AddAuthentication("ApiKey"),
                 options =>
                 {
                 });
 
             serviceCollection.AddAuthorization(options =>
                 options.AddPolicy(
-                    "AuthenticatedUser",
+                    "GrantedUsersOnly",
                     policyBuilder =>
                     {
                         // A signed-in user passes only if the claims also pass HasEnabledClaim;

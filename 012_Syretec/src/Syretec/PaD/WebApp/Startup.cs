@@ -165,25 +165,25 @@ namespace Syretec.PaD.WebApp
         {
             var builder = new ODataConventionModelBuilder();
             // The namespace "Hw" qualifies bound operation names in URLs, e.g.
-            // /odata/Clients/Hw.StopAllPolling.
+            // /odata/Clients/Hw.DeleteBatch.
             builder.Namespace = "Hw";
             // Property names are exposed in lower camel case, so the client sends and filters on
             // localPort rather than LocalPort.
             builder.EnableLowerCamelCase();
 
-            var entityTypePort = builder.EntitySet<ExternalPort>("Ports").EntityType;
+            var entityTypePort = builder.EntitySet<ExternalPort>("ExternalPorts").EntityType;
             entityTypePort.HasKey(t => t.PortNumber);
-            entityTypePort.Function("GetFunctionConfigChange").Returns<ClientsCountDto>();
-            entityTypePort.Collection.Function("GetPortsSettings").ReturnsCollection<EnumValueNameDto>();
+            entityTypePort.Function("GetClientsCount").Returns<ClientsCountDto>();
+            entityTypePort.Collection.Function("GetClientTypes").ReturnsCollection<EnumValueNameDto>();
 
             var clients = builder.EntitySet<Client>("Clients").EntityType;
             // LocalPort is the key, so each local port maps to at most one client.
             clients.HasKey(t => t.LocalPort);
-            clients.Collection.Function("GetTypeOfClients").ReturnsCollection<EnumValueNameDto>();
-            clients.Collection.Function("GetRplsIdentsForComboBox").ReturnsCollection<R2Profile>();
-            clients.Collection.Action("StopAllPolling");
-            clients.Collection.Action("PollPort");
-            clients.Collection.Action("StartAllPolling");
+            clients.Collection.Function("GetStatuses").ReturnsCollection<EnumValueNameDto>();
+            clients.Collection.Function("GetR2Profiles").ReturnsCollection<R2Profile>();
+            clients.Collection.Action("DeleteBatch");
+            clients.Collection.Action("AcceptUnknown");
+            clients.Collection.Action("RejectUnknown");
 
             var profilesEntity = builder.EntitySet<ModemProfile>("Profiles").EntityType;
             profilesEntity.HasKey(t => t.Id);
@@ -220,12 +220,12 @@ namespace Syretec.PaD.WebApp
             modemsEntity.Property(t => t.DateLastSms2Sent);
             modemsEntity.Property(t => t.AttemptsMade);
 
-            modemsEntity.Collection.Function("GetModemProfileForComboBox").ReturnsCollection<ModemProfile>();
-            modemsEntity.Collection.Function("GetStatuses").ReturnsCollection<string>();
-            modemsEntity.Collection.Function("GetModemsSettings").ReturnsCollection<ModemsSettings>();
-            modemsEntity.Collection.Function("GetModemsAggr").ReturnsCollection<ModemsAggrDto>();
-            modemsEntity.Collection.Action("StopAllPolling");
-            modemsEntity.Collection.Action("SetProfileToAllModems");
+            modemsEntity.Collection.Function("GetProfiles").ReturnsCollection<ModemProfile>();
+            modemsEntity.Collection.Function("GetComPorts").ReturnsCollection<string>();
+            modemsEntity.Collection.Function("GetSettings").ReturnsCollection<ModemsSettings>();
+            modemsEntity.Collection.Function("GetAggr").ReturnsCollection<ModemsAggrDto>();
+            modemsEntity.Collection.Action("DeleteBatch");
+            modemsEntity.Collection.Action("UpdateSettings");
             return builder.GetEdmModel();
         }
     }
