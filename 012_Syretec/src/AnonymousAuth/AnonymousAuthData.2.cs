@@ -1,0 +1,10 @@
+namespace AnonymousAuth
+{
+    /// <summary>A failed login: no token and no roles.</summary>
+    internal partial class AnonymousAuthData
+    {
+        public AnonymousAuthData() : base(null, false)
+        {
+        }
+    }
+}
