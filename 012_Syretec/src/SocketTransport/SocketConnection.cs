@@ -261,7 +261,7 @@ namespace SocketTransport
                 }
                 throw new ProcessException
                 (
-                    ResourceStrings.ccyrEK1YWo,
+                    ResourceStrings.CaptionText,
                     ErrorDetails.CannotDisconnect,
                     e
                 );

@@ -25,6 +25,14 @@ namespace Syretec.ServerRouter
         /// <summary>
         ///     Ошибка
         /// </summary>
-        Error = 3
+        Error = 3,
+        /// <summary>
+        ///     порт клиента готов принимать подключения
+        /// </summary>
+        Ready = 4,
+        /// <summary>
+        ///     порт клиента остановлен
+        /// </summary>
+        Stopped = 5
     }
 }

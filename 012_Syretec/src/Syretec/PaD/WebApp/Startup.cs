@@ -104,7 +104,8 @@ namespace Syretec.PaD.WebApp
             });
             // The hub paths are the URLs the front end connects to; renaming one breaks live
             // updates until the client is changed to match.
-            app.UseSignalR(builder => {
+            app.UseRouting();
+            app.UseEndpoints(builder => {
                 builder.MapHub<ClientHub>("/comHub");
                 builder.MapHub<StatusHub>("/comHubPorts");
             });
