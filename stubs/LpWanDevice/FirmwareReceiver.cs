@@ -66,13 +66,7 @@ namespace LpWanDevice
         private void Check()
         {
             var file = Pages.OrderBy(p => p.Key).SelectMany(p => p.Value).Take((int)_fileSize).ToArray();
-            uint crc = 0xFFFFFFFF;
-            foreach (var b in file)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            crc ^= 0xFFFFFFFF;
+            uint crc = Syretec.Types.Utils.Crc32(file, 0, file.Length) ^ 0xFFFFFFFF;
             if (file.Length == _fileSize && crc == _fileCrc)
             {
                 File = file;

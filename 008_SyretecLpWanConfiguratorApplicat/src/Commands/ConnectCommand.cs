@@ -127,20 +127,11 @@ namespace Syretec.LpWan.Configurator.Application.Commands
                 var options = _connectionOptions.Value;
                 var connection = new OptoPortConnection(@params.Port, 9600, 8, PortParity.None, PortStopBits.One,
                     @params.MeterPassword, @params.MeterAddress, @params.Dtr, @params.Rts);
-                if (@params.MeterType == OpticalPortMeterType.Spodes)
-                {
-                    if (!await _spodesFacade.ConnectAsync(connection))
-                        throw new BusinessLogicException("Нет связи со счётчиком");
-                    await _spodesFacade.SetupTransparentModeAsync(@params.TransparentModePortNumber, options.TransparentModeDuration, options.TransparentModeIdleTimeout);
-                    await _spodesFacade.CloseAsync();
-                }
-                else
-                {
-                    if (!await _mercuryFacade.ConnectAsync(connection))
-                        throw new BusinessLogicException("Нет связи со счётчиком");
-                    await _mercuryFacade.SetupTransparentModeAsync(@params.TransparentModePortNumber, options.TransparentModeDuration, options.TransparentModeIdleTimeout);
-                    await _mercuryFacade.CloseAsync();
-                }
+                IOptoPortMeterFacade facade = @params.MeterType == OpticalPortMeterType.Spodes ? _spodesFacade : _mercuryFacade;
+                if (!await facade.ConnectAsync(connection))
+                    throw new BusinessLogicException("Нет связи со счётчиком");
+                await facade.SetupTransparentModeAsync(@params.TransparentModePortNumber, options.TransparentModeDuration, options.TransparentModeIdleTimeout);
+                await facade.CloseAsync();
             }
 
             IDevice device = _deviceFactory.GetOrCreate(@params, _clientConfigCallback);

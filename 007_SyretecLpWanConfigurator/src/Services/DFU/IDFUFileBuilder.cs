@@ -35,28 +35,9 @@ namespace Syretec.LpWan.Configurator.Services.DFU
         DFUFile Build(PageSize pageSize, byte[] firmware);
     }
 
-    /// <summary>CRC-32 (IEEE 802.3, reflected, as zip uses it).</summary>
+    /// <summary>CRC-32 (IEEE 802.3, reflected, as zip uses it): the project's Utils.Crc32 with the final inversion.</summary>
     public static class DFUCrc32
     {
-        private static readonly uint[] Table = Enumerable();
-
-        private static uint[] Enumerable()
-        {
-            var table = new uint[256];
-            for (uint i = 0; i < 256; i++)
-            {
-                uint c = i;
-                for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
-                table[i] = c;
-            }
-            return table;
-        }
-
-        public static uint Compute(byte[] data)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (var b in data) crc = Table[(crc ^ b) & 0xFF] ^ (crc >> 8);
-            return crc ^ 0xFFFFFFFF;
-        }
+        public static uint Compute(byte[] data) => Syretec.Types.Utils.Crc32(data, 0, data.Length) ^ 0xFFFFFFFF;
     }
 }
