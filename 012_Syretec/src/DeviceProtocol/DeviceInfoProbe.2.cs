@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Diagnostics;
-using Framing;
 using Hosting;
 using SocketTransport;
 
@@ -164,7 +163,7 @@ namespace DeviceProtocol
 
             var getSerialRequest = new FrameBuilder("");
 
-            getSerialRequest.SendFrame(connection, FrameBuilder.FrameCommand.GetSerialRequest, 0, new byte[] { 0x01 }, 1);
+            getSerialRequest.Send(connection, FrameBuilder.FrameCommand.GetSerialRequest, 0, new byte[] { 0x01 }, 1);
 
             System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
             byte[] recData = new byte[1024];

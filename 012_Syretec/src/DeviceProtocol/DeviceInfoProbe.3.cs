@@ -97,7 +97,7 @@ namespace DeviceProtocol
                         break;
 
                     case R2ClientType.ANCOM:
-                        host.AddStatusChangedHandler(new ClientStateCallback(OnAncomStatusChanged));
+                        host.AddStatusChangedHandler(new ClientStateCallback(OnAncomStateChanged));
                         break;
 
                     case R2ClientType.PGC02:
@@ -114,18 +114,18 @@ namespace DeviceProtocol
                         break;
 
                     case R2ClientType.УСПДCD100:
-                        host.AddStatusChangedHandler(new ClientStateCallback(OnUspdStatusChanged));
+                        host.AddStatusChangedHandler(new ClientStateCallback(OnCd100StateChanged));
                         break;
 
                     case R2ClientType.ТЕЛЕОФИСWRX:
-                        host.AddStatusChangedHandler(new ClientStateCallback(OnTeleofisStatusChanged));
+                        host.AddStatusChangedHandler(new ClientStateCallback(OnWrxStateChanged));
                         host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateTeleofis));
                         break;
 
                     case R2ClientType.MercuryNBIOT:
                     case R2ClientType.MercuryGPRS2SIM:
                         host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateMercury));
-                        host.AddStatusChangedHandler(new ClientStateCallback(OnMercuryStatusChanged));
+                        host.AddStatusChangedHandler(new ClientStateCallback(OnNbIotStateChanged));
                         break;
 
                     case R2ClientType.НЗИФC102:
@@ -134,16 +134,16 @@ namespace DeviceProtocol
 
                     case R2ClientType.SprutNet:
                         host.AddAuthenticatingHandler(new ClientRssiHandler(ParseCommandLine));
-                        host.AddStatusChangedHandler(new ClientStateCallback(OnSprutStatusChanged));
+                        host.AddStatusChangedHandler(new ClientStateCallback(OnSprutNetStateChanged));
                         break;
 
                     case R2ClientType.МЕРКУРИЙ228:
-                        host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateMercury228));
+                        host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateMercury));
                         break;
 
                     case R2ClientType.Taipit:
                         host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateTaipit));
-                        host.AddStatusChangedHandler(new ClientStateCallback(OnTaipitStatusChanged));
+                        host.AddStatusChangedHandler(new ClientStateCallback(OnTaipitStateChanged));
                         break;
 
                     default:
@@ -199,7 +199,7 @@ namespace DeviceProtocol
                 // not skipped.
                 for (int i = 0; i < channels.Count; i++)
                 {
-                    if (channels[i].GetPort() == port)
+                    if (channels[i].GetHostPort() == port)
                     {
                         channels[i].Refresh();
                         channels.RemoveAt(i--);

@@ -10,6 +10,7 @@ namespace DeviceProtocol
     using Syretec.ServerRouter.Description;
     using Syretec.ServerRouter.Protocols;
     using PipeProtocol;
+    using Serial.Client2;
     using Heartbeat;
     using Network.Watchdog;
     using Syretec.ServerRouter;
@@ -136,7 +137,7 @@ namespace DeviceProtocol
                     handler = new ConnectionHandler(request.Port, request.Identifier, host, new HeartbeatClient(string.Format(ResourceDecoder.ReadStringAt(176), host.GetPort(), request.Port)), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
                     break;
                 case R2ClientType.PGC02:
-                    host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticatePgc));
+                    host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticatePgc02));
                     handler = new ConnectionHandler(request.Port, request.Identifier, host, new ConnectionWatchdog(string.Format(ResourceDecoder.ReadStringAt(176), host.GetPort(), request.Port), false), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
                     break;
                 case R2ClientType.MercuryNBIOT:
@@ -154,7 +155,7 @@ namespace DeviceProtocol
                     handler = new ConnectionHandler(request.Port, request.Identifier, host, new ConnectionWatchdog(string.Format(ResourceDecoder.ReadStringAt(176), host.GetPort(), request.Port), true), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
                     break;
                 case R2ClientType.НЗИФC102:
-                    host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateC102));
+                    host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateNzifC102));
                     handler = new ConnectionHandler(request.Port, request.Identifier, host, new ConnectionWatchdog(string.Format(ResourceDecoder.ReadStringAt(176), host.GetPort(), request.Port), true), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
                     break;
                 case R2ClientType.CENC:
@@ -180,7 +181,7 @@ namespace DeviceProtocol
                     break;
                 case R2ClientType.ТЕЛЕОФИСWRX:
                     host.AddStatusChangedHandler(new ClientStateCallback(OnWrxStateChanged));
-                    host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateWrx));
+                    host.AddAuthenticatingHandler(new ClientRssiHandler(AuthenticateTeleofis));
                     handler = new ConnectionHandler(request.Port, request.Identifier, host, new ConnectionWatchdog(string.Format(ResourceDecoder.ReadStringAt(176), host.GetPort(), request.Port), false), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
                     break;
                 case R2ClientType.DIRECT:

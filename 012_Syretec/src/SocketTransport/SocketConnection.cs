@@ -9,7 +9,6 @@ using System.Threading;
 
 using ErrorHandling;
 using GEuMw4EMttymK7i2ZX;
-using O1wWJOQKc0idRTkITY;
 using Resources;
 using StringTable;
 

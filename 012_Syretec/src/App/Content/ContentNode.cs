@@ -31,6 +31,19 @@ namespace App.Content
             return 0;
         }
 
+        /// <summary>
+        /// The local port the node serves, and the external port its device comes in on.
+        /// </summary>
+        public virtual int GetPort()
+        {
+            return 0;
+        }
+
+        public virtual int GetHostPort()
+        {
+            return 0;
+        }
+
         public string GetLabel()
         {
             return label;

@@ -4,7 +4,6 @@ using Bootstrap;
 using ByteCountCallbacks;
 using Delegates;
 using Diagnostics;
-using Links;
 using R2Protocols;
 using Resources;
 using SocketTransport;
@@ -97,7 +96,7 @@ namespace Network.Watchdog {
             try {
                 // Outside multi-peer mode there is no idle timeout; the link is dropped only when
                 // polling it for read throws.
-                connection.Poll(LinkMode.Read);
+                connection.Poll(LinkMode.Status);
             } catch {
                 if (Logger2.Enabled) Logger2.Log(ResourceDecoder.ReadStringAt(10132), this);
                 try {
