@@ -21,7 +21,7 @@ using Xunit;
 namespace Syretec.Tests
 {
     /// <summary>PaD (012) as its Program and Startup build it, on loopback, with a copy of its settings and Files.</summary>
-    public class PaDWebAppTests : IAsyncLifetime
+    public abstract class PaDApp : IAsyncLifetime
     {
         private IWebHost _host;
         private WebApplication _versionServer;
@@ -111,7 +111,10 @@ namespace Syretec.Tests
                 await Task.Delay(50);
             }
         }
+    }
 
+    public class PaDWebAppTests : PaDApp
+    {
         [Fact]
         public async Task LoginAnswersTheAdminPasswordAndWritesStopAtTheHiddenClaim()
         {

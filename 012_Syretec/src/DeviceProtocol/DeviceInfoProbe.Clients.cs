@@ -139,25 +139,28 @@ namespace DeviceProtocol
         }
 
         /// <summary>
-        /// A SprutNet device sends a command line of KEY=value pairs separated by ';': ID is its
-        /// identifier and RSSI its signal level.
+        /// A SprutNet device announces itself with the 41-character line that R2ProtocolSprutNet
+        /// later strips: it starts with '#' and holds six '#'-separated fields, the third being
+        /// the device's identifier.
         /// </summary>
         private static void ParseCommandLine(ClientHost host, SocketConnection connection, out string clientId, out string rssi)
         {
             clientId = null;
             rssi = null;
-            string line = ReadLine(connection);
-            if (line == null)
-                return;
-            foreach (string pair in line.Split(';'))
+            var text = new StringBuilder();
+            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+            while (stopwatch.ElapsedMilliseconds < 20000)
             {
-                string[] parts = pair.Split('=', 2);
-                if (parts.Length != 2)
+                byte[] data = connection.Receive(500, false);
+                if (data != null)
+                    text.Append(Encoding.ASCII.GetString(data));
+                int start = text.ToString().IndexOf('#');
+                if (start < 0 || text.Length < start + 41)
                     continue;
-                if (parts[0].Trim().Equals("ID", StringComparison.OrdinalIgnoreCase))
-                    clientId = parts[1].Trim();
-                else if (parts[0].Trim().Equals("RSSI", StringComparison.OrdinalIgnoreCase))
-                    rssi = parts[1].Trim();
+                string[] fields = text.ToString(start, 41).Split('#');
+                if (fields.Length == 6 && !string.IsNullOrWhiteSpace(fields[2]))
+                    clientId = fields[2];
+                return;
             }
         }
 

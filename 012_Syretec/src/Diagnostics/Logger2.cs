@@ -11,9 +11,22 @@ namespace Diagnostics
 
         public static event Action<string> OutputWriter;
 
+        /// <summary>
+        /// Some callers pass a line that is not a composite format (a named hole, or text with
+        /// braces); it is then written as it is, followed by its arguments.
+        /// </summary>
         public static void Log(string format, params object[] args)
         {
-            OutputWriter?.Invoke(args == null || args.Length == 0 ? format : string.Format(format, args));
+            string line;
+            try
+            {
+                line = args == null || args.Length == 0 ? format : string.Format(format, args);
+            }
+            catch (FormatException)
+            {
+                line = format + " " + string.Join(", ", args);
+            }
+            OutputWriter?.Invoke(line);
         }
     }
 }

@@ -179,6 +179,18 @@ namespace Hosting
                 return;
             }
 
+            try
+            {
+                Offer(connection, clientId, rssi, address);
+            }
+            catch (Exception)
+            {
+                connection.CloseConnection(true);
+            }
+        }
+
+        private void Offer(SocketConnection connection, string clientId, string rssi, string address)
+        {
             ListenerAcceptCallback[] accepting;
             lock (connectedHandlers) accepting = connectedHandlers.ToArray();
             foreach (ListenerAcceptCallback handler in accepting)
