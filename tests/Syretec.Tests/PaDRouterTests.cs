@@ -154,11 +154,11 @@ namespace Syretec.Tests
 
             stream.Write(Encoding.ASCII.GetBytes("pong"));
             await device.Read(expected: "pong");
-            await Until(() => (long)Client(serial)["receivedBytes"] > 0 && (long)Client(serial)["sentBytes"] > 0);
+            await Until(async () => (long)(await Client(serial))["receivedBytes"] > 0 && (long)(await Client(serial))["sentBytes"] > 0);
             await hub.DisposeAsync();
         }
 
-        private JObject Client(string serial) => (JObject)Get("odata/Clients").Result["value"].Single(c => (string)c["serialNumber"] == serial);
+        private async Task<JObject> Client(string serial) => (JObject)(await Get("odata/Clients"))["value"].Single(c => (string)c["serialNumber"] == serial);
 
         private static EClientStatus? Status(ConcurrentQueue<string> messages, string serial)
         {
@@ -178,18 +178,18 @@ namespace Syretec.Tests
                 stranger.Send("3001,-70\r\n");
                 using var other = new Device(external);
                 other.Send("3002,-75\r\n");
-                await Until(() => Get("odata/Clients").Result["value"].Count() == 2);
+                await Until(async () => (await Get("odata/Clients"))["value"].Count() == 2);
             }
             var clients = Controller<ClientsController>();
             clients.RejectUnknown(new UnknownClientRejectViewModel { ExternalPortNumber = external, SerialNumber = "3002" });
             clients.AcceptUnknown(new UnknownClientAcceptViewModel { CurrentExternalPortNumber = external, CurrentSerialNumber = "3001", Name = "Meter", SerialNumber = "3001", LocalPort = local.ToString() });
-            Assert.Equal(local, (int)Client("3001")["localPort"]);
-            Assert.DoesNotContain(Get("odata/Clients").Result["value"], c => (string)c["serialNumber"] == "3002");
+            Assert.Equal(local, (int)(await Client("3001"))["localPort"]);
+            Assert.DoesNotContain((await Get("odata/Clients"))["value"], c => (string)c["serialNumber"] == "3002");
 
             using var device = new Device(external);
             device.Send("3001,-70\r\n");
-            await Until(() => (string)Client("3001")["status"] == nameof(EClientStatus.Connected));
-            Assert.Equal("-70", (string)Client("3001")["rssi"]);
+            await Until(async () => (string)(await Client("3001"))["status"] == nameof(EClientStatus.Connected));
+            Assert.Equal("-70", (string)(await Client("3001"))["rssi"]);
         }
     }
 }

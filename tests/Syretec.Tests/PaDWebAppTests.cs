@@ -23,6 +23,10 @@ namespace Syretec.Tests
     /// <summary>PaD (012) as its Program and Startup build it, on loopback, with a copy of its settings and Files.</summary>
     public abstract class PaDApp : IAsyncLifetime
     {
+        // Tests beside these block pool threads while they wait on ports; on two cores the pool
+        // grows too slowly for the PaD tests' waits, which then stall.
+        static PaDApp() => System.Threading.ThreadPool.SetMinThreads(64, 64);
+
         private IWebHost _host;
         private WebApplication _versionServer;
         protected readonly string ContentRoot = Path.Combine(Path.GetTempPath(), "pad-" + Guid.NewGuid().ToString("N"));
@@ -76,9 +80,11 @@ namespace Syretec.Tests
 
         protected async Task StopAsync()
         {
+            if (_host == null) return;
             _host.Services.GetRequiredService<ClientRegistry.IClientRegistry>().Clear();
             await _host.StopAsync();
             _host.Dispose();
+            _host = null;
         }
 
         public virtual async Task DisposeAsync()
@@ -95,17 +101,21 @@ namespace Syretec.Tests
             return JToken.Parse(await response.Content.ReadAsStringAsync());
         }
 
-        protected async Task<HubConnection> Hub(string path, ConcurrentQueue<string> messages, params string[] names)
+        protected async Task<HubConnection> Hub(string path, ConcurrentQueue<string> messages, params string[] names) =>
+            await Hub(new HubConnectionBuilder().WithUrl(Url + path).Build(), messages, names);
+
+        protected static async Task<HubConnection> Hub(HubConnection hub, ConcurrentQueue<string> messages, params string[] names)
         {
-            var hub = new HubConnectionBuilder().WithUrl(Url + path).Build();
             foreach (var name in names) hub.On<string>(name, m => messages.Enqueue(name + " " + m));
             await hub.StartAsync();
             return hub;
         }
 
-        protected static async Task Until(Func<bool> condition, int seconds = 15)
+        protected static Task Until(Func<bool> condition, int seconds = 15) => Until(() => Task.FromResult(condition()), seconds);
+
+        protected static async Task Until(Func<Task<bool>> condition, int seconds = 15)
         {
-            for (var waited = 0; !condition(); waited += 50)
+            for (var waited = 0; !await condition(); waited += 50)
             {
                 Assert.True(waited < seconds * 1000, "condition not met in time");
                 await Task.Delay(50);

@@ -31,8 +31,10 @@ namespace Hosting
         private readonly List<ListenerAcceptCallback> connectedHandlers = new List<ListenerAcceptCallback>();
         private readonly List<ClientStateCallback> statusHandlers = new List<ClientStateCallback>();
         private readonly Dictionary<string, Client> clients = new Dictionary<string, Client>();
+        private readonly HashSet<SocketConnection> identifying = new HashSet<SocketConnection>();
         private TcpListener listener;
         private bool isRunning;
+        private volatile bool stopped;
 
         public ClientHost(int port)
         {
@@ -81,8 +83,14 @@ namespace Hosting
 
         public void Stop()
         {
+            stopped = true;
             listener?.Stop();
             listener = null;
+            lock (identifying)
+            {
+                foreach (SocketConnection connection in identifying)
+                    connection.CloseConnection(true);
+            }
             lock (clients)
             {
                 foreach (Client client in clients.Values)
@@ -145,6 +153,7 @@ namespace Hosting
         private void Identify(Socket socket)
         {
             var connection = new SocketConnection(socket);
+            lock (identifying) identifying.Add(connection);
             string address = (socket.RemoteEndPoint as IPEndPoint)?.Address.ToString();
             string clientId = null;
             string rssi = null;
@@ -172,8 +181,9 @@ namespace Hosting
             {
                 clientId = null;
             }
+            lock (identifying) identifying.Remove(connection);
 
-            if (string.IsNullOrEmpty(clientId))
+            if (string.IsNullOrEmpty(clientId) || stopped)
             {
                 connection.CloseConnection(true);
                 return;

@@ -88,6 +88,7 @@ namespace App.Messaging
                     server.Stop();
                 servers.Clear();
             }
+            worker?.Join(2000);
             host.RemoveClient(GetLabel());
         }
 
