@@ -161,8 +161,18 @@ namespace Syretec.Tests
             Assert.Throws<App.Messaging2.MessageQueue>(() => CreateClient("1003", NiddTests.FreePort(), NiddTests.FreePort()));
             Assert.Throws<ModelValidation.ModelStateException>(() => CreatePort(0, R2ClientType.DIRECT));
 
+            // Moving the client to another local port closes the old listener and opens the new one.
+            var moved = NiddTests.FreePort();
+            Controller<ClientsController>().Put(local, new ClientUpdateViewModel { Name = "Meter 1", SerialNumber = "1001", LocalPort = moved.ToString() });
+            Assert.Equal(moved, (int)(await Get("odata/Clients"))["value"].Single()["localPort"]);
+            Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, local));
+            using (var polling = new TcpClient()) polling.Connect(IPAddress.Loopback, moved);
+
+            CreateClient("1002", local, external);
             Controller<ClientsController>().Delete(local);
+            Controller<ClientsController>().DeleteBatch(new ClientDeleteBatchViewModel { LocalPorts = new[] { moved } });
             Assert.Empty((JArray)(await Get("odata/Clients"))["value"]);
+            Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, moved));
             Controller<ExternalPortsController>().Delete(external);
             Assert.Empty((JArray)(await Get("odata/ExternalPorts"))["value"]);
             Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, external));
@@ -218,7 +228,9 @@ namespace Syretec.Tests
             Assert.Equal(("/dev/ttyS7", 3), ((string)settings["comPort"], (int)settings["attemptsBeforeDisable"]));
             Assert.IsType<JArray>((await Get("odata/Modems/Hw.GetComPorts"))["value"]);
 
+            modems.Post(new ModemCreateViewModel { Ip = "127.0.0.5", Comment = "Second", MSISDN = "+70000000005", MeterSerial = "556", Enabled = true, ProfileId = profile });
             modems.Delete(id);
+            modems.DeleteBatch(new ModemDeleteBatchViewModel { Ids = new[] { (int)(await Get("odata/Modems"))["value"].Single()["id"] } });
             Assert.Empty((JArray)(await Get("odata/Modems"))["value"]);
         }
 
