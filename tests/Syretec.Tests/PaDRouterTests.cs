@@ -132,6 +132,8 @@ namespace Syretec.Tests
         [InlineData(R2ClientType.CENC, "10.0.0.5")]
         [InlineData(R2ClientType.НЗИФУСД203, "67305985")]
         [InlineData(R2ClientType.НЗИФУСД204, "U204-77")]
+        [InlineData(R2ClientType.МЕРКУРИЙGPRS, "2012")]
+        [InlineData(R2ClientType.МЕРКУРИЙ228, "2013")]
         public async Task DeviceIsIdentifiedAndBridgedToThePollingClientBothWays(R2ClientType type, string serial)
         {
             var messages = new ConcurrentQueue<string>();
