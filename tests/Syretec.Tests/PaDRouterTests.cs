@@ -138,8 +138,10 @@ namespace Syretec.Tests
         {
             var messages = new ConcurrentQueue<string>();
             var hub = await Hub("/comHub", messages, "ClientChanged");
-            int external = NiddTests.FreePort(), local = NiddTests.FreePort();
+            int external = NiddTests.FreePort();
             CreatePort(external, type);
+            // Taken once the external port listens, so the two differ.
+            int local = NiddTests.FreePort();
             CreateClient(serial, local, external, type == R2ClientType.R2 ? "channel 1" : null);
 
             using var device = new Device(external);
@@ -172,8 +174,10 @@ namespace Syretec.Tests
         [Fact]
         public async Task UnknownDeviceIsListedThenAcceptedOrRejected()
         {
-            int external = NiddTests.FreePort(), local = NiddTests.FreePort();
+            int external = NiddTests.FreePort();
             CreatePort(external, R2ClientType.ТЕЛЕОФИСWRX);
+            // Taken once the external port listens, so the two differ.
+            int local = NiddTests.FreePort();
 
             using (var stranger = new Device(external))
             {

@@ -147,9 +147,10 @@ namespace Syretec.Tests
         {
             var messages = new ConcurrentQueue<string>();
             var hub = await Hub("/comHub", messages, "ClientChanged", "ConnectedClientsChanged");
-            int external = NiddTests.FreePort(), local = NiddTests.FreePort();
-
+            int external = NiddTests.FreePort();
             CreatePort(external, R2ClientType.ТЕЛЕОФИСWRX);
+            // Taken once the external port listens, so the two differ.
+            int local = NiddTests.FreePort();
             CreateClient("1001", local, external);
             var port = (await Get($"odata/ExternalPorts({external})?$expand=clients"))["clients"].Single();
             Assert.Equal(("1001", local), ((string)port["serialNumber"], (int)port["localPort"]));
@@ -194,8 +195,10 @@ namespace Syretec.Tests
         [Fact]
         public async Task StoredPortsAndClientsAreLoadedBackAfterARestart()
         {
-            int external = NiddTests.FreePort(), local = NiddTests.FreePort();
+            int external = NiddTests.FreePort();
             CreatePort(external, R2ClientType.SprutNet);
+            // Taken once the external port listens, so the two differ.
+            int local = NiddTests.FreePort();
             CreateClient("77", local, external);
             await StopAsync();
             Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, external));
