@@ -24,6 +24,7 @@ namespace Syretec.Tests
     /// runs in its own network namespace: 127.0.0.2 answers there, and 10.99.0.2, behind a veth
     /// that nothing answers on, does not; no packet leaves it. It listens on a Unix socket.
     /// </summary>
+    [Collection("PaD")]
     public class PaDModemMonitoringTests : PaDApp
     {
         private readonly PtyPair _pair = new PtyPair();

@@ -18,6 +18,7 @@ namespace Syretec.Tests
     /// PaD's router on loopback: small device scripts made from each client type's handshake
     /// connect to the external port, and a polling client to the local port.
     /// </summary>
+    [Collection("PaD")]
     public class PaDRouterTests : PaDApp
     {
         /// <summary>A device: its socket and everything it has received.</summary>

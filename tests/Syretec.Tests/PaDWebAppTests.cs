@@ -20,12 +20,22 @@ using Xunit;
 
 namespace Syretec.Tests
 {
+    /// <summary>
+    /// The PaD tests run one at a time, after the others: their waits stalled when the serial
+    /// tests held the pool's threads beside them.
+    /// </summary>
+    [CollectionDefinition("PaD", DisableParallelization = true)]
+    public class PaDCollection
+    {
+        // The serial tests' channels keep pool threads waiting; on two cores the pool grows too
+        // slowly for what runs after them, so it starts with more.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void MorePoolThreads() => System.Threading.ThreadPool.SetMinThreads(200, 200);
+    }
+
     /// <summary>PaD (012) as its Program and Startup build it, on loopback, with a copy of its settings and Files.</summary>
     public abstract class PaDApp : IAsyncLifetime
     {
-        // Tests beside these block pool threads while they wait on ports; on two cores the pool
-        // grows too slowly for the PaD tests' waits, which then stall.
-        static PaDApp() => System.Threading.ThreadPool.SetMinThreads(64, 64);
 
         private IWebHost _host;
         private WebApplication _versionServer;
@@ -123,6 +133,7 @@ namespace Syretec.Tests
         }
     }
 
+    [Collection("PaD")]
     public class PaDWebAppTests : PaDApp
     {
         [Fact]
