@@ -133,7 +133,7 @@ namespace DeviceProtocol
         private static void ReadResponse(ClientHost host, SocketConnection connection, out string clientId, out string rssi)
         {
             rssi = null;
-            clientId = ReadLine(connection);
+            clientId = ClientHost.ReadLine(connection);
             if (!HostEndpoint.TryParse(clientId, out _, out _))
                 clientId = null;
         }
@@ -168,33 +168,13 @@ namespace DeviceProtocol
         {
             rssi = null;
             clientId = null;
-            string line = ReadLine(connection);
+            string line = ClientHost.ReadLine(connection);
             if (line == null)
                 return;
             string[] parts = line.Split(',');
             clientId = parts[0].Trim();
             if (parts.Length > 1)
                 rssi = parts[1].Trim();
-        }
-
-        /// <summary>
-        /// The first line the device sends, within 20 seconds; null when none comes.
-        /// </summary>
-        private static string ReadLine(SocketConnection connection)
-        {
-            var text = new StringBuilder();
-            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
-            while (stopwatch.ElapsedMilliseconds < 20000)
-            {
-                byte[] data = connection.Receive(500, false);
-                if (data == null)
-                    continue;
-                text.Append(Encoding.ASCII.GetString(data));
-                int end = text.ToString().IndexOfAny(new[] { '\r', '\n' });
-                if (end >= 0)
-                    return text.ToString(0, end).Trim();
-            }
-            return null;
         }
 
         /// <summary>

@@ -174,7 +174,7 @@ namespace Hosting
                             break;
                     }
                     if (handlers.Length == 0)
-                        clientId = ReadIdentifier(connection);
+                        clientId = ReadLine(connection);
                 }
             }
             catch (Exception)
@@ -227,9 +227,10 @@ namespace Hosting
         }
 
         /// <summary>
-        /// A device without a handshake of its own sends its identifier as the first line.
+        /// The first line the device sends, within 20 seconds; null when none comes. A device
+        /// without a handshake of its own sends its identifier this way.
         /// </summary>
-        private static string ReadIdentifier(SocketConnection connection)
+        internal static string ReadLine(SocketConnection connection)
         {
             var text = new StringBuilder();
             var timer = System.Diagnostics.Stopwatch.StartNew();
