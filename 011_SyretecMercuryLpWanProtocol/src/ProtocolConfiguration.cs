@@ -426,10 +426,9 @@ namespace Syretec.Mercury.LpWan.Protocol
             config.Data = null;
             int offsetSummerTime = 0;
 
-            // When Shift is 0, only this byte is written and the two DST rules are left out.
+            // When Shift is 0, only this byte is written and the two DST rules are left out;
+            // DataToConfigSummerTime stops after it in the same way.
             ValueUtils.ByteToData(config.Shift, ref config.Data, ref offsetSummerTime);
-            // The reader in DataToConfigSummerTime always reads both DST blocks after Shift. A
-            // zero-shift record is therefore one byte long here, while the reader expects nine.
             if (config.Shift > 0)
             {
                 DstParamsToData(config.DstOn, ref config.Data, ref offsetSummerTime);
@@ -1071,7 +1070,7 @@ namespace Syretec.Mercury.LpWan.Protocol
         }
 
         /// <summary>
-        /// Always reads Shift followed by both DST rules, whatever the value of Shift.
+        /// Reads Shift, then both DST rules unless Shift is 0 (summer time off).
         /// </summary>
         public static bool DataToConfigSummerTime(byte[] data, ref int offset, out ConfigSummerTime config)
         {
@@ -1079,6 +1078,8 @@ namespace Syretec.Mercury.LpWan.Protocol
 
             if (!ValueUtils.DataToByte(data, ref offset, out config.Shift))
                 return false;
+            if (config.Shift == 0)
+                return true;
             if (!DataToDstParams(data, ref offset, out config.DstOn))
                 return false;
             if (!DataToDstParams(data, ref offset, out config.DstOff))

@@ -29,12 +29,19 @@ namespace LpWanDevice
         {
             if (length == 0 || buffer[0] != 0x7E || length > 1 && (buffer[1] & 0xF0) != 0xA0) return false;
             if (length < 3 || length < (buffer[2] | (buffer[1] & 0x07) << 8) + 2) return true;
-            var frame = buffer.Take(length).ToArray();
-            length = 0;
+            int size = (buffer[2] | (buffer[1] & 0x07) << 8) + 2;
+            var frame = buffer.Take(size).ToArray();
+            length -= size;
+            Buffer.BlockCopy(buffer, size, buffer, 0, length);
             // Destination (the meter's address, 1 to 4 bytes) ends at the byte with the low bit set; the source is the client's.
             int at = 3;
-            while ((frame[at] & 1) == 0) at++;
+            while (at < frame.Length - 1 && (frame[at] & 1) == 0) at++;
             var server = frame.Skip(3).Take(at - 2).ToArray();
+            // A frame that is not closed by the flag, fails its HCS or FCS, or is for another address gets no answer.
+            if (frame[size - 1] != 0x7E || at + 6 > size || !IsOwnAddress(server)
+                || !Fcs(frame.Skip(1).Take(size - 4)).SequenceEqual(frame.Skip(size - 3).Take(2))
+                || size > at + 6 && (size < at + 12 || !Fcs(frame.Skip(1).Take(at + 2)).SequenceEqual(frame.Skip(at + 3).Take(2))))
+                return true;
             var client = frame[at + 1];
             var control = frame[at + 2];
             byte[] answer = null;
@@ -55,6 +62,26 @@ namespace LpWanDevice
             port.Write(answer, 0, answer.Length);
             port.Flush();
             return true;
+        }
+
+        /// <summary>The meter's physical (lower HDLC) address; its management logical device is the upper address 1.</summary>
+        public int PhysicalAddress { get; set; } = 1;
+
+        /// <summary>
+        /// A server address of one byte is the upper (logical) address alone; of two or four bytes, the upper
+        /// address, then the lower (physical) one, 7 bits a byte.
+        /// </summary>
+        private bool IsOwnAddress(byte[] server)
+        {
+            if (server.Length == 1) return server[0] >> 1 == 1;
+            if (server.Length != 2 && server.Length != 4) return false;
+            int half = server.Length / 2, upper = 0, lower = 0;
+            for (int i = 0; i < half; i++)
+            {
+                upper = upper << 7 | server[i] >> 1;
+                lower = lower << 7 | server[half + i] >> 1;
+            }
+            return upper == 1 && lower == PhysicalAddress;
         }
 
         private byte[] Apdu(byte[] apdu)

@@ -17,6 +17,7 @@ namespace LpWanDevice
     {
         public const string ModuleSerial = "00012345";
         private const int MaxPackageSize = 100;
+        private static readonly TimeSpan FrameGap = TimeSpan.FromMilliseconds(500);
 
         private readonly ProtocolServer _protocol = new ProtocolServer();
         private readonly Stream _port;
@@ -92,13 +93,17 @@ namespace LpWanDevice
             int length = 0;
             var packages = new List<PackageParams>();
             var read = new byte[512];
+            var lastRead = DateTime.UtcNow;
             while (!_stop)
             {
                 int n;
                 try { n = _port.Read(read, 0, read.Length); }
                 catch (Exception) { if (_stop) return; Thread.Sleep(50); continue; }
                 if (n <= 0) { Thread.Sleep(10); continue; }
-                if (length + n > buffer.Length) length = 0;
+                // A frame or package comes without a pause: what is left unanswered when the line was quiet
+                // starts none and is dropped, as a device drops what it cannot read.
+                if (length + n > buffer.Length || DateTime.UtcNow - lastRead > FrameGap) length = 0;
+                lastRead = DateTime.UtcNow;
                 Buffer.BlockCopy(read, 0, buffer, length, n);
                 length += n;
                 if (AnswerMeterOnOpticalPort(buffer, length))
@@ -248,7 +253,7 @@ namespace LpWanDevice
         public FirmwareReceiver Firmware { get; } = new FirmwareReceiver();
 
         /// <summary>How long a restart (after a firmware update) keeps the module silent.</summary>
-        public TimeSpan RestartTime { get; set; } = TimeSpan.FromSeconds(3);
+        public TimeSpan RestartTime { get; set; } = TimeSpan.FromSeconds(45);
         public int RestartCount { get; private set; }
         public List<string> FirmwareUrls { get; } = new List<string>();
 

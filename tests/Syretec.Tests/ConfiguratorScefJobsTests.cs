@@ -135,6 +135,7 @@ namespace Syretec.Tests
         public async Task FirmwareBatchUpdateReportsEachDeviceOnTheHub()
         {
             await ConnectWithTwoDevices();
+            _scefStandIn.Module("dev-1").RestartTime = TimeSpan.FromSeconds(3);
             await PostOk("device-read-config", "{\"model\":{\"externalId\":\"dev-1\"}}");
             _scefStandIn.Module("dev-1").WritePassword = "fw";
             var progress = new System.Collections.Concurrent.ConcurrentQueue<System.Text.Json.JsonElement>();

@@ -28,6 +28,7 @@ namespace Syretec.Tests
             await FirmwareServer.StartAsync();
             _pty = new PtyPair();
             _module = LpWanModuleStandIn.Open(_pty.Device);
+            _module.RestartTime = System.TimeSpan.FromSeconds(3); // the keep-alive here notices a silence of 2 s
             await base.InitializeAsync();
         }
 
@@ -85,7 +86,8 @@ namespace Syretec.Tests
         [Fact]
         public async Task OpticalPortConnectSwitchesTheMeterToTransparentMode()
         {
-            await PostOk("ConnectCommand", "{\"model\":{\"mode\":1,\"port\":\"" + _pty.App + "\",\"meterAddress\":1,\"meterPassword\":\"111111\",\"transparentModePortNumber\":2}}");
+            // The password given as hex stands for the bytes "111111".
+            await PostOk("ConnectCommand", "{\"model\":{\"mode\":1,\"port\":\"" + _pty.App + "\",\"meterAddress\":1,\"meterPassword\":\"313131313131\",\"meterPasswordHex\":true,\"transparentModePortNumber\":2}}");
             Assert.Equal(1, _module.TransparentModeCount);
             Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
             await PostOk("CloseSessionCommand", "{}");
@@ -95,11 +97,20 @@ namespace Syretec.Tests
         }
 
         [Fact]
+        public async Task SilentMeterOnOpticalPortLeavesNotConnected()
+        {
+            await PostOk("ConnectCommand", ConnectRs485);
+            var silent = await Post("ConnectCommand", "{\"model\":{\"mode\":1,\"port\":\"" + _pty.App + "\",\"meterAddress\":5,\"meterPassword\":\"111111\",\"transparentModePortNumber\":2}}");
+            Assert.False(silent.IsSuccessStatusCode);
+            Assert.False((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
+        }
+
+        [Fact]
         public async Task SpodesMeterOnOpticalPortIsSwitchedToTransparentMode()
         {
             await PostOk("ConnectCommand", "{\"model\":{\"mode\":1,\"meterType\":1,\"port\":\"" + _pty.App + "\",\"meterAddress\":1,\"transparentModePortNumber\":2}}");
             // The method call carries the transparent-mode object and its parameters (port 2, 300 s, 15 s).
-            Assert.Equal("F0 00 00 01 FF 21 2C", DefinitionLibrary.BasicClass.massivByteToString(_module.DlmsMeter.Actions.Single()));
+            Assert.Equal("F0 00 00 01 FF 02 01 2C 0F", DefinitionLibrary.BasicClass.massivByteToString(_module.DlmsMeter.Actions.Single()));
             Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
         }
 

@@ -46,6 +46,7 @@ namespace Syretec.Tests
             var configs = new ConfigParams[]
             {
                 new ConfigTimezone { Timezone = -180 },
+                new ConfigSummerTime { Shift = 0 }, // summer time off: the record is its shift alone
                 new ConfigMeterParams { MeterType = MeterType.Mercury234Art, MeterAddress = 4321, Password = "111111", PortName = "COM1", PortBaud = 9600, PortDataBits = 8 }
             };
             var answerPackages = server.CreatePackages(Params(24, true), server.CommandReadConfiguration(new DateTime(2024, 5, 6, 7, 8, 9), configs));
@@ -56,7 +57,8 @@ namespace Syretec.Tests
             Assert.Equal(ErrorCode.NoError, header.ErrorCode);
             Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), header.DateTime);
             Assert.Equal(-180, Assert.IsType<ConfigTimezone>(read[0]).Timezone);
-            var meter = Assert.IsType<ConfigMeterParams>(read[1]);
+            Assert.Equal(0, Assert.IsType<ConfigSummerTime>(read[1]).Shift);
+            var meter = Assert.IsType<ConfigMeterParams>(read[2]);
             Assert.Equal((4321u, "111111", 9600u), (meter.MeterAddress, meter.Password, meter.PortBaud));
         }
 

@@ -8,9 +8,9 @@ namespace Syretec.LpWan.Configurator.Options
         public ushort Timeout { get; set; } = 30; //NIDD connection timeout. Переподключаться после Timeout если сессия открыта.
         public int CallbackWaitTimeout { get; set; } = 30; //Таймаут ожидания ответного сообщения.
         /// <summary>
-        /// In minutes, unlike the other timeouts here.
+        /// In seconds, like the other timeouts here.
         /// </summary>
-        public byte KeepAliveInterval { get; set; } = 10; //minutes Период отправки сообщения, если нет активности.
+        public byte KeepAliveInterval { get; set; } = 10; //sec Период отправки сообщения, если нет активности.
         public byte AnswerTimeout { get; set; } = 10; //Интервал ожидания ответного сообщения
         public byte CountTrySend { get; set; } = 2; //Количество попыток отправки.
 

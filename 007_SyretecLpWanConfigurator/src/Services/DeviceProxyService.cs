@@ -545,8 +545,6 @@ namespace Syretec.LpWan.Configurator.Services
                     catch
                     {
                         RaiseException();
-                        // This return skips the reset of _currentMeterCommand that every break
-                        // reaches, so the recorded command stays set after this path.
                         return;
                     }
                     // The default enum member is treated as an invalid answer even though

@@ -123,10 +123,16 @@ namespace Syretec.LpWan.Configurator.Application.Commands
 
             if (@params.Mode == ConnectionMode.OptoPort)
             {
-                // The meter on the optical port is switched to transparent mode towards the module.
+                // The meter on the optical port is switched to transparent mode towards the module;
+                // until the module answers, nothing is connected.
+                _dataStorage.UpdateConnection(Connection.NotConnected(@params));
                 var options = _connectionOptions.Value;
+                // A hex password (e.g. 313131313131) stands for the bytes it spells.
+                var meterPassword = @params.MeterPasswordHex
+                    ? ProtocolHelper.TextEncoding.GetString(Convert.FromHexString(@params.MeterPassword))
+                    : @params.MeterPassword;
                 var connection = new OptoPortConnection(@params.Port, 9600, 8, PortParity.None, PortStopBits.One,
-                    @params.MeterPassword, @params.MeterAddress, @params.Dtr, @params.Rts);
+                    meterPassword, @params.MeterAddress, @params.Dtr, @params.Rts);
                 IOptoPortMeterFacade facade = @params.MeterType == OpticalPortMeterType.Spodes ? _spodesFacade : _mercuryFacade;
                 if (!await facade.ConnectAsync(connection))
                     throw new BusinessLogicException("Нет связи со счётчиком");

@@ -47,8 +47,8 @@ namespace Syretec.LpWan.Configurator.Application.Services
                 Parity = (Parity)@params.PortParity,
                 StopBits = (StopBits)@params.PortStopBits,
                 Handshake = Handshake.None,
-                RtsEnable = @params.Dtr,
-                DtrEnable = @params.Rts,
+                RtsEnable = @params.Rts,
+                DtrEnable = @params.Dtr,
                 ReadTimeout = ReadTimeout
             };
 

@@ -200,10 +200,7 @@ namespace Syretec.LpWan.Configurator.Application.Services
             _logger.Info($"{logPrefix}: Starting ...");
 
             var valueObis = "F0000001FF";
-            // Each number is written as unpadded hex and concatenated, so field widths depend on
-            // the values: port 3, duration 60, timeout 10 give "33CA". Different inputs can
-            // produce the same string.
-            var parameterValue = string.Concat(portNumber.ToString("X"), duration.ToString("X"), inactiveTimeout.ToString("X"));
+            var parameterValue = string.Concat(portNumber.ToString("X2"), duration.ToString("X4"), inactiveTimeout.ToString("X2"));
             
             var writeSetupTransparentModeCommands = Utils.CreateCommandForConnectionEncryptDecrypt(_currentConnection.ClientAddress, _currentConnection.ServerAddress, valueObis, parameterValue);
 
@@ -302,8 +299,8 @@ namespace Syretec.LpWan.Configurator.Application.Services
                     StopBits = stopBits,
                     WriteBufferSize = 4096,
                     Handshake = Handshake.None,
-                    RtsEnable = dtr,
-                    DtrEnable = rts
+                    RtsEnable = rts,
+                    DtrEnable = dtr
                 };
             }
 
