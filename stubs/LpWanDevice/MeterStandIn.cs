@@ -51,7 +51,7 @@ namespace LpWanDevice
         {
             new ArchiveParams { Period = new Period { Type = PeriodType.Months, Value = 1 }, ValueTypes = new[] { ValueType.EnergyActiveImport, ValueType.EnergyActiveExport } },
             new ArchiveParams { Period = new Period { Type = PeriodType.Days, Value = 1 }, ValueTypes = new[] { ValueType.EnergyActiveImport, ValueType.EnergyActiveExport } },
-            new ArchiveParams { Period = new Period { Type = PeriodType.Minutes, Value = 30 }, ValueTypes = new[] { ValueType.PowerPeriodAverageActiveImport } }
+            new ArchiveParams { Period = new Period { Type = PeriodType.Minutes, Value = 30 }, ValueTypes = new[] { ValueType.PowerPeriodAverageActiveImport, ValueType.PowerPeriodAverageReactiveImport, ValueType.PowerPeriodAverageReactiveExport } }
         };
 
         private DateTime Now => DateTime.Now + ClockShift;

@@ -1,12 +1,14 @@
 // Stand-in for a mobile operator's SCEF NIDD API (the 3GPP T8 resources the configurator uses):
-// configurations per SCS/AS id (list, create, delete), downlink data deliveries per configuration,
-// and uplink data POSTed as a notification to the configuration's notification destination.
+// configurations per SCS/AS id (list, create, delete; one configuration per external id, a further
+// destination joins it), downlink data deliveries per configuration, and uplink data POSTed as a
+// notification to each of the configuration's notification destinations.
 // Basic credentials are checked against its own settings (Scef:Username, Scef:Password, Scef:ScsAsId).
 // Behind each configuration runs the LPWAN module stand-in (stubs/LpWanDevice), so downlink
 // packages get real answers.
 // Usage: dotnet run --project stubs/ScefServer -- --urls http://127.0.0.1:5080
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -52,25 +54,32 @@ namespace ScefServer
                 if ((string)context.HttpContext.Request.RouteValues["scsAsId"] != ScsAsId) return Results.NotFound();
                 return await next(context);
             });
-            configurations.MapGet("", (HttpRequest request) => Results.Json(_configurations.Values.Select(c => c.ToJson(request))));
+            configurations.MapGet("", (HttpRequest request) => Results.Json(_configurations.Values.SelectMany(c => c.ToJson(request))));
+            // A further destination of an external id joins that external id's configuration: one id, one module.
             configurations.MapPost("", (HttpRequest request, JsonElement body) =>
             {
-                var id = Interlocked.Increment(ref _nextId).ToString();
-                var configuration = new NiddConfiguration
+                var externalId = body.GetProperty("externalId").GetString();
+                var destination = (body.GetProperty("notificationDestination").GetString(), body.GetProperty("duration").GetString());
+                lock (_configurations)
                 {
-                    Id = id,
-                    ExternalId = body.GetProperty("externalId").GetString(),
-                    Duration = body.GetProperty("duration").GetString(),
-                    NotificationDestination = body.GetProperty("notificationDestination").GetString()
-                };
-                var self = SelfLink(request, id);
-                configuration.Module = new LpWanModuleStandIn(new NiddPipe(data => Notify(configuration, self, data)));
-                _configurations[id] = configuration;
-                return Results.Created(SelfLink(request, id), configuration.ToJson(request));
+                    var configuration = _configurations.Values.FirstOrDefault(c => c.ExternalId == externalId);
+                    if (configuration == null)
+                    {
+                        var id = Interlocked.Increment(ref _nextId).ToString();
+                        configuration = new NiddConfiguration { Id = id, ExternalId = externalId };
+                        var self = SelfLink(request, id);
+                        configuration.Module = new LpWanModuleStandIn(new NiddPipe(data => Notify(configuration, self, data)));
+                        _configurations[id] = configuration;
+                    }
+                    lock (configuration.Destinations) configuration.Destinations.Add(destination);
+                    return Results.Created(SelfLink(request, configuration.Id), configuration.ToJson(request).Last());
+                }
             });
             configurations.MapDelete("/{configId}", (string configId) =>
             {
-                if (!_configurations.TryRemove(configId, out var configuration)) return Results.NotFound();
+                NiddConfiguration configuration;
+                lock (_configurations)
+                    if (!_configurations.TryRemove(configId, out configuration)) return Results.NotFound();
                 configuration.Module.Dispose();
                 return Results.NoContent();
             });
@@ -96,23 +105,34 @@ namespace ScefServer
         private static void Notify(NiddConfiguration configuration, string self, byte[] data)
         {
             var body = JsonSerializer.Serialize(new { niddConfiguration = self, externalId = configuration.ExternalId, data = Convert.ToBase64String(data) });
-            try { Notifier.PostAsync(configuration.NotificationDestination, new StringContent(body, Encoding.UTF8, "application/json")).Wait(); }
-            catch (Exception ex) { Console.Error.WriteLine("ScefServer: notification to {0} failed: {1}", configuration.NotificationDestination, ex.Message); }
+            string[] destinations;
+            lock (configuration.Destinations) destinations = configuration.Destinations.Select(d => d.Destination).ToArray();
+            foreach (var destination in destinations)
+            {
+                try { Notifier.PostAsync(destination, new StringContent(body, Encoding.UTF8, "application/json")).Wait(); }
+                catch (Exception ex) { Console.Error.WriteLine("ScefServer: notification to {0} failed: {1}", destination, ex.Message); }
+            }
         }
 
         private sealed class NiddConfiguration
         {
-            public string Id, ExternalId, Duration, NotificationDestination;
+            public string Id, ExternalId;
+            public readonly List<(string Destination, string Duration)> Destinations = new List<(string Destination, string Duration)>();
             public LpWanModuleStandIn Module;
 
-            public object ToJson(HttpRequest request) => new
+            /// <summary>One entry for each notification destination, all with the configuration's link.</summary>
+            public object[] ToJson(HttpRequest request)
             {
-                self = SelfLink(request, Id),
-                externalId = ExternalId,
-                duration = Duration,
-                notificationDestination = NotificationDestination,
-                status = "ACTIVE"
-            };
+                lock (Destinations)
+                    return Destinations.Select(d => (object)new
+                    {
+                        self = SelfLink(request, Id),
+                        externalId = ExternalId,
+                        duration = d.Duration,
+                        notificationDestination = d.Destination,
+                        status = "ACTIVE"
+                    }).ToArray();
+            }
         }
     }
 }

@@ -75,9 +75,18 @@ namespace Syretec.Tests
             Assert.Equal("scsas", (string)(await Get("api/Queries/scef/connection-params"))["scsAsId"]);
             Assert.Equal(_notificationUri, (string)(await Get("api/Queries/scef/configuration-edit?ExternalId=dev-1"))["notificationDestinations"][0]);
 
-            await PostOk("configuration-delete", "{\"model\":{\"externalId\":\"dev-2\"}}");
+            // A second destination joins dev-1's configuration: it is read, edited and deleted as one.
+            var duration = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds();
+            var twoDestinations = "[\"" + _notificationUri + "\",\"http://127.0.0.1:" + NiddTests.FreePort() + "/other/\"]";
+            await PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"dev-1\",\"duration\":" + duration + ",\"notificationDestinations\":" + twoDestinations + "}}");
+            Assert.Equal(2, ((JArray)(await Get("api/Queries/scef/configuration-edit?ExternalId=dev-1"))["notificationDestinations"]).Count);
+            await PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"dev-1\",\"duration\":" + duration + ",\"notificationDestinations\":[\"" + _notificationUri + "\"]}}");
+            Assert.Single((JArray)(await Get("api/Queries/scef/configuration-edit?ExternalId=dev-1"))["notificationDestinations"]);
+            await PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"dev-1\",\"duration\":" + duration + ",\"notificationDestinations\":" + twoDestinations + "}}");
+
+            await PostOk("configuration-delete", "{\"model\":{\"externalId\":\"dev-1\"}}");
             await PostOk("configurations-read", "{}");
-            Assert.Equal("dev-1", (string)((JArray)await Get("api/Queries/scef/devices-state")).Single()["externalId"]);
+            Assert.Equal("dev-2", (string)((JArray)await Get("api/Queries/scef/devices-state")).Single()["externalId"]);
 
             await PostOk("close-session", "{}");
             Assert.False((await Http.GetAsync("api/Queries/scef/devices-state")).IsSuccessStatusCode);
@@ -93,6 +102,27 @@ namespace Syretec.Tests
 
             await PostOk("connect-single-mode", "{\"model\":{\"externalId\":\"dev-1\"}}");
             Assert.True((bool)(await Get("api/Queries/IsConnectedQuery"))["isConnected"]);
+            // A per-device command on the same device leaves single-device mode its uplink.
+            Assert.Equal("41000001", (string)(await Get("api/Queries/MeterStatusQuery?MeterNumber=1"))["serial"]);
+            await PostOk("device-read-meter-time", "{\"model\":{" + Meter + "}}");
+            Assert.Equal("41000001", (string)(await Get("api/Queries/MeterStatusQuery?MeterNumber=1"))["serial"]);
+        }
+
+        [Fact]
+        public async Task MeterEventsAreListedOnceAcrossBlocks()
+        {
+            await ConnectWithTwoDevices();
+            await PostOk("device-read-config", "{\"model\":{\"externalId\":\"dev-1\"}}");
+            // Ten events a second apart, then fifty in one second: the blocks of 50 meet inside that second.
+            var start = DateTime.UtcNow.Date.AddHours(-3);
+            _scefStandIn.Module("dev-1").Meters[1].Events.AddRange(Enumerable.Range(0, 60).Select(i => new Syretec.Mercury.LpWan.Protocol.EventParams
+            {
+                EventInfo = new Syretec.Mercury.LpWan.Protocol.EventInfo { JournalType = Syretec.Mercury.LpWan.Protocol.JournalType.PowerSupply, EventCode = (byte)i },
+                Time = start.AddSeconds(Math.Min(i, 10))
+            }));
+            var from = new DateTimeOffset(start).ToUnixTimeSeconds() - 1;
+            var events = (JArray)(await Get("api/Queries/scef/meter-events?DeviceId=1&MeterId=1&JournalType=3&DateFrom=" + from + "&DateTo=" + (from + 60)))["events"]["value"];
+            Assert.Equal(Enumerable.Range(0, 60), events.Select(e => (int)e["ec"]).OrderBy(c => c));
         }
 
         [Fact]
@@ -100,6 +130,10 @@ namespace Syretec.Tests
         {
             await ConnectWithTwoDevices();
             await PostOk("device-read-config", "{\"model\":{\"externalId\":\"dev-1\"}}");
+            // A meter known from one read answers the queries of what was not read yet with no values.
+            await PostOk("device-read-meter-load-state", "{\"model\":{" + Meter + "}}");
+            var unread = await Get("api/Queries/scef/meter-instant-values?DeviceId=1&MeterId=1");
+            Assert.Equal(("41000001", JTokenType.Null), ((string)unread["serial"], unread["instants"].Type));
             foreach (var kind in new[] { "instant-values", "time", "load-state", "power-limit", "tariff-schedule", "passport" })
                 await PostOk("device-read-meter-" + kind, "{\"model\":{" + Meter + "}}");
             await PostOk("device-read-meter-energy", "{\"model\":{" + Meter + ",\"slice\":0}}");
@@ -112,6 +146,7 @@ namespace Syretec.Tests
             Assert.Equal(230.1, (double)meter["instants"]["values"]["data"]["u1"]);
             Assert.Equal(15, (int)meter["loadControl"]["powerLimit"]["value"]);
             Assert.NotNull(meter["energy"]);
+            Assert.NotEmpty((JArray)(await Get("api/Queries/scef/meter-power-profile?DeviceId=1&MeterId=1&DateFrom=" + (now - 7200) + "&DateTo=" + now))["powerProfile"]["values"]);
             Assert.NotNull(await Get("api/Queries/scef/meter-passport?DeviceId=1&MeterId=1"));
             Assert.Equal(230.1, (double)(await Get("api/Queries/scef/meter-instant-values?DeviceId=1&MeterId=1"))["instants"]["values"]["data"]["u1"]);
             Assert.NotNull(await Get("api/Queries/scef/meter-events?DeviceId=1&MeterId=1&DateFrom=" + (now - 86400) + "&DateTo=" + now));

@@ -45,7 +45,7 @@ namespace Syretec.Channels.Nidd
 
         public override void Close()
         {
-            _notificationsListenerService.Unsubscribe(_configurationId);
+            _notificationsListenerService.Unsubscribe(_configurationId, OnData);
             _isOpen = false;
         }
 

@@ -12,7 +12,7 @@ namespace Syretec.Channels.Nidd
         Task StartListenerAsync(string[] uris);
         void StopListener();
         void Subscribe(string configurationId, Action<byte[]> onData);
-        void Unsubscribe(string configurationId);
+        void Unsubscribe(string configurationId, Action<byte[]> onData);
         void UnsubscribeAll();
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -15,7 +15,8 @@ namespace Syretec.Channels.Nidd
     /// </summary>
     public class NotificationsListenerService : INotificationsListenerService, IDisposable
     {
-        private readonly ConcurrentDictionary<string, Action<byte[]>> _subscribers = new ConcurrentDictionary<string, Action<byte[]>>();
+        /// <summary>The subscribers of each configuration, the one that came last receives.</summary>
+        private readonly Dictionary<string, List<Action<byte[]>>> _subscribers = new Dictionary<string, List<Action<byte[]>>>();
         private readonly object _lock = new object();
         private readonly ILog _log;
         private HttpListener _listener;
@@ -55,17 +56,27 @@ namespace Syretec.Channels.Nidd
 
         public void Subscribe(string configurationId, Action<byte[]> onData)
         {
-            _subscribers[configurationId] = onData;
+            lock (_subscribers)
+            {
+                if (!_subscribers.TryGetValue(configurationId, out var list)) _subscribers[configurationId] = list = new List<Action<byte[]>>();
+                list.Remove(onData);
+                list.Add(onData);
+            }
         }
 
-        public void Unsubscribe(string configurationId)
+        public void Unsubscribe(string configurationId, Action<byte[]> onData)
         {
-            _subscribers.TryRemove(configurationId, out _);
+            lock (_subscribers)
+            {
+                if (!_subscribers.TryGetValue(configurationId, out var list)) return;
+                list.Remove(onData);
+                if (list.Count == 0) _subscribers.Remove(configurationId);
+            }
         }
 
         public void UnsubscribeAll()
         {
-            _subscribers.Clear();
+            lock (_subscribers) _subscribers.Clear();
         }
 
         public void Dispose()
@@ -112,7 +123,10 @@ namespace Syretec.Channels.Nidd
                 var configuration = root.GetProperty("niddConfiguration").GetString().TrimEnd('/');
                 var configurationId = configuration.Substring(configuration.LastIndexOf('/') + 1);
                 if (!root.TryGetProperty("data", out var data)) return;
-                if (_subscribers.TryGetValue(configurationId, out var onData)) onData(data.GetBytesFromBase64());
+                Action<byte[]> onData = null;
+                lock (_subscribers)
+                    if (_subscribers.TryGetValue(configurationId, out var list)) onData = list[list.Count - 1];
+                if (onData != null) onData(data.GetBytesFromBase64());
                 else _log?.LogWarning("NotificationsListenerService, no subscriber for the configuration {0}", configurationId);
             }
         }

@@ -63,18 +63,18 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
                 throw new Exception($"Device not found (externalId = {externalId})");
             }
 
-            // Runs once the base class has a proxy for the device; a failed read is ignored and
+            // Runs once the base class has a proxy for the device; a failed read throws and
             // leaves the stored configuration unchanged.
             async Task OnDevice(DeviceProxyService deviceProxyService, IDevice device)
             {
                 DeviceProxyReadParamsResult proxyResult = await deviceProxyService.ReadParamsAsync(device);
 
-                if (proxyResult.IsOk)
+                if (!proxyResult.IsOk)
                 {
-                    // Stored only when the proxy reports success, so a failed read never
-                    // overwrites the last known configuration.
-                    _connectionStorage.UpdateDeviceConfig(externalId, proxyResult.ConfigParams);
+                    throw new Exception("Конфигурация: " + proxyResult.ErrorMessage);
                 }
+
+                _connectionStorage.UpdateDeviceConfig(externalId, proxyResult.ConfigParams);
             };
 
             await DoActionAsync(OnDevice, externalDevice);

@@ -99,12 +99,14 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
             var timeTo = DateTimeOffset.FromUnixTimeSeconds(request.DateTo).UtcDateTime;
             var journalType = (JournalType)request.JournalType;
 
-            var results = new List<DeviceProxyMeterReadEventsResult>();
+            // Each block with the number of its first events that the block before already listed.
+            var results = new List<(DeviceProxyMeterReadEventsResult Result, int Listed)>();
 
             await DoActionAsync(async (deviceProxyService, d) =>
             {
                 // получаем данные блоками по 50, пока не считаем все
                 var nextTime = timeFrom;
+                var listed = 0;
                 // Each pass asks for up to 50 events starting at the last event time seen, so a
                 // block of exactly 50 always triggers one more read, possibly returning zero
                 // events.
@@ -116,7 +118,7 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
                         throw new MeterDataReadException("События: " + result.ErrorMessage);
                     }
 
-                    results.Add(result);
+                    results.Add((result, Math.Min(listed, result.Value.Events.Count(e => e.Time == nextTime))));
 
                     // A short block, including an empty one, ends the loop; a full block means
                     // more may remain.
@@ -125,10 +127,12 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
                         break;
                     }
 
-                    // The next range starts at the last event's time, not after it, so events
-                    // sharing that timestamp can appear in both blocks; no de-duplication is done
-                    // here.
-                    nextTime = result.Value.Events[result.Value.Events.Length - 1].Time;
+                    // The next range starts at the last event's time, and the events of that time
+                    // listed already are left out of it. A whole block of one second holds all the
+                    // meter gives of that second, so the next range starts after it.
+                    var lastTime = result.Value.Events[result.Value.Events.Length - 1].Time;
+                    listed = lastTime == nextTime ? 0 : result.Value.Events.Count(e => e.Time == lastTime);
+                    nextTime = lastTime == nextTime ? lastTime.AddSeconds(1) : lastTime;
                 }
             }, device);
 
@@ -138,14 +142,14 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
             var eventDtos = new List<MeterEventsDto.EventDto>();
             // Serial and meter time are taken from the last block read, so they reflect the final
             // request of the session.
-            foreach (var result in results)
+            foreach (var (result, listed) in results)
             {
                 serial = result.Serial;
                 // DateMeter is assumed to have a value on every successful result; a null here
                 // throws InvalidOperationException.
                 dateMeter = result.DateMeter.Value;
 
-                var events = result.Value.Events;
+                var events = result.Value.Events.Skip(listed);
                 eventDtos.AddRange(events.Select(e => new MeterEventsDto.EventDto(e.Time.ToUnixTimeSecondsAsUnspecified(), e.EventInfo.JournalType, e.EventInfo.EventCode)));
             }
 

@@ -63,12 +63,11 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
                 return Task.FromResult(new MeterInstantValuesModel(request.MeterId, null, null));
             }
 
-            // Instants is not null-checked, so a known meter without stored instant values throws
-            // NullReferenceException.
+            // A known meter whose instant values were not read yet has none in its model.
             var model = new MeterInstantValuesModel(
                 request.MeterId,
                 meterData.Serial,
-                new MeterInstantValuesDto(
+                meterData.Instants == null ? null : new MeterInstantValuesDto(
                     meterData.Instants.DateRead.ToUnixTimeSeconds(),
                     new MeterInstantValuesDto.ValuesDto(
                         meterData.Instants.DateMeter.ToUnixTimeSecondsAsUnspecified(),

@@ -46,8 +46,7 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
 
         /// <summary>
         /// Unknown device throws; unknown meter returns a model with null serial and schedule. A
-        /// known meter with no stored schedule throws NullReferenceException because TariffSchdule
-        /// is dereferenced without a check.
+        /// known meter with no stored schedule returns its serial and a null schedule.
         /// </summary>
         public Task<MeterTariffScheduleModel> Handle(MeterTariffScheduleQuery request, CancellationToken cancellationToken)
         {
@@ -68,7 +67,7 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
             var model = new MeterTariffScheduleModel(
                 request.MeterId,
                 meterData.Serial,
-                new MeterTariffScheduleDto(
+                meterData.TariffSchdule == null ? null : new MeterTariffScheduleDto(
                     meterData.TariffSchdule.DateRead.ToUnixTimeSeconds(),
                     meterData.TariffSchdule.DateMeter.ToUnixTimeSecondsAsUnspecified(),
                     MeterTariffScheduleDto.ValueDto.FromMeterTariffSchedule(meterData.TariffSchdule)));

@@ -45,8 +45,8 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
         }
 
         /// <summary>
-        /// Unknown device throws; unknown meter returns a model with null serial and time. State
-        /// must be present for a known meter.
+        /// Unknown device throws; unknown meter returns a model with null serial and time. A
+        /// known meter with no stored state returns its serial and a null time.
         /// </summary>
         public Task<MeterTimeModel> Handle(MeterTimeQuery request, CancellationToken cancellationToken)
         {
@@ -67,7 +67,7 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
             var model = new MeterTimeModel(
                 request.MeterId,
                 meterData.Serial,
-                new MeterTimeDto(
+                meterData.State == null ? null : new MeterTimeDto(
                     meterData.State.DateReadStart.ToUnixTimeSeconds(),
                     meterData.State.DateRead.ToUnixTimeSeconds(),
                     meterData.State.DateMeter.ToUnixTimeSecondsAsUnspecified(),
