@@ -1293,9 +1293,8 @@ namespace DecoderLibrary
                     BasicClass.IntToHexLength(dt.Minute, 2);
                 string second = DefinitionLibrary.
                     BasicClass.IntToHexLength(dt.Second, 2);
-                // The bitwise AND keeps the result in 0..99; it is not a modulo. For example, 250
-                // & 99 = 98 and 100 & 99 = 96.
-                int ms = dt.Millisecond & 99;
+                // Hundredths of a second: 250 ms gives 25.
+                int ms = dt.Millisecond / 10;
                 string hundredths = DefinitionLibrary.
                     BasicClass.IntToHexLength(ms, 2);
                 string dateTime = "09 0C" + str1 + month + day + dayOfWeek + hour + minute +

@@ -230,10 +230,9 @@ namespace DecoderLibrary
                     // payload, e.g. marker at 10 gives a payload starting at 24.
                     String answerStr = answer.Substring(ibeginning + 6 + 8, answer.Length - ibeginning - 6 - 8);
 
-                    // Convert.ToInt32 parses these two-character fields as decimal, so a non-digit
-                    // throws and the catch returns empty.
-                    Int32 year = Convert.ToInt32(answerStr.Substring(0, 2));
-                    Int32 month = Convert.ToInt32(answerStr.Substring(2, 2));
+                    // The two-character fields are hex.
+                    Int32 year = Convert.ToInt32(answerStr.Substring(0, 2), 16);
+                    Int32 month = Convert.ToInt32(answerStr.Substring(2, 2), 16);
                     // The first six payload characters after the four skipped ones act as the
                     // separator that starts each record.
                     String theBinaryValue = answerStr.Substring(4, 6);

@@ -363,12 +363,10 @@ namespace DecoderLibrary
                 byte m;
                 m = BasicClass.str_To_Byte(answer.Substring(x + 10, 2))[0];
                 // m is the length byte that follows the type tag at x+8.
-                if (x + 2 * m > answer.Length) { return ("incorrect response length"); }
+                if (x + 12 + 2 * m > answer.Length) { return ("incorrect response length"); }
 
-                // Substring takes m characters, not 2*m, so only half of an m-byte octet string is
-                // returned, still as hex text; the length check above uses 2*m and does not cover
-                // the fixed offset of 12.
-                string strRezult = answer.Substring(x + 12, m).ToString();
+                // The whole m-byte octet string, as hex text.
+                string strRezult = answer.Substring(x + 12, 2 * m).ToString();
                 return (strRezult);
             }
             catch (SystemException x1)

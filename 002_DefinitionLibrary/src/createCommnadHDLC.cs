@@ -699,7 +699,8 @@ namespace DefinitionLibrary
                     res += " " + OBIScod_;//  OBIS-код
                     res += BasicClass.intToHex1byte(attribut);
                     lenNuberOfPacket += 2;
-                    res += "0000";
+                    // No access selection, then last-block: set when this first block is the only one.
+                    res += numLastBlock == 1 ? "0001" : "0000";
                     res += BasicClass.intToHex4byte(numberBlock);
                 }
                 // The block data length is a single byte, so payloads over 255 bytes wrap.
@@ -1180,8 +1181,8 @@ namespace DefinitionLibrary
             resDT += BasicClass.IntToHexLength(qolVo, 4);
             resDT += BasicClass.IntToHexLength(qolVo1, 2);
             resDT += BasicClass.IntToHexLength(qolVo2, 2);
-            // DayOfWeek counts Sunday as 0, so Sunday is sent as 00.
-            resDT += BasicClass.IntToHexLength((int)dt.DayOfWeek, 2);
+            // DLMS counts Monday 1 to Sunday 7; DayOfWeek counts Sunday as 0.
+            resDT += BasicClass.IntToHexLength(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek, 2);
             resDT += BasicClass.IntToHexLength(dt.Hour, 2);
             resDT += BasicClass.IntToHexLength(dt.Minute, 2);
             resDT += BasicClass.IntToHexLength(dt.Second, 2);

@@ -57,12 +57,11 @@ namespace Syretec.Mercury.LpWan.Protocol
 		}
 
         /// <summary>
-        /// This tests that the Good bits are clear, not set, unlike the Uncertain and Bad checks
-        /// below.
+        /// Good is no bit of its own (0): a good quality has neither the Uncertain nor the Bad bit.
         /// </summary>
         public static bool IsGoodQuality(ValueQuality quality)
 		{
-			return (quality & ValueQuality.Good) == 0;
+			return (quality & (ValueQuality.Uncertain | ValueQuality.Bad)) == 0;
 		}
 
 		public static bool IsUncertainQuality(ValueQuality quality)

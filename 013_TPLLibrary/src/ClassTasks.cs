@@ -151,9 +151,8 @@ namespace TPLLibrary {
                             if (lenReadAnswer + lenReadAnswer1 >=len1+2) break;
                             dtDelta = (DateTime.Now.Ticks - dtStart) / 10000; // в милисекундах
                         }
-                        // The shortfall is checked against len1, not len1 + 2. An answer that is 1
-                        // or 2 bytes short of the full frame therefore passes this check.
-                        if(lenReadAnswer+lenReadAnswer1 < len1) {
+                        // The whole frame is len1 + 2 bytes: the length field leaves out the two flags.
+                        if(lenReadAnswer+lenReadAnswer1 < len1+2) {
                             metodaddItemListBox($"ОШИБКА ЧТЕНИЯ - Длина считанного массива меньше заданной lenAnswer= " + len1.ToString() + "  q+q1= " + (lenReadAnswer + lenReadAnswer1).ToString() + " " + BasicClass.massivByteToString(answerResult0));
                             metodaddAllItemListBox($"ОШИБКА ЧТЕНИЯ - Длина считанного массива меньше заданной lenAnswer= " + len1.ToString() + "   q+q1= " + (lenReadAnswer + lenReadAnswer1).ToString() + " " + BasicClass.massivByteToString(answerResult0));
                             answerResult.DesribError = "ОШИБКА ЧТЕНИЯ -Длина считанного массива меньше заданной lenAnswer = " + len1.ToString() + "  q + q1 = " + (lenReadAnswer + lenReadAnswer1).ToString();
@@ -594,14 +593,10 @@ namespace TPLLibrary {
                 int lengZapros = maxLenghZap / firstZapros;
                 int nBlockTotal = maxLenghZap / firstZapros;
                 int numberBlock = listStringCommand.Count / lengZapros;
-                // A leftover partial block is counted only when at least one full block exists. So
-                // 5 items at 8 per block give 0 here, while the Indication version gives 1.
+                // A leftover partial block counts as one more block: 5 items at 8 per block give 1.
                 if (listStringCommand.Count % lengZapros > 0)
                 {
-                    if (numberBlock > 0)
-                    {
-                        numberBlock++;
-                    }
+                    numberBlock++;
                 }
                 List<ClassBlockCommand> blckStrCom = new List<ClassBlockCommand>();
                 List<ClassBlockCommand> blckStrCom10 = new List<ClassBlockCommand>();
@@ -698,8 +693,7 @@ namespace TPLLibrary {
             }
         }
         /// <summary>
-        /// Same block write as executeFlowWritteBlock, except that a leftover partial block is
-        /// always counted, even when no full block exists.
+        /// Same block write as executeFlowWritteBlock.
         /// </summary>
         private List<AnswerResult> executeFlowWritteBlockIndication(List<string> listStringCommand, string OBIS)
         {

@@ -132,7 +132,7 @@ namespace TPLLibrary
                                 }
                                 a = (DateTime.Now.Ticks - startTicks) / TimeSpan.TicksPerMillisecond; //TimeSpan.TicksPerMillisecond (10000) - не подглючит в р-не 40 секунд
                             }
-                            if (q + slen1 < lenAnswer)
+                            if (q + slen1 < lenAnswer + 2)
                             {
                                 metodaddItemListBox("ОШИБКА ЧТЕНИЯ - Длина считанного массива меньше заданной lenAnswer= " + lenAnswer.ToString() + "  q+q1= " + (q + slen1).ToString() + " " + DefinitionLibrary.BasicClass.massivByteToString(inputData)); ;
                                 metodaddAllItemListBox("ОШИБКА ЧТЕНИЯ - Длина считанного массива меньше заданной lenAnswer= " + lenAnswer.ToString() + "   q+q1= " + (q + slen1).ToString() + " " + DefinitionLibrary.BasicClass.massivByteToString(inputData));

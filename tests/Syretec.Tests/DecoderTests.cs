@@ -8,12 +8,16 @@ namespace Syretec.Tests
     /// <summary>DLMS/COSEM answers, made with the A-XDR encoding, decoded by the decoder library.</summary>
     public class DecoderTests
     {
-        /// <summary>An HDLC I-frame from the meter (server 0x03 to client 0x21) around the APDU.</summary>
+        /// <summary>
+        /// An HDLC I-frame as the meter answers: format and length (the bytes between the flags), the client's
+        /// address 0x21, the server's 0x03, control, HCS, the LLC and the APDU, FCS.
+        /// </summary>
         public static string Frame(string apdu)
         {
-            var body = BasicClass.str_To_Byte("03 21 30 E6 E7 00 " + apdu).ToArray();
-            var header = new byte[] { 0xA0, (byte)(body.Length + 6) };
-            var frame = header.Concat(body).ToArray();
+            var information = BasicClass.str_To_Byte("E6 E7 00 " + apdu).ToArray();
+            var header = new byte[] { 0xA0, (byte)(information.Length + 9), 0x21, 0x03, 0x30 };
+            var hcs = BasicClass.calulateCrc(BasicClass.pppfcs16(header, 0, header.Length));
+            var frame = header.Concat(hcs).Concat(information).ToArray();
             var fcs = BasicClass.calulateCrc(BasicClass.pppfcs16(frame, 0, frame.Length));
             return "7E " + BasicClass.massivByteToString(frame.Concat(fcs).ToArray()) + " 7E";
         }
@@ -32,6 +36,30 @@ namespace Syretec.Tests
             // Register: double-long-unsigned 500, and scaler -1 with unit Wh.
             Assert.Equal("500", decoderClassidG3.analysisValue03_00_00_00_00_00_255_02(Frame("C4 01 C1 00 06 00 00 01 F4")));
             Assert.Equal("-1,Wh,active energy", decoderClassidG3.analysis03_00_00_00_00_00_255_03(Frame("C4 01 C1 00 02 02 0F FF 16 1E")));
+        }
+
+        [Fact]
+        public void DateFieldsAndSpecialDaysAreDecodedWhole()
+        {
+            // Clock attribute 5 (DST begin): all 12 bytes of the octet string.
+            var clock = new decoderClassid8();
+            clock.createAllDictionary();
+            var dstBegin = clock.metodDecoder("08,00.00.01.00.00.255,05", (int)AnalysisDataDLMS.enumTypeRequest.typeRequestAttribute);
+            Assert.Equal("FFFF03FE07020000FF800000", dstBegin(Frame("C4 01 C1 00 09 0C FF FF 03 FE 07 02 00 00 FF 80 00 00")));
+
+            // A special-days table of ten entries: its count 0A is hex.
+            var days = new DecoderClassid11();
+            days.createAllDictionary();
+            var entries = string.Concat(Enumerable.Range(0, 10).Select(i => " 02 03 12 00 " + i.ToString("X2") + " 09 05 07 E8 01 01 FF 11 01"));
+            var table = days.metodDecoder("11,00.00.11.00.00.255,02", (int)AnalysisDataDLMS.enumTypeRequest.typeRequestAttribute)(Frame("C4 01 C1 00 01 0A" + entries));
+            Assert.Equal(10, table.Split('$', System.StringSplitOptions.RemoveEmptyEntries).Length);
+
+            // DLMS counts Sunday as day 7.
+            Assert.Equal("07", createCommnadHDLC.convertDateTimeMeter(new System.DateTime(2024, 5, 5)).Substring(12, 2));
+
+            // A value quality is good when it has neither the Uncertain nor the Bad bit.
+            Assert.True(Syretec.Mercury.LpWan.Protocol.ProtocolHelper.IsGoodQuality(Syretec.Mercury.LpWan.Protocol.ValueQuality.GoodPeriodIncomplete));
+            Assert.False(Syretec.Mercury.LpWan.Protocol.ProtocolHelper.IsGoodQuality(Syretec.Mercury.LpWan.Protocol.ValueQuality.BadTimeInaccurate));
         }
 
         [Fact]

@@ -48,6 +48,39 @@ namespace Syretec.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ShortValueIsWrittenAsTheLastBlockAndAnAnswerShortOfItsFcsFails()
+        {
+            using var pty = new PtyPair();
+            using var device = new System.IO.FileStream(pty.Device, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite, 1);
+            using var port = new System.IO.Ports.SerialPort(pty.App, 9600);
+            port.Open();
+            BasicClass.logger = new TestLog();
+            // The meter's answer comes without its last two bytes (FCS and flag cut).
+            var received = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
+            new System.Threading.Thread(() =>
+            {
+                var buffer = new byte[512];
+                try
+                {
+                    for (int n; (n = device.Read(buffer, 0, buffer.Length)) > 0;)
+                    {
+                        received.Enqueue(buffer.Take(n).ToArray());
+                        var answer = BasicClass.str_To_Byte(DecoderTests.Frame("C5 01 C1 00")).ToArray();
+                        device.Write(answer, 0, answer.Length - 2);
+                    }
+                }
+                catch (System.Exception) { }
+            }) { IsBackground = true }.Start();
+
+            var results = await new TPLLibrary.ClassTasks(null, port, m => { }, 0x61, 0x03, m => { })
+                .executeFlowWritteBlockAsync(new[] { "0600000001" }.ToList(), "03,1.0.1.8.0.255,02");
+
+            // SET-Request-With-First-Datablock, no access selection, last-block set, block 1.
+            Assert.Contains("C102C1000301000108 00FF0200 0100000001".Replace(" ", ""), BasicClass.massivByteToString(received.First()).Replace(" ", ""));
+            Assert.NotEmpty(results.Single().DesribError);
+        }
+
+        [Fact]
         public void CommandListFollowsTheBlocksOfAProfileOverTheSerialPort()
         {
             using var pty = new PtyPair();
