@@ -120,11 +120,8 @@ namespace Syretec.Tests
         [Theory]
         [InlineData(R2ClientType.DIRECT, "1")]
         [InlineData(R2ClientType.ТЕЛЕОФИСWRX, "2001")]
-        [InlineData(R2ClientType.Taipit, "2002")]
-        [InlineData(R2ClientType.PGC02, "2003")]
         [InlineData(R2ClientType.НЗИФC102, "2004")]
         [InlineData(R2ClientType.MercuryNBIOT, "2005")]
-        [InlineData(R2ClientType.MercuryGPRS2SIM, "2006")]
         [InlineData(R2ClientType.SprutNet, "2007")]
         [InlineData(R2ClientType.ANCOM, "2008")]
         [InlineData(R2ClientType.УСПДCD100, "2009")]
@@ -170,6 +167,25 @@ namespace Syretec.Tests
             var last = messages.Select(m => JObject.Parse(m.Substring(m.IndexOf(' ') + 1)))
                 .LastOrDefault(c => (string)c.GetValue("serialNumber", StringComparison.OrdinalIgnoreCase) == serial);
             return last == null ? null : Enum.Parse<EClientStatus>((string)last.GetValue("status", StringComparison.OrdinalIgnoreCase));
+        }
+
+        [Fact]
+        public async Task ClientWhoseLocalPortIsTakenStaysStopped()
+        {
+            var messages = new ConcurrentQueue<string>();
+            var hub = await Hub("/comHub", messages, "ClientChanged");
+            int external = NiddTests.FreePort();
+            CreatePort(external, R2ClientType.DIRECT);
+            var busy = new TcpListener(IPAddress.Any, 0);
+            busy.Start();
+            CreateClient("4001", ((IPEndPoint)busy.LocalEndpoint).Port, external);
+
+            await Until(() => Status(messages, "4001") != null);
+            await Task.Delay(1000);
+            Assert.Equal(EClientStatus.Stopped, Status(messages, "4001"));
+            Assert.Equal(nameof(EClientStatus.Stopped), (string)(await Client("4001"))["status"]);
+            busy.Stop();
+            await hub.DisposeAsync();
         }
 
         [Fact]

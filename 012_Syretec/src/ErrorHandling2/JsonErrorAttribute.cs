@@ -21,7 +21,7 @@ namespace ErrorHandling2
             var status = HttpStatusCode.InternalServerError;
             var exception = context.Exception;
 
-            // Model-state failures return 400 with the per-field errors from ToApiError instead of
+            // Model-state failures return 400 with the per-field errors from ToErrorDictionary instead of
             // the single-message dictionary below.
             if (exModelState != null)
             {

@@ -97,7 +97,9 @@ namespace App.Messaging
             SocketConnection device = null;
             SocketConnection local = null;
             EClientState shown = EClientState.None;
-            Author?.Invoke(port, null, null);
+            // A handler whose local port could not be opened stays as it was reported (Stopped).
+            if (IsReady())
+                Author?.Invoke(port, null, null);
             while (!stopping)
             {
                 bool idle = true;
@@ -154,7 +156,7 @@ namespace App.Messaging
                         deviceProtocol.ProcessClient(ref device);
                 }
                 EClientState state = device == null ? EClientState.Waiting : local == null ? EClientState.Connected : EClientState.Transmitting;
-                if (state != shown)
+                if (state != shown && IsReady())
                 {
                     if (state == EClientState.Waiting)
                         Author?.Invoke(port, null, null);
