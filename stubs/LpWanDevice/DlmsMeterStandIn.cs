@@ -28,8 +28,9 @@ namespace LpWanDevice
         public bool TryAnswer(byte[] buffer, ref int length, Stream port)
         {
             if (length == 0 || buffer[0] != 0x7E || length > 1 && (buffer[1] & 0xF0) != 0xA0) return false;
-            if (length < 3 || length < (buffer[2] | (buffer[1] & 0x07) << 8) + 2) return true;
+            if (length < 3) return true;
             int size = (buffer[2] | (buffer[1] & 0x07) << 8) + 2;
+            if (length < size) return true;
             var frame = buffer.Take(size).ToArray();
             length -= size;
             Buffer.BlockCopy(buffer, size, buffer, 0, length);
@@ -38,9 +39,10 @@ namespace LpWanDevice
             while (at < frame.Length - 1 && (frame[at] & 1) == 0) at++;
             var server = frame.Skip(3).Take(at - 2).ToArray();
             // A frame that is not closed by the flag, fails its HCS or FCS, or is for another address gets no answer.
-            if (frame[size - 1] != 0x7E || at + 6 > size || !IsOwnAddress(server)
-                || !Fcs(frame.Skip(1).Take(size - 4)).SequenceEqual(frame.Skip(size - 3).Take(2))
-                || size > at + 6 && (size < at + 12 || !Fcs(frame.Skip(1).Take(at + 2)).SequenceEqual(frame.Skip(at + 3).Take(2))))
+            // The HCS follows the header, the FCS all the rest; each is the checksum of the bytes from the format on.
+            bool ChecksumFollows(int count) => Fcs(frame.Skip(1).Take(count)).SequenceEqual(frame.Skip(1 + count).Take(2));
+            if (frame[size - 1] != 0x7E || at + 6 > size || !IsOwnAddress(server) || !ChecksumFollows(size - 4)
+                || size > at + 6 && (size < at + 12 || !ChecksumFollows(at + 2)))
                 return true;
             var client = frame[at + 1];
             var control = frame[at + 2];

@@ -131,8 +131,16 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
                     // listed already are left out of it. A whole block of one second holds all the
                     // meter gives of that second, so the next range starts after it.
                     var lastTime = result.Value.Events[result.Value.Events.Length - 1].Time;
-                    listed = lastTime == nextTime ? 0 : result.Value.Events.Count(e => e.Time == lastTime);
-                    nextTime = lastTime == nextTime ? lastTime.AddSeconds(1) : lastTime;
+                    if (lastTime == nextTime)
+                    {
+                        listed = 0;
+                        nextTime = lastTime.AddSeconds(1);
+                    }
+                    else
+                    {
+                        listed = result.Value.Events.Count(e => e.Time == lastTime);
+                        nextTime = lastTime;
+                    }
                 }
             }, device);
 
