@@ -127,9 +127,7 @@ namespace DecoderLibrary
                     string beginLA = String.Empty;
                     string dayTime = String.Empty;
                     beginLA = answer.Substring(flag + 6, 2);
-                    // This parses the two hex characters as a decimal number. A byte containing
-                    // A-F would throw here and end in the empty result from the catch.
-                    int lengthDayTime = Convert.ToInt32(answer.Substring(flag + 6, 2));
+                    int lengthDayTime = Convert.ToInt32(answer.Substring(flag + 6, 2), 16);
                     // An 8-character (4-byte) value of 1 selects the layout with an extra length
                     // prefix. Any other value uses the fixed offsets in the else branch.
                     int flagHourSummerWinter = (int)DefinitionLibrary.BasicClass.HexToInt(answer.Substring(flag + 8, 8));
@@ -208,8 +206,8 @@ namespace DecoderLibrary
                 }
                 // This path is reached when signValueString is absent or sits at index 0. Offsets
                 // are then taken from the E6E700 position instead.
-                int flagHourSummerWinter_b = Convert.ToInt32(answer.Substring(location + 6+8,2));
-                int flagHourSummerWinter_bb = Convert.ToInt32(answer.Substring(location + 6 + 8+2, 2));
+                int flagHourSummerWinter_b = Convert.ToInt32(answer.Substring(location + 6+8,2), 16);
+                int flagHourSummerWinter_bb = Convert.ToInt32(answer.Substring(location + 6 + 8+2, 2), 16);
                 string beginLAb = answer.Substring(location + 6 + 8 + 2+2, 8);
                 string dayTimeb = answer.Substring(location + 6 + 8 + 2+2+4, 4);
                 string[] separationAnswer0702 =
@@ -314,7 +312,7 @@ namespace DecoderLibrary
                     if (value__DataEntry == 1)
                     {
                         location_a = location_a + 8;
-                        int value__type = Convert.ToInt32(answer.Substring(location_a - 4, 2));
+                        int value__type = Convert.ToInt32(answer.Substring(location_a - 4, 2), 16);
                         dayTime = answer.Substring(location_a, 8);
                         // The remainder is cleared on the first block, so leftover data from an
                         // earlier read never joins a new one.
@@ -920,7 +918,7 @@ namespace DecoderLibrary
                     string beginLAData = String.Empty;
                     string beginLATData = String.Empty;
                     beginLA = answer.Substring(flag + 6, 2);
-                    int cHoice = Convert.ToInt32(answer.Substring(flag + 6, 2));
+                    int cHoice = Convert.ToInt32(answer.Substring(flag + 6, 2), 16);
                     // A 4-byte value of 1 moves dayTimeFlag 4 bytes later, to characters
                     // flag+28..31 instead of flag+24..27.
                     int flagHourSummerWinter = (int)DefinitionLibrary.BasicClass.HexToInt(answer.Substring(flag + 8, 8));
@@ -1534,7 +1532,7 @@ namespace DecoderLibrary
         /// <summary>
         /// Returns every piece of the reply after the first "0202", with the delimiter removed. The
         /// split runs over the whole reply, headers included. The header fields read above are only
-        /// parsed, and a non-decimal character in them throws and returns an empty list.
+        /// parsed, and a non-hex character in them throws and returns an empty list.
         /// </summary>
         public static List<string> seprationListValueObisKod(string answer)
         {
@@ -1550,13 +1548,11 @@ namespace DecoderLibrary
                 int flag = location + 6 + 8;
                 if (flag > 0)
                 {
-                    // These bytes are parsed as decimal digits, not hex, so a value such as "0A"
-                    // throws.
-                    int u_Choice = Convert.ToInt32(answer.Substring(flag, 2));
+                    int u_Choice = Convert.ToInt32(answer.Substring(flag, 2), 16);
                     string time = answer.Substring(flag + 2, 2);
                     int length = Convert.ToInt32(DefinitionLibrary.BasicClass.HexToInt(answer.Substring(flag + 2, 2)));
-                    int u_obis = Convert.ToInt32(answer.Substring(flag + 4, 2));
-                    int cLass = Convert.ToInt32(answer.Substring(flag + 6, 2));
+                    int u_obis = Convert.ToInt32(answer.Substring(flag + 4, 2), 16);
+                    int cLass = Convert.ToInt32(answer.Substring(flag + 6, 2), 16);
 
                     string answerMain = answer.Substring(flag + 8, answer.Length-flag-8);
                     string beginCheckAnswer = "0202";

@@ -297,9 +297,7 @@ namespace DecoderLibrary
                 // otherwise the result stays empty.
                 if (pos > 0)
                 {
-                    // This byte is converted as a decimal number, not hex, so hex digits A to F in
-                    // it throw and the catch returns empty.
-                    int sbj = Convert.ToInt32(answer.Substring(pos + 8, 2));
+                    int sbj = Convert.ToInt32(answer.Substring(pos + 8, 2), 16);
                     int CountBlock = (int)BasicClass.HexToInt(answer.Substring(pos + 10, 2)); // Количество блоков данных в ответе
 
                     for (int i = 1; i <= CountBlock; i++)

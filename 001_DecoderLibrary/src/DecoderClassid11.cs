@@ -226,9 +226,9 @@ namespace DecoderLibrary
                 // two reply layouts is parsed.
                 if (BasicClass.signUanBlockAnswer == answer.Substring(ibeginning + 6, 8))
                 {
-                    // Everything after the marker and the eight-character signature is the
-                    // payload, e.g. marker at 10 gives a payload starting at 24.
-                    String answerStr = answer.Substring(ibeginning + 6 + 8, answer.Length - ibeginning - 6 - 8);
+                    // Everything after the marker and the eight-character signature, up to the
+                    // FCS and closing flag, is the payload, e.g. marker at 10 gives a payload starting at 24.
+                    String answerStr = answer.Substring(ibeginning + 6 + 8, answer.Length - ibeginning - 6 - 8 - 6);
 
                     // The two-character fields are hex.
                     Int32 year = Convert.ToInt32(answerStr.Substring(0, 2), 16);

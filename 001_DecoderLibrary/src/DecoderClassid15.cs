@@ -347,7 +347,7 @@ namespace DecoderLibrary
                 {
                     // Offset +10 holds the entry count in hex; each entry is taken as a fixed 18
                     // hex characters.
-                    Int32 cntItem = Convert.ToInt32(answer.Substring(ii + 8, 2));
+                    Int32 cntItem = Convert.ToInt32(answer.Substring(ii + 8, 2), 16);
                     Int32 lineCnt = (Int32)(BasicClass.HexToInt(answer.Substring(ii + 10, 2)));
                     // Entries are read from i = 1, so the first entry starts 18 characters past
                     // offset +12; a short reply throws and comes back empty.

@@ -605,9 +605,7 @@ namespace DecoderLibrary
                 prefixBegian = answer.IndexOf(BasicClass.signBlockAnswer);
                 if (prefixBegian > 0)
                 {
-                    // Convert.ToInt32 on this substring parses the two characters as decimal. Hex
-                    // digits A to F throw, which the catch turns into string.Empty.
-                    int numberOfEntries = Convert.ToInt32(answer.Substring(prefixBegian + 8, 2)); // количество колонок;
+                    int numberOfEntries = Convert.ToInt32(answer.Substring(prefixBegian + 8, 2), 16); // количество колонок;
                     //FF020604 01 08|00 01 01 00 D3 03|50
 
                     int numberOfColumns = (int)BasicClass.HexToInt(answer.Substring(prefixBegian + 10, 2)); // количество колонок
@@ -713,7 +711,7 @@ namespace DecoderLibrary
                 prefixBegian = answer.IndexOf(BasicClass.signValueString);
                 if (prefixBegian > 0)
                 {
-                    int numberOfColumns = Convert.ToInt32(answer.Substring(prefixBegian + 6, 2)); // количество колонок;
+                    int numberOfColumns = Convert.ToInt32(answer.Substring(prefixBegian + 6, 2), 16); // количество колонок;
                     int answerCount = (int)BasicClass.HexToInt(answer.Substring(prefixBegian + 8, 8));
                     int errorAnswer = (int)BasicClass.HexToInt(answer.Substring(prefixBegian + 16, 2));
                     int errusCode = (int)BasicClass.HexToInt(answer.Substring(prefixBegian + 18, 2));
@@ -746,7 +744,7 @@ namespace DecoderLibrary
                 prefixBegian = answer.IndexOf(BasicClass.signNameColumns);
                 if (prefixBegian > 0)
                 {
-                    int numberOfEntries = Convert.ToInt32(answer.Substring(prefixBegian + 8, 2)); // количество колонок;
+                    int numberOfEntries = Convert.ToInt32(answer.Substring(prefixBegian + 8, 2), 16); // количество колонок;
                     // The column count is one hex byte, so at most 255 columns are read.
                     int numberOfColumns = (int)BasicClass.HexToInt(answer.Substring(prefixBegian + 10, 2)); // количество колонок
                     int lengthAnswer = answer.Length;
@@ -789,7 +787,7 @@ namespace DecoderLibrary
                 prefixBegian = answer.IndexOf(BasicClass.signNameColumns);
                 if (prefixBegian > 0)
                 {
-                    int numberOfEntries = Convert.ToInt32(answer.Substring(prefixBegian + 8, 2)); // количество колонок;
+                    int numberOfEntries = Convert.ToInt32(answer.Substring(prefixBegian + 8, 2), 16); // количество колонок;
                     int numberOfColumns = (int)BasicClass.HexToInt(answer.Substring(prefixBegian + 10, 2)); // количество колонок
                     int lengthAnswer = answer.Length;
 
@@ -846,14 +844,14 @@ namespace DecoderLibrary
                 if (blockTransferSign > 0)
                 {
                     int beginAnswerSequence = signCurrentRequestPosition + 6;
-                    // In block mode these 8 characters hold the block number, parsed as decimal.
+                    // In block mode these 8 characters hold the block number.
                     // Block 1 starts a new sequence, so any remainder from an earlier sequence is
                     // discarded.
-                    int numberOfColumns = Convert.ToInt32(answer.Substring(beginAnswerSequence + 8, 8)); // количество колонок или номер блока при блочной передачи
+                    int numberOfColumns = Convert.ToInt32(answer.Substring(beginAnswerSequence + 8, 8), 16); // количество колонок или номер блока при блочной передачи
                     if (numberOfColumns == 1)
                         RemainderAnswer.remainderAnswer0703 = string.Empty;
                     beginAnswerSequence = beginAnswerSequence + 8 + 8 + 4;
-                    Convert.ToInt32(answer.Substring(beginAnswerSequence, 2)); // количество колонок;
+                    Convert.ToInt32(answer.Substring(beginAnswerSequence, 2), 16); // количество колонок;
                     BasicClass.HexToInt(answer.Substring(beginAnswerSequence + 2, 2)); // количество байт в записи
                     beginAnswerSequence = beginAnswerSequence + 4;
                     // The number of "020412" matches sets how many 36-character records are
@@ -1070,7 +1068,7 @@ namespace DecoderLibrary
                     {
                         RemainderAnswer.remainderAnswer0703 = string.Empty;
                         int numberOfEntries = (int)BasicClass.HexToInt(answerAll.Substring(0, 4));  // количество байт данных в последовательности
-                        int lastBlock = Convert.ToInt32(answerAll.Substring(4, 2)); // = 01 последний блок
+                        int lastBlock = Convert.ToInt32(answerAll.Substring(4, 2), 16); // = 01 последний блок
                         int signData = (int)BasicClass.HexToInt(answerAll.Substring(6, 2));
                         answerAll = answerAll.Substring(8, answerAll.Length - 8);
                     }

@@ -794,7 +794,8 @@ namespace DefinitionLibrary
                     res += " " + OBIScod_;//  OBIS-код
                     res += BasicClass.intToHex1byte(attribut);
                     lenNuberOfPacket += 2;
-                    res += "00 00";
+                    // No access selection, then last-block: set when this first block is the only one.
+                    res += numLastBlock == 1 ? "00 01" : "00 00";
                     res += BasicClass.intToHex4byte(numberBlock);
                 }
                 else
@@ -806,7 +807,8 @@ namespace DefinitionLibrary
                     res += " " + OBIScod_;//  OBIS-код
                     res += BasicClass.intToHex1byte(attribut);
                     lenNuberOfPacket += 2;
-                    res += "00 00";
+                    // No access selection, then last-block: set when this first block is the only one.
+                    res += numLastBlock == 1 ? "00 01" : "00 00";
                     res += BasicClass.intToHex4byte(numberBlock);
                 }
                 res += BasicClass.intToHex1byte(lenNuberOfPacket);

@@ -175,15 +175,13 @@ namespace TPLLibrary
                                 }
                                 a = (DateTime.Now.Ticks - startTicks) / TimeSpan.TicksPerMillisecond; //TimeSpan.TicksPerMillisecond (10000) - не подглючит в р-не 40 секунд
                             }
-                            // The shortfall is logged and stored in DesribError, but the method
-                            // does not return here; whatever arrived is still read and joined
-                            // below.
-                            if (slen + slen1 < lenAnswer)
+                            if (slen + slen1 < lenAnswer + 2)
                             {
                                 metodaddItemListBox("ОШИБКА ЧТЕНИЯ - Длина считанного массива меньше заданной lenAnswer= " + lenAnswer.ToString() + "  q+q1= " + (slen + slen1).ToString() + " " + DefinitionLibrary.BasicClass.massivByteToString(inputData));
                                 metodaddAllItemListBox("ОШИБКА ЧТЕНИЯ - Длина считанного массива меньше заданной lenAnswer= " + lenAnswer.ToString() + "   q+q1= " + (slen + slen1).ToString() + " " + DefinitionLibrary.BasicClass.massivByteToString(inputData));
                                 answerResult.DesribError = "ОШИБКА ЧТЕНИЯ -Длина считанного массива меньше заданной lenAnswer = " + lenAnswer.ToString() + "  q + q1 = " + (slen + slen1).ToString();
                                 BasicClass.logger.Error("ОШИБКА ЧТЕНИЯ - Длина считанного массива меньше заданной lenAnswer= " + lenAnswer.ToString() + "q+q1= " + (slen + slen1).ToString() + " " + DefinitionLibrary.BasicClass.massivByteToString(inputData));
+                                return answerResult;
                             }
 
                             if (slen1 > 0)

@@ -53,6 +53,7 @@ namespace Syretec.Tests
             var entries = string.Concat(Enumerable.Range(0, 10).Select(i => " 02 03 12 00 " + i.ToString("X2") + " 09 05 07 E8 01 01 FF 11 01"));
             var table = days.metodDecoder("11,00.00.11.00.00.255,02", (int)AnalysisDataDLMS.enumTypeRequest.typeRequestAttribute)(Frame("C4 01 C1 00 01 0A" + entries));
             Assert.Equal(10, table.Split('$', System.StringSplitOptions.RemoveEmptyEntries).Length);
+            Assert.EndsWith("$0203120009090507E80101FF1101", table);
 
             // DLMS counts Sunday as day 7.
             Assert.Equal("07", createCommnadHDLC.convertDateTimeMeter(new System.DateTime(2024, 5, 5)).Substring(12, 2));
@@ -85,16 +86,25 @@ namespace Syretec.Tests
         [Fact]
         public void ProfileAnswerGivesItsRecordsWithTheirValues()
         {
-            // Array of two structures: date-time and four double-long-unsigned values.
-            var answer = Frame("C4 01 C1 00 01 02"
-                + " 02 05 09 0C 07 E8 05 06 01 0C 00 00 00 80 00 00 06 00 00 00 0A 06 00 00 00 0B 06 00 00 00 0C 06 00 00 00 0D"
-                + " 02 05 09 0C 07 E8 05 06 01 0C 1E 00 00 80 00 00 06 00 00 00 14 06 00 00 00 15 06 00 00 00 16 06 00 00 00 17");
+            // Array of ten structures (count 0A): date-time and four double-long-unsigned values.
+            var answer = Frame("C4 01 C1 00 01 0A" + string.Concat(Enumerable.Range(1, 10).Select(r => " 02 05 09 0C 07 E8 05 06 01 0C "
+                + (3 * r).ToString("X2") + " 00 00 80 00 00" + string.Concat(Enumerable.Range(0, 4).Select(v => " 06 " + (10 * r + v).ToString("X8"))))));
             var records = ClassFunctionDecoder.separationValueColumnsLoadProfil(ClassFunctionDecoder.separationAnswer0702(answer));
 
-            Assert.Equal(2, records.Count);
+            Assert.Equal(10, records.Count);
             Assert.EndsWith("$10$11$12$13", records[0]);
-            Assert.EndsWith("$20$21$22$23", records[1]);
-            Assert.Contains("12:30", records[1]);
+            Assert.EndsWith("$100$101$102$103", records[9]);
+            Assert.Contains("12:30", records[9]);
+        }
+
+        [Fact]
+        public void ProfileColumnsGoOnInTheTenthBlock()
+        {
+            // Capture objects: class 3, a logical name, attribute 2, data index 0; the second is cut by the block end.
+            const string first = "020412000309060100010800FF0F02120000", second = "020412000309060100020800FF0F02120000";
+            var columns = new decoderClassid7();
+            Assert.Equal(first + "$", columns.analysis07_XX_03Month(Frame("C4 02 C1 00 00 00 00 01 00 1D 01 02 " + first + second.Substring(0, 18))));
+            Assert.Equal(second + "$", columns.analysis07_XX_03Month(Frame("C4 02 C1 01 00 00 00 0A 00 09 " + second.Substring(18))));
         }
     }
 }

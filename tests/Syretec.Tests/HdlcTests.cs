@@ -78,6 +78,37 @@ namespace Syretec.Tests
             // SET-Request-With-First-Datablock, no access selection, last-block set, block 1.
             Assert.Contains("C102C1000301000108 00FF0200 0100000001".Replace(" ", ""), BasicClass.massivByteToString(received.First()).Replace(" ", ""));
             Assert.NotEmpty(results.Single().DesribError);
+
+            // A day profile (class 20, attribute 9) of two actions fits one block, which is the last.
+            received.Clear();
+            await new TPLLibrary.ClassTasks(null, port, m => { }, 0x61, 0x03, m => { }).executeFlowWritteBlockAsync(
+                new[] { "1$0203090408000000090600000A0064FF120001", "1$0203090414000000090600000A0064FF120002" }.ToList(), "20,0.0.13.0.0.255,09");
+            Assert.Contains("C102C1001400000D0000FF09 0001 00000001".Replace(" ", ""), BasicClass.massivByteToString(received.SelectMany(b => b).ToArray()).Replace(" ", ""));
+
+            // Over TCP, an answer one byte short of its frame fails the same way.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            using var socket = new System.Net.Sockets.Socket(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            socket.Connect((System.Net.IPEndPoint)listener.LocalEndpoint);
+            using var meter = listener.AcceptSocket();
+            listener.Stop();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    for (var buffer = new byte[512]; meter.Receive(buffer) > 0;)
+                    {
+                        var answer = BasicClass.str_To_Byte(DecoderTests.Frame("C5 01 C1 00")).ToArray();
+                        meter.Send(answer, answer.Length - 1, System.Net.Sockets.SocketFlags.None);
+                    }
+                }
+                catch (System.Exception) { }
+            }) { IsBackground = true }.Start();
+            var channel = TPLLibrary.FabricaCommunicationMetod.CreateFabricaCommunicationMetod().GetMetodCommunication("TCP/IP");
+            channel.socket = socket;
+            channel.metodaddItemListBox = channel.metodaddAllItemListBox = m => { };
+            Assert.StartsWith("ОШИБКА ЧТЕНИЯ -Длина считанного массива меньше заданной",
+                channel.sendMessageAndReciveAnswer(Command.createCommand(createCommnadHDLC.commandSNRM(0x21, 0x03), "SNRM", 1)).DesribError);
         }
 
         [Fact]

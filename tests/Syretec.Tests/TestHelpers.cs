@@ -32,6 +32,14 @@ namespace Syretec.Tests
         }
     }
 
+    internal static class TestSettings
+    {
+        /// <summary>The libraries read their appSettings from the test assembly's config, not the test host's.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseTheTestsConfig() =>
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(AppContext.BaseDirectory, "Syretec.Tests.dll.config"));
+    }
+
     public class TestLog : ILog, Syretec.LpWan.Configurator.Logging.ILogger, DefinitionLibrary.ILogger
     {
         public bool IsTrace(TraceLevel traceLevel) => true;
