@@ -132,8 +132,11 @@ namespace Syretec.Tests
             await PostOk("device-read-config", "{\"model\":{\"externalId\":\"dev-1\"}}");
             // A meter known from one read answers the queries of what was not read yet with no values.
             await PostOk("device-read-meter-load-state", "{\"model\":{" + Meter + "}}");
-            var unread = await Get("api/Queries/scef/meter-instant-values?DeviceId=1&MeterId=1");
-            Assert.Equal(("41000001", JTokenType.Null), ((string)unread["serial"], unread["instants"].Type));
+            foreach (var (query, section) in new[] { ("meter-instant-values?", "instants"), ("meter-passport?", "passport"), ("meter-energy?Slice=BalancePp&", "energy") })
+            {
+                var unread = await Get("api/Queries/scef/" + query + "DeviceId=1&MeterId=1");
+                Assert.Equal(("41000001", JTokenType.Null), ((string)unread["serial"], unread[section].Type));
+            }
             foreach (var kind in new[] { "instant-values", "time", "load-state", "power-limit", "tariff-schedule", "passport" })
                 await PostOk("device-read-meter-" + kind, "{\"model\":{" + Meter + "}}");
             await PostOk("device-read-meter-energy", "{\"model\":{" + Meter + ",\"slice\":0}}");

@@ -181,6 +181,9 @@ namespace Syretec.Tests
             CreateClient("4001", ((IPEndPoint)busy.LocalEndpoint).Port, external);
 
             await Until(() => Status(messages, "4001") != null);
+            // A device that comes on the external port is not taken by it.
+            using var device = new Device(external);
+            device.Send("ping");
             await Task.Delay(1000);
             Assert.Equal(EClientStatus.Stopped, Status(messages, "4001"));
             Assert.Equal(nameof(EClientStatus.Stopped), (string)(await Client("4001"))["status"]);

@@ -71,15 +71,15 @@ namespace DeviceProtocol
         }
 
         /// <summary>
-        /// A device is accepted when a client of its port has its identifier (on a DIRECT port,
-        /// any device is); otherwise it is reported as unknown and declined.
+        /// A device is accepted when a client of its port, whose local port is open, has its
+        /// identifier (on a DIRECT port, any device is); otherwise it is reported as unknown and declined.
         /// </summary>
         private void OnClientConnected(ClientHost host, string clientId, string rssi, SocketConnection connection, out bool accept)
         {
             ClientChannel.MappingEntry mapping;
             lock (channel)
             {
-                accept = channels.Exists(node => node.GetHostPort() == host.GetPort() && (host.IsRunning() || node.GetLabel() == clientId));
+                accept = channels.Exists(node => node.GetHostPort() == host.GetPort() && node.IsReady() && (host.IsRunning() || node.GetLabel() == clientId));
                 mapping = channel.Mappings.Find(entry => entry.Port == host.GetPort());
             }
             if (Logger2.Enabled)

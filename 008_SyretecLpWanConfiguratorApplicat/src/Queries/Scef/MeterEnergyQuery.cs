@@ -77,10 +77,15 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
                 return Task.FromResult(new MeterEnergyModel(request.MeterId, null, null));
             }
 
-            // BalancePp returns the stored totals as they are; meter.Energy must not be null here,
-            // or this throws.
+            // BalancePp returns the stored totals as they are; a meter whose energy was not read
+            // yet has none in its model.
             if (request.Slice == MeterEnergySlices.BalancePp)
             {
+                if (meter.Energy == null)
+                {
+                    return Task.FromResult(new MeterEnergyModel(request.MeterId, meter.Serial, null));
+                }
+
                 return Task.FromResult(
                     CreateResult(
                         meter,

@@ -45,9 +45,8 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
         }
 
         /// <summary>
-        /// Unknown device throws; unknown meter returns a model with null serial and passport. The
-        /// stored passport is passed to FromPassport as is, so its null handling decides the result
-        /// when none was read.
+        /// Unknown device throws; unknown meter returns a model with null serial and passport. A
+        /// known meter whose passport was not read yet returns its serial and a null passport.
         /// </summary>
         public Task<MeterPassportModel> Handle(MeterPassportQuery request, CancellationToken cancellationToken)
         {
@@ -68,7 +67,7 @@ namespace Syretec.LpWan.Configurator.Application.Queries.Scef
             var model = new MeterPassportModel(
                 request.MeterId,
                 meterData.Serial,
-                MeterPassportDto.FromPassport(meterData.Passport));
+                meterData.Passport == null ? null : MeterPassportDto.FromPassport(meterData.Passport));
 
             return Task.FromResult(model);
         }

@@ -97,13 +97,14 @@ namespace App.Messaging
             SocketConnection device = null;
             SocketConnection local = null;
             EClientState shown = EClientState.None;
-            // A handler whose local port could not be opened stays as it was reported (Stopped).
+            // A handler whose local port could not be opened takes no device and stays as it was
+            // reported (Stopped).
             if (IsReady())
                 Author?.Invoke(port, null, null);
             while (!stopping)
             {
                 bool idle = true;
-                if (device == null)
+                if (device == null && IsReady())
                 {
                     ClientHost.Client client = host.TakeClient(GetLabel());
                     if (client != null)
