@@ -77,12 +77,13 @@ namespace Syretec.Tests
 
             // A second destination joins dev-1's configuration: it is read, edited and deleted as one.
             var duration = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds();
+            Task EditDev1(string destinations) => PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"dev-1\",\"duration\":" + duration + ",\"notificationDestinations\":" + destinations + "}}");
             var twoDestinations = "[\"" + _notificationUri + "\",\"http://127.0.0.1:" + NiddTests.FreePort() + "/other/\"]";
-            await PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"dev-1\",\"duration\":" + duration + ",\"notificationDestinations\":" + twoDestinations + "}}");
+            await EditDev1(twoDestinations);
             Assert.Equal(2, ((JArray)(await Get("api/Queries/scef/configuration-edit?ExternalId=dev-1"))["notificationDestinations"]).Count);
-            await PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"dev-1\",\"duration\":" + duration + ",\"notificationDestinations\":[\"" + _notificationUri + "\"]}}");
+            await EditDev1("[\"" + _notificationUri + "\"]");
             Assert.Single((JArray)(await Get("api/Queries/scef/configuration-edit?ExternalId=dev-1"))["notificationDestinations"]);
-            await PostOk("configuration-add-or-edit", "{\"model\":{\"externalId\":\"dev-1\",\"duration\":" + duration + ",\"notificationDestinations\":" + twoDestinations + "}}");
+            await EditDev1(twoDestinations);
 
             await PostOk("configuration-delete", "{\"model\":{\"externalId\":\"dev-1\"}}");
             await PostOk("configurations-read", "{}");

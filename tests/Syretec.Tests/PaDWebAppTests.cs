@@ -36,7 +36,6 @@ namespace Syretec.Tests
     /// <summary>PaD (012) as its Program and Startup build it, on loopback, with a copy of its settings and Files.</summary>
     public abstract class PaDApp : IAsyncLifetime
     {
-
         private IWebHost _host;
         private WebApplication _versionServer;
         protected readonly string ContentRoot = Path.Combine(Path.GetTempPath(), "pad-" + Guid.NewGuid().ToString("N"));
