@@ -270,7 +270,7 @@ namespace DecoderLibrary
                 {
                     using (CryptoStream cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader reader = new StreamReader(cs))
+                        using (StreamReader reader = new StreamReader(cs, System.Text.Encoding.GetEncoding("iso-8859-1"), false))
                         {
                             // Read the decrypted data from the decrypting stream
                             // and place it in an array.
@@ -313,13 +313,13 @@ namespace DecoderLibrary
             using (Aes Aes = Aes.Create())
             {
                 Aes.KeySize = 128;
-                MemoryStream enc = new MemoryStream();
-                CryptoStream cs = new CryptoStream(enc, Aes.CreateEncryptor(AES_KEY, AES_IV), CryptoStreamMode.Write);
                 Aes.KeySize = 128;
                 Aes.BlockSize = 128;
                 Aes.Padding = System.Security.Cryptography.PaddingMode.Zeros;
                 Aes.Key=AES_KEY;
                 Aes.IV=AES_IV;
+                MemoryStream enc = new MemoryStream();
+                CryptoStream cs = new CryptoStream(enc, Aes.CreateEncryptor(AES_KEY, AES_IV), CryptoStreamMode.Write);
                 cs.Write(ENC, 0, ENC.Length);
                 cs.Close();
                 return enc.ToArray();
