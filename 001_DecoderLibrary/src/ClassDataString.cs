@@ -523,7 +523,7 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.02.255,08"
         }; }
         /// <summary>
-        /// Holds the same six entries as paramJornalEventPowerOnOff, with no attribute 3.
+        /// Holds the same six entries as paramJornalEventPowerOnOff, with attribute 3 last.
         /// </summary>
         static public List<String> paramJornalEventPowerOnOffSelectiveData() { return new List<String>() { 
                 "07,00.00.99.98.02.255,01",
@@ -531,7 +531,8 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.02.255,05",
                 "07,00.00.99.98.02.255,06",
                 "07,00.00.99.98.02.255,07",
-                "07,00.00.99.98.02.255,08"
+                "07,00.00.99.98.02.255,08",
+                "07,00.00.99.98.02.255,03"
         }; }
         static public List<String> paramJornalEventsExternalInfluences() { return new List<String>() { 
                 "07,00.00.99.98.04.255,01",
@@ -542,7 +543,7 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.04.255,08"
         }; }
         /// <summary>
-        /// Holds the same six entries as paramJornalEventsExternalInfluences, with no attribute 3.
+        /// Holds the same six entries as paramJornalEventsExternalInfluences, with attribute 3 last.
         /// </summary>
         static public List<String> paramJornalEventsExternalInfluencesSelectiveData() { return new List<String>() { 
                 "07,00.00.99.98.04.255,01",
@@ -550,7 +551,8 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.04.255,05",
                 "07,00.00.99.98.04.255,06",
                 "07,00.00.99.98.04.255,07",
-                "07,00.00.99.98.04.255,08"
+                "07,00.00.99.98.04.255,08",
+                "07,00.00.99.98.04.255,03"
         }; }
         static public List<String> paramJornalCommunicationEvents() { return new List<String>() { 
                 "07,00.00.99.98.05.255,01",
@@ -561,7 +563,7 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.05.255,08"
         }; }
         /// <summary>
-        /// Holds the same six entries as paramJornalCommunicationEvents, with no attribute 3.
+        /// Holds the same six entries as paramJornalCommunicationEvents, with attribute 3 last.
         /// </summary>
         static public List<String> paramJornalCommunicationEventsSelectiveData() { return new List<String>() { 
                 "07,00.00.99.98.05.255,01",
@@ -569,7 +571,8 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.05.255,05",
                 "07,00.00.99.98.05.255,06",
                 "07,00.00.99.98.05.255,07",
-                "07,00.00.99.98.05.255,08"
+                "07,00.00.99.98.05.255,08",
+                "07,00.00.99.98.05.255,03"
         }; }
         static public List<String> paramJornalAccessСontrolEvents() { return new List<String>() { 
                 "07,00.00.99.98.06.255,01",
@@ -580,7 +583,7 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.06.255,08"
         }; }
         /// <summary>
-        /// Holds the same six entries as paramJornalAccessСontrolEvents, with no attribute 3.
+        /// Holds the same six entries as paramJornalAccessСontrolEvents, with attribute 3 last.
         /// </summary>
         static public List<String> paramJornalccessСontrolEventsSelectiveData() { return new List<String>() { 
                 "07,00.00.99.98.06.255,01",
@@ -588,7 +591,8 @@ namespace DecoderLibrary{
                 "07,00.00.99.98.06.255,05",
                 "07,00.00.99.98.06.255,06",
                 "07,00.00.99.98.06.255,07",
-                "07,00.00.99.98.06.255,08"
+                "07,00.00.99.98.06.255,08",
+                "07,00.00.99.98.06.255,03"
         }; }
 
         /// <summary>
