@@ -17,7 +17,7 @@ namespace DecoderLibrary
             {   
                 //check for errors and presence of the key value
                 lenght = answer.IndexOf("E6E700");
-                if (lenght <= 0) 
+                if (lenght < 0) 
                 { 
                     return string.Empty; 
                 }
