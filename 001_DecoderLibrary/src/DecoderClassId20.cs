@@ -305,14 +305,14 @@ namespace DecoderLibrary
                         if (i < CountBlock)
                         {
                             // Each block is taken as a fixed 18 hex characters, with blocks joined
-                            // by "$". Block i starts at pos + 12 + 18*i, so the first slice begins
-                            // 18 characters after the block count. The last block has no trailing
+                            // by "$". Block i starts at pos + 12 + 18*(i - 1), so the first slice
+                            // begins right after the block count. The last block has no trailing
                             // "$".
-                            strResult = strResult + answer.Substring(pos + 10 + 2 + (i * 18), 18) + "$";
+                            strResult = strResult + answer.Substring(pos + 10 + 2 + ((i - 1) * 18), 18) + "$";
                         }
                         else
                         {
-                            strResult += answer.Substring(pos + 10 + 2 + (i * 18), 18);
+                            strResult += answer.Substring(pos + 10 + 2 + ((i - 1) * 18), 18);
                         }
                     }
                 }
@@ -358,11 +358,17 @@ namespace DecoderLibrary
                 pos2 = answer.IndexOf(BasicClass.signEndBlockAnswer);
 
                 // Block layout applies only when the single-element marker is absent. The count
-                // offset is taken from pos, which is -1 when only the end-of-block marker matched.
+                // offset is taken from the block marker, or from the end-of-block marker when only
+                // that one matched.
                 if (pos > 0 || pos2 > 0)
                 {
                     if (pos1 < 0)
                     {
+                        if (pos <= 0)
+                        {
+                            pos = pos2;
+                        }
+
                         // The element count is read as 8 hex characters (4 bytes) straight after
                         // the 8-character marker.
                         int countElements = (int)BasicClass.HexToInt(answer.Substring(pos + 8, 8));
@@ -450,6 +456,11 @@ namespace DecoderLibrary
                 {
                     if (pos2 < 0)
                     {
+                        if (pos <= 0)
+                        {
+                            pos = pos1;
+                        }
+
                         int countElements = (int)BasicClass.HexToInt(answer.Substring(pos + 8, 8));
 
                         var answerBase = string.Empty;
