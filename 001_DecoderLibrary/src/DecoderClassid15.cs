@@ -349,12 +349,12 @@ namespace DecoderLibrary
                     // hex characters.
                     Int32 cntItem = Convert.ToInt32(answer.Substring(ii + 8, 2), 16);
                     Int32 lineCnt = (Int32)(BasicClass.HexToInt(answer.Substring(ii + 10, 2)));
-                    // Entries are read from i = 1, so the first entry starts 18 characters past
-                    // offset +12; a short reply throws and comes back empty.
-                    for (Int32 i = 1; i <= lineCnt; i++)
+                    // Entries are read from i = 0, so the first entry starts at offset +12; a
+                    // short reply throws and comes back empty.
+                    for (Int32 i = 0; i < lineCnt; i++)
                     {
                         // Entries are joined with "$" and no separator follows the last one.
-                        if (i < lineCnt)
+                        if (i < lineCnt - 1)
                         {
                             resultIstr = resultIstr + answer.Substring(ii + 10 + 2 + (i * 18), 18) + "$";
 
