@@ -89,9 +89,9 @@ namespace DecoderLibrary {
             dictayDecoderMetod = new Dictionary<string, dgDecoderMetod>();
             //"01 00 00 129 02 00 255 02" = Параметры транспарентного режима 
             dictayDecoderMetod.Add("01,00.00.129.02.00.255,02", analysis01_00_00_129_02_00_255_02);
-            // This ",01" key is bound to the manufacturer routine, which requires "09" as the
-            // first byte after C401C100.
-            dictayDecoderMetod.Add("01,00.00.129.02.00.255,01", analysis01_00_00_42_00_00_255_02);
+            // This ",01" key is bound to the class-name routine, which requires "09" and then
+            // "06" after C401C100.
+            dictayDecoderMetod.Add("01,00.00.129.02.00.255,01", analysis01_00_00_129_00_00_255_01);
             //"01 00 00 42 00 00 255 02" = Изготовитель счетчика 
             dictayDecoderMetod.Add("01,00.00.42.00.00.255,02", analysis01_00_00_42_00_00_255_02);
             //"01 00 00 129 01 00 255 02" = Прямая установка времени 
@@ -553,7 +553,7 @@ namespace DecoderLibrary {
             }
         }
         /// <summary>
-        /// Also registered for the ",01" key of 129.02.00.
+        /// Decodes the manufacturer string.
         /// </summary>
         public static string analysis01_00_00_42_00_00_255_02(string answer) {
             string result = string.Empty;
