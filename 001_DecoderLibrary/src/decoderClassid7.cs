@@ -867,6 +867,7 @@ namespace DecoderLibrary
                         mapeNameSign = mapeNameSign + 1;
                     }
                     string localValues = string.Empty;
+                    RemainderAnswer.remainderAnswer0703 = string.Empty;
                     for (int i = 0; i < mapeNameSign; i++)
                     {
                         if (answerColumns.Length < 36)
