@@ -727,10 +727,10 @@ namespace DecoderLibrary
                 /// 12 - u16
                 if (ff4s4 == 16)
                 {
-                    // Tag 16: two bytes, e.g. 01 F4 gives 1*256 + 244 = 500; the ushort cast keeps
-                    // the range 0..65535.
+                    // Tag 16: two bytes, e.g. 01 F4 gives 1*256 + 244 = 500; the short cast keeps
+                    // the range -32768..32767, so FF FE gives -2.
                     valuey111 = lscoil[0] * 256 + lscoil[1];
-                    return (ushort)valuey111+"";
+                    return (short)valuey111+"";
                 }
                 // Tag 6 needs exactly four bytes: 00 00 01 F4 gives 500. The int products wrap in
                 // the default unchecked context, and the uint cast restores the unsigned value, so
