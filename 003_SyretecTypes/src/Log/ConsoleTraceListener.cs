@@ -102,6 +102,7 @@ namespace Syretec.Types.Log
         /// </summary>
         private byte[] _data = new byte[100];
         private byte[] _dataWrite = new byte[100];
+        private readonly object _dataLock = new object();
 
         /// <summary>
         /// Создание экземпляра
@@ -182,8 +183,8 @@ namespace Syretec.Types.Log
         {
             lock( this )
             {
-                // Under the _data lock, this moves the pending bytes into _dataWrite and resets
-                // _data. Writers only take the _data lock, so they can keep appending while the
+                // Under the buffer lock, this moves the pending bytes into _dataWrite and resets
+                // _data. Writers only take the buffer lock, so they can keep appending while the
                 // file I/O below runs.
                 FlushData();
 
@@ -215,9 +216,9 @@ namespace Syretec.Types.Log
         /// </summary>
         public override void Write( string message )
         {
-            // Locks _data rather than the instance, so callers never wait for a file write in
-            // progress.
-            lock( _data )
+            // Takes the buffer lock rather than the instance, so callers never wait for a file write
+            // in progress.
+            lock( _dataLock )
             {
                 if( string.IsNullOrEmpty( message ) )
                 {
@@ -253,7 +254,7 @@ namespace Syretec.Types.Log
         /// </summary>
         private void StartFlushTimer()
         {
-            lock( _data )
+            lock( _dataLock )
             {
                 if( _flushTimerEnabled )
                 {
@@ -270,7 +271,7 @@ namespace Syretec.Types.Log
         /// </summary>
         private void OnTimerFlush( object state )
         {
-            lock( _data )
+            lock( _dataLock )
             {
                 // The flag is cleared before flushing, so a write arriving during the flush
                 // re-arms the timer.
@@ -284,7 +285,7 @@ namespace Syretec.Types.Log
         /// </summary>
         private void FlushData()
         {
-            lock( _data )
+            lock( _dataLock )
             {
                 ArrayToData(_data, 0, ref _dataWrite, 0, _dataLength);
                 _dataWriteLength = _dataLength;
