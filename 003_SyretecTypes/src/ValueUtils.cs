@@ -97,7 +97,7 @@ namespace Syretec.Types
             CheckBufferSize(ref data, offset + count);
 
             // Записываю строку.
-            encoding.GetBytes(value, 0, value.Length, data, offset);
+            Buffer.BlockCopy(encoding.GetBytes(value), 0, data, offset, count);
 
             // Увеличиваю смещение на размер строки.
             offset += count;
@@ -2107,7 +2107,7 @@ namespace Syretec.Types
                 // An sbyte is stored as its raw two's-complement byte. For example, -1 is written
                 // as 0xFF.
                 ByteToData((byte)TypeCode.SByte, ref data, ref offset);
-                ByteToData((byte)value, ref data, ref offset);
+                ByteToData((byte)(SByte)value, ref data, ref offset);
             }
             else if (type == typeof(Int16))
             {
