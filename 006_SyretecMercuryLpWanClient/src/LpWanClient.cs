@@ -59,7 +59,7 @@ namespace Syretec.Mercury.LpWan.Client
                 {
                     _udpClient?.Close();
                     _udpClient = new UdpClient(_endPoint);
-                    _udpClient.BeginReceive(ReceiveCallback, null);
+                    _udpClient.BeginReceive(ReceiveCallback, _udpClient);
                 }
 
                 if (_log.IsTrace(TraceLevel.Info))
@@ -999,6 +999,11 @@ namespace Syretec.Mercury.LpWan.Client
                     _clientParams.CommandComplete.OnReadLcdParams(commandComplete, default(LcdParams));
                     break;
                 }
+                case CommandToMeter.ReadTariffSchedule:
+                {
+                    _clientParams.CommandComplete.OnReadTariffSchedule(commandComplete, default(ScheduleParams<byte>));
+                    break;
+                }
 
                 case CommandToMeter.WriteConfigs:
                 {
@@ -1777,6 +1782,7 @@ namespace Syretec.Mercury.LpWan.Client
 
             if (completeParams.CommandState != CommandState.Complete)
             {
+                _clientParams.CommandComplete.OnWriteTime(completeParams, default(WriteTimeResultParams));
                 throw new Exception(
                     String.Format("pWanClient.OnWriteTimeStart, Answer error, CompleteParams={0}, Header={1}, Command={2}",
                         Utils.ValueToStr(completeParams),
@@ -2572,6 +2578,7 @@ namespace Syretec.Mercury.LpWan.Client
 
         private void ReceiveCallback(IAsyncResult asyncResult)
         {
+            UdpClient client = (UdpClient)asyncResult.AsyncState;
             try
             {
                 if (_log.IsTrace(TraceLevel.Verbose))
@@ -2592,10 +2599,10 @@ namespace Syretec.Mercury.LpWan.Client
                 {
                     RemoteEndPoint = _endPoint
                 };
-                receiveData.Data = _udpClient.EndReceive(asyncResult, ref receiveData.RemoteEndPoint);
+                receiveData.Data = client.EndReceive(asyncResult, ref receiveData.RemoteEndPoint);
 
                 Task.Factory.StartNew(ReceiveData, receiveData);
-                _udpClient.BeginReceive(ReceiveCallback, null);
+                client.BeginReceive(ReceiveCallback, client);
 
                 if (_log.IsTrace(TraceLevel.Verbose))
                 {
@@ -2616,7 +2623,15 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanClient.ReceiveCallback");
-                Open();
+                bool current;
+                lock (_lock)
+                {
+                    current = (_udpClient == client);
+                }
+                if (current)
+                {
+                    Open();
+                }
             }
         }
 
