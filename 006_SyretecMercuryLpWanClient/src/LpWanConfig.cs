@@ -823,6 +823,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnDisconnect");
+                _configParams.ConfigCallback.OnDisconnected(false, new LocalizedText(ex.Message));
             }
         }
 
@@ -869,6 +870,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnReboot");
+                _configParams.ConfigCallback.OnRebooted(false, new LocalizedText(ex.Message));
             }
         }
 
@@ -899,6 +901,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnReadConfig");
+                _configParams.ConfigCallback.OnReadConfig(false, new LocalizedText(ex.Message), null);
             }
         }
 
@@ -954,6 +957,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnWriteConfig");
+                _configParams.ConfigCallback.OnWriteConfig(false, new LocalizedText(ex.Message));
             }
         }
 
@@ -1045,6 +1049,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnSendModemCommand");
+                _configParams.ConfigCallback.OnSendModemCommand(false, new LocalizedText(ex.Message), null, null);
             }
         }
 
@@ -1102,6 +1107,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnSendMeterCommand2");
+                _configParams.ConfigCallback.OnSendMeterCommand(false, null, null, new LocalizedText(ex.Message), null, null, null);
             }
         }
 
@@ -1156,6 +1162,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnWriteFirmware");
+                _configParams.ConfigCallback.OnWriteFirmware(false, new LocalizedText(ex.Message), default);
             }
         }
 
@@ -1205,6 +1212,7 @@ namespace Syretec.Mercury.LpWan.Client
             catch (Exception ex)
             {
                 _log.LogException(ex, "LpWanConfig.OnSetTcpConnect");
+                _configParams.ConfigCallback.OnSetTcpConnect(false, new LocalizedText(ex.Message), default, default);
             }
         }
 
