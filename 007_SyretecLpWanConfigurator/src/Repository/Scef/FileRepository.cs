@@ -483,11 +483,11 @@ namespace Syretec.LpWan.Configurator.Repository.Scef
         }
 
         /// <summary>
-        /// Reads the maps without loading them first; before any other call loads the store, both
-        /// fields are still null and this throws.
+        /// Loads the maps first when no other call has loaded the store yet.
         /// </summary>
         public int? ExternalId2Id(string externalId)
         {
+            EnshureIdsLoaded();
             if (_dictExternalIds2Ids.TryGetValue(externalId, out int id))
             {
                 return id;
@@ -497,6 +497,7 @@ namespace Syretec.LpWan.Configurator.Repository.Scef
 
         public string Id2ExternalId(int id)
         {
+            EnshureIdsLoaded();
             if (_dictIds2ExternalIds.TryGetValue(id, out string externalId))
             {
                 return externalId;
