@@ -55,7 +55,7 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
 
         /// <summary>
         /// Creates the configurations for ExternalId when none exist. If the set of destinations or
-        /// the expiry date differs, the current one is deleted and every configuration is
+        /// the expiry date differs, the current ones are deleted and every configuration is
         /// recreated. Nothing is sent when the sets already match.
         /// </summary>
         public async Task<Unit> Handle(ConfigurationAddOrEditCommand r, CancellationToken cancellationToken)
@@ -144,13 +144,15 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
                     )
                 {
                     anyChanges = true;
-                    // Only the first matching ConfigId is deleted before all the entries are
+                    // Every distinct matching ConfigId is deleted before all the entries are
                     // recreated.
-                    string configId = configurationsCurrent.First().ConfigId!;
-                    _logger.Info($"Deleting configuration on {connectionParams.ScsAsId} ({configId})...");
-                    await client.DeletConfiguration(
-                        connectionParams.ScsAsId!,
-                        configId);
+                    foreach (string configId in configurationsCurrent.Select(c => c.ConfigId!).Distinct())
+                    {
+                        _logger.Info($"Deleting configuration on {connectionParams.ScsAsId} ({configId})...");
+                        await client.DeletConfiguration(
+                            connectionParams.ScsAsId!,
+                            configId);
+                    }
 
                     foreach (PlatformConfiguration configurationNew in configurationsNext)
                     {
