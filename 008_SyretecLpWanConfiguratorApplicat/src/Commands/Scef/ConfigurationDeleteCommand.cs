@@ -88,10 +88,13 @@ namespace Syretec.LpWan.Configurator.Application.Commands.Scef
                 }
 
                 anyChanges = true;
-                // When several configurations share the ExternalId, only the first one is deleted.
-                string configId = configurationsCurrent.First()!.ConfigId!;
-                _logger.Info($"Deleting configuration on {connectionParams.ScsAsId} ({configId})...");
-                await client.DeletConfiguration(connectionParams.ScsAsId!, configId);
+                // Every configuration id of the ExternalId is deleted once, since several entries
+                // can share one id.
+                foreach (string configId in configurationsCurrent.Select(c => c!.ConfigId!).Distinct())
+                {
+                    _logger.Info($"Deleting configuration on {connectionParams.ScsAsId} ({configId})...");
+                    await client.DeletConfiguration(connectionParams.ScsAsId!, configId);
+                }
             }
             finally
             {
