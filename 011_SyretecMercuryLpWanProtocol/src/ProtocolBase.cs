@@ -543,7 +543,7 @@ namespace Syretec.Mercury.LpWan.Protocol
                 valueType == ValueType.EnergyLossLine ||
                 valueType == ValueType.EnergyLossTransformer)
             {
-                UInt48ToData((uint)value, ref data, ref offset);
+                UInt48ToData((ulong)value, ref data, ref offset);
                 return;
             }
 
@@ -752,7 +752,7 @@ namespace Syretec.Mercury.LpWan.Protocol
             UIntegerToData(value, 3, ref data, ref offset);
         }
 
-        protected void UInt48ToData(uint value, ref byte[] data, ref int offset)
+        protected void UInt48ToData(ulong value, ref byte[] data, ref int offset)
         {
             UIntegerToData(value, 6, ref data, ref offset);
         }
