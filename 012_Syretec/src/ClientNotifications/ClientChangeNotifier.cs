@@ -34,12 +34,26 @@ namespace ClientNotifications
     /// </summary>
     public async void Changed(Client client)
     {
-      await _clientChangedNotificationService.ClientChanged(_clientSerializator.Serialize(client));
+      try
+      {
+        await _clientChangedNotificationService.ClientChanged(_clientSerializator.Serialize(client));
+      }
+      catch (Exception ex)
+      {
+        System.Diagnostics.Trace.TraceError(ex.ToString());
+      }
     }
 
     public async void NotifyClientsCount(ClientsCountDto dto)
     {
-      await _clientChangedNotificationService.ConnectedClientsChanged(_clientsCountDtoSerializator.Serialize(dto));
+      try
+      {
+        await _clientChangedNotificationService.ConnectedClientsChanged(_clientsCountDtoSerializator.Serialize(dto));
+      }
+      catch (Exception ex)
+      {
+        System.Diagnostics.Trace.TraceError(ex.ToString());
+      }
     }
   }
 }
