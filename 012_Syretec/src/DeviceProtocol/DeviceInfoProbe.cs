@@ -213,10 +213,11 @@ namespace DeviceProtocol
             // its status for the new port.
             NotifyStatus(handler.IsReady() ? EClientStatus.Ready : EClientStatus.Stopped, null, null, request.Port);
             // A reused EventHub is already in the list with its events wired. Returning here keeps
-            // sink callbacks from being attached twice, which would report each event twice. It
-            // also leaves the client on the host, because RemoveClient is skipped.
+            // sink callbacks from being attached twice, which would report each event twice. The
+            // client is still removed from the host before returning.
             if (channels.Contains(handler))
             {
+                host.RemoveClient(clientId);
                 return;
             }
             // Events are attached before Reset so any state change Reset raises already reaches
