@@ -189,8 +189,8 @@ namespace Heartbeat
 					{
 						if (data[i] != this.heartbeatResponse[matched])
 						{
-							// A mismatch resets to zero without rechecking this byte as a possible
-							// first byte of the reply.
+							// A mismatch restarts the match at the byte after the one it began on.
+							i -= matched;
 							matched = 0;
 							continue;
 						}
@@ -314,6 +314,10 @@ namespace Heartbeat
 					while (this.awaitingResponse && this.waitTimer.ElapsedMilliseconds < 15000L)
 					{
 						((IR2Protocol)this).ReadData(ref connection);
+						if (connection == null)
+						{
+							return;
+						}
 						Thread.Sleep(10);
 					}
 				}
