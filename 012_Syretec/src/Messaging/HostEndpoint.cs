@@ -199,6 +199,7 @@ namespace Messaging
                 c = null;
 
                 frameHandler?.Invoke(this);
+                return;
             }
 
             if (buffer.uSjBqxHK0T() > 0 && (!sendDelayTimer.IsRunning || sendDelayTimer.ElapsedMilliseconds >= 0))
