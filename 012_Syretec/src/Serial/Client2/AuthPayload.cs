@@ -260,6 +260,7 @@ namespace Serial.Client2
       private readonly AuthPayload.Command command;
       private int sessionId;
       private SocketConnection stream;
+      private byte[] unread;
 
       public FrameProtocol(AuthPayload.Command command)
       {
@@ -312,11 +313,21 @@ namespace Serial.Client2
       {
         if (this.GetStream() == null)
           return 0;
-        byte[] received = this.GetStream().Receive(10, false);
+        if (count <= 0)
+          return 0;
+        byte[] received = this.unread ?? this.GetStream().Receive(10, false);
+        this.unread = null;
         if (received == null)
           return 0;
-        Buffer.BlockCopy(received, 0, target, offset, received.Length);
-        return received.Length;
+        int copied = Math.Min(received.Length, count);
+        Buffer.BlockCopy(received, 0, target, offset, copied);
+        // Bytes that do not fit are kept for the next read.
+        if (copied < received.Length)
+        {
+          this.unread = new byte[received.Length - copied];
+          Buffer.BlockCopy(received, copied, this.unread, 0, this.unread.Length);
+        }
+        return copied;
       }
 
       private void WriteToStream(byte[] data, int offset, int count)
