@@ -57,7 +57,10 @@ namespace Storage
 
         public ICollection<Modem> SelectModems()
         {
-            return Modems.AsReadOnly();
+            lock (ModemsLocker)
+            {
+                return Modems.ToList().AsReadOnly();
+            }
         }
 
         public void InsertModem(Modem c)
