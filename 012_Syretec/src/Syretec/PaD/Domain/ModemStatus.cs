@@ -153,14 +153,14 @@ namespace Syretec.PaD.Domain
             DateLastSuccessPingUtc = DateTime.UtcNow;
         }
         /// <summary>
-        /// Returns the newer of the two ping dates. If either one is null it returns
-        /// DateLastSuccessPingUtc, so with only a failed ping recorded the result is null.
+        /// Returns the newer of the two ping dates. If only one is recorded it returns that one,
+        /// and null when neither is recorded.
         /// </summary>
         public DateTime? DateLastPingUtc
         {
             get
             {
-                if (DateLastSuccessPingUtc != null && DateLastFailedPingUtc != null && DateLastSuccessPingUtc > DateLastFailedPingUtc || DateLastFailedPingUtc == null || DateLastSuccessPingUtc == null)
+                if (DateLastSuccessPingUtc != null && DateLastFailedPingUtc != null && DateLastSuccessPingUtc > DateLastFailedPingUtc || DateLastFailedPingUtc == null)
                 {
                     return DateLastSuccessPingUtc;
                 }
