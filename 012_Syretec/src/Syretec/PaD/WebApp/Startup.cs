@@ -49,6 +49,10 @@ namespace Syretec.PaD.WebApp
                 options.Filters.Add(typeof(JsonErrorAttribute));
             })
             .SetCompatibilityVersion(CompatibilityVersion.Version_2_2);
+            services.AddSpaStaticFiles(configuration =>
+            {
+                configuration.RootPath = "ClientApp/dist";
+            });
         }
 
         public void ConfigureDevelopmentServices(IServiceCollection services)
@@ -65,9 +69,9 @@ namespace Syretec.PaD.WebApp
                 options.Filters.Add(typeof(JsonErrorAttribute));
             })
             .SetCompatibilityVersion(CompatibilityVersion.Version_2_2);
-            // CORS and SPA static files are registered only in the Development variant, which the
-            // host runs instead of ConfigureServices when the environment is Development.
-            // Configure calls UseCors only in that environment, so both stay in step.
+            // CORS is registered only in the Development variant, which the host runs instead of
+            // ConfigureServices when the environment is Development. Configure calls UseCors only
+            // in that environment, so both stay in step.
             ServiceCollectionExtensions.AddConfiguredCors(services, Configuration);
             services.AddSpaStaticFiles(configuration =>
             {
