@@ -19,12 +19,19 @@ namespace ModemNotifications
     }
 
     /// <summary>
-    /// Async void, so callers cannot await delivery or catch failures. The status is sent together
-    /// with its modem as one data object.
+    /// Async void, so callers cannot await delivery; a failure is traced here. The status is sent
+    /// together with its modem as one data object.
     /// </summary>
     public async void Changed(ModemStatus status)
     {
-      await _modemsStatusesNotification.StatusChanged(_modemsStatusesSerializationService.Serialize(new ModemDto(status.Modem, status)));
+      try
+      {
+        await _modemsStatusesNotification.StatusChanged(_modemsStatusesSerializationService.Serialize(new ModemDto(status.Modem, status)));
+      }
+      catch (Exception ex)
+      {
+        System.Diagnostics.Trace.TraceError(ex.ToString());
+      }
     }
   }
 }
