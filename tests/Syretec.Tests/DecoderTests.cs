@@ -36,6 +36,41 @@ namespace Syretec.Tests
             // Register: double-long-unsigned 500, and scaler -1 with unit Wh.
             Assert.Equal("500", decoderClassidG3.analysisValue03_00_00_00_00_00_255_02(Frame("C4 01 C1 00 06 00 00 01 F4")));
             Assert.Equal("-1,Wh,active energy", decoderClassidG3.analysis03_00_00_00_00_00_255_03(Frame("C4 01 C1 00 02 02 0F FF 16 1E")));
+            // A long (tag 10) is signed.
+            Assert.Equal("-2", decoderClassidG3.analysisValue03_00_00_00_00_00_255_02(Frame("C4 01 C1 00 10 FF FE")));
+
+            // Attribute 1 of the transparent-mode object is its logical name.
+            var data = new decoderClassid1();
+            data.createAllDictionary();
+            Assert.Equal("0000810200FF", data.metodDecoder("01,00.00.129.02.00.255,01", (int)AnalysisDataDLMS.enumTypeRequest.typeRequestAttribute)(Frame("C4 01 C1 00 09 06 00 00 81 02 00 FF")));
+        }
+
+        [Fact]
+        public void ListsInABlockAnswerBeginWithTheirFirstEntry()
+        {
+            // Object list: class id, version and logical name of each object.
+            var objects = new DecoderClassid15();
+            objects.createAllDictionary();
+            const string clock = "000800000001 0000FF", register = "000300010001 0800FF";
+            var list = objects.metodDecoder("15,00.00.40.00.00.255,02", (int)AnalysisDataDLMS.enumTypeRequest.typeRequestAttribute);
+            Assert.Equal((clock + "$" + register).Replace(" ", ""), list(Frame("C4 02 C1 00 01 02 " + clock + register)));
+
+            // Season profile in one block that is also the last: name, start and week of each season.
+            var calendar = new DecoderClassId20();
+            calendar.createAllDictionary();
+            var seasons = calendar.metodDecoder("20,00.00.13.00.00.255,03", (int)AnalysisDataDLMS.enumTypeRequest.typeRequestAttribute)(Frame("C4 02 C1 01 00 00 00 01 81 2C 01 02"
+                + " 02 03 09 01 01 09 0C 07 E8 01 01 FF 00 00 00 00 80 00 00 09 01 01 02 03 09 01 02 09 0C 07 E8 06 01 FF 00 00 00 00 80 00 00 09 01 02"));
+            Assert.Equal("0101090C07E80101FF00000000800000090101", seasons.Split(System.Environment.NewLine)[0]);
+        }
+
+        [Fact]
+        public void PacketsAreEncryptedWithZeroPaddingAndDecryptedByteForByte()
+        {
+            var key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+            var iv = new byte[16];
+            var packet = Enumerable.Range(0, 15).Select(i => (byte)(0xF0 + i)).ToArray();
+            var encrypted = AesClass.encryptArrayByte(packet, key, iv);
+            Assert.Equal(packet.Append((byte)0), AesClass.DecryptStringFromBytes_AesByte(encrypted, key, iv));
         }
 
         [Fact]
