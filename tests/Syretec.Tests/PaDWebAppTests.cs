@@ -79,11 +79,12 @@ namespace Syretec.Tests
         }
 
         private string[] _settings;
+        protected string Environment = "Development";
 
         protected async Task StartAsync(params string[] settings)
         {
             _settings = settings.Length > 0 ? settings : _settings;
-            _host = Syretec.PaD.WebApp2.Program.CreateHostBuilder(new[] { "--urls", Url, "--contentRoot", ContentRoot, "--environment", "Development" }.Concat(_settings).ToArray()).Build();
+            _host = Syretec.PaD.WebApp2.Program.CreateHostBuilder(new[] { "--urls", Url, "--contentRoot", ContentRoot, "--environment", Environment }.Concat(_settings).ToArray()).Build();
             await _host.StartAsync();
         }
 
@@ -213,6 +214,8 @@ namespace Syretec.Tests
             await StopAsync();
             Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, external));
 
+            // Started again in an environment that is neither Development nor Production.
+            Environment = "Staging";
             await StartAsync();
             var port = (await Get($"odata/ExternalPorts({external})?$expand=clients"))["clients"].Single();
             Assert.Equal(("77", local), ((string)port["serialNumber"], (int)port["localPort"]));
