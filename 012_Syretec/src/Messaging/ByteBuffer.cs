@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GPuC12rvmg1SdcnPeIX
+namespace Messaging
 {
     /// <summary>
     /// Frame codes of the CENC link, after the ASCII control characters they are named for.
@@ -16,11 +16,6 @@ namespace GPuC12rvmg1SdcnPeIX
         NegativeAcknowledge = 0x15,
         Idle = 0x16
     }
-}
-
-namespace MmdioLrKLiaZ2sSAWwZ
-{
-    using GPuC12rvmg1SdcnPeIX;
 
     /// <summary>
     /// Packet management of the CENC link (HostEndpoint). A frame is 0x01, code, the
@@ -45,37 +40,37 @@ namespace MmdioLrKLiaZ2sSAWwZ
         }
 
         /// <summary>Bytes waiting to be sent.</summary>
-        public int uSjBqxHK0T() => outgoing.Count;
+        public int GetPendingCount() => outgoing.Count;
 
         /// <summary>The send buffer.</summary>
-        public byte[] q7JBMaQfXv() => outgoing.ToArray();
+        public byte[] GetPending() => outgoing.ToArray();
 
         /// <summary>Empties the send buffer.</summary>
-        public void mEqBvCn1o0() => outgoing.Clear();
+        public void ClearPending() => outgoing.Clear();
 
         /// <summary>Starts numbering again and forgets the unconfirmed answer.</summary>
-        public void rr6BumHKhN()
+        public void ResetNumbering()
         {
             number = 0;
             unconfirmed = null;
         }
 
         /// <summary>Empties both buffers and starts numbering again.</summary>
-        public void A3rBKnw3Tj()
+        public void Clear()
         {
             incoming.Clear();
-            mEqBvCn1o0();
-            rr6BumHKhN();
+            ClearPending();
+            ResetNumbering();
         }
 
         /// <summary>The number of the next answer frame.</summary>
-        public uint YlABb3j168() => number;
+        public uint GetNumber() => number;
 
         /// <summary>Queues a frame without data.</summary>
-        public void nW3BOJXTNH(CommandCode code) => outgoing.AddRange(Frame(code, number, Array.Empty<byte>(), 0, 0));
+        public void QueueCommand(CommandCode code) => outgoing.AddRange(Frame(code, number, Array.Empty<byte>(), 0, 0));
 
         /// <summary>Queues data as an answer frame, kept until it is confirmed.</summary>
-        public void VyeB5c0mDr(byte[] data, int offset, int count)
+        public void QueueAnswer(byte[] data, int offset, int count)
         {
             unconfirmed = Frame(CommandCode.Answer, number, data, offset, count);
             outgoing.AddRange(unconfirmed);
@@ -83,14 +78,14 @@ namespace MmdioLrKLiaZ2sSAWwZ
         }
 
         /// <summary>Adds received bytes.</summary>
-        public void KayBGJSUCZ(byte[] data, int offset, int count)
+        public void AddReceived(byte[] data, int offset, int count)
         {
             for (int i = offset; i < offset + count; i++)
                 incoming.Add(data[i]);
         }
 
         /// <summary>Takes every received byte as it is; null when there is none.</summary>
-        public byte[] wxxBDJS9GO()
+        public byte[] TakeReceived()
         {
             if (incoming.Count == 0)
                 return null;
@@ -103,7 +98,7 @@ namespace MmdioLrKLiaZ2sSAWwZ
         /// Takes the first whole frame for this address out of the received bytes; other bytes
         /// before it are dropped.
         /// </summary>
-        public bool mbiBHBOA6T(out CommandCode code, out uint frameNumber, out byte[] data)
+        public bool TryTakeFrame(out CommandCode code, out uint frameNumber, out byte[] data)
         {
             code = CommandCode.Idle;
             frameNumber = 0;
@@ -139,17 +134,17 @@ namespace MmdioLrKLiaZ2sSAWwZ
         }
 
         /// <summary>Confirms a received frame.</summary>
-        public void qYABhKe4C7(uint current) => outgoing.AddRange(Frame(CommandCode.Confirm, current, Array.Empty<byte>(), 0, 0));
+        public void QueueConfirm(uint current) => outgoing.AddRange(Frame(CommandCode.Confirm, current, Array.Empty<byte>(), 0, 0));
 
         /// <summary>The peer confirmed a frame: the answer with that number is done.</summary>
-        public void YHJBN6QyuW(uint current, uint confirmed)
+        public void Confirmed(uint current, uint confirmed)
         {
             if (unconfirmed != null && unconfirmed[6] == (byte)confirmed)
                 unconfirmed = null;
         }
 
         /// <summary>The peer refused a frame: the answer with that number is sent again.</summary>
-        public void lIQBXpOQlr(uint current, uint refused)
+        public void Refused(uint current, uint refused)
         {
             if (unconfirmed != null && unconfirmed[6] == (byte)refused)
                 outgoing.AddRange(unconfirmed);

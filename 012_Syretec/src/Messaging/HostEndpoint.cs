@@ -36,7 +36,7 @@ namespace Messaging
         /// <summary>
         /// Packet management class.
         /// </summary>
-        private readonly MmdioLrKLiaZ2sSAWwZ.ByteBuffer buffer;
+        private readonly ByteBuffer buffer;
         private readonly uint address;
         private readonly string name;
         private bool stopped;
@@ -62,7 +62,7 @@ namespace Messaging
             heartbeatTimer = new Stopwatch();
             dataTimer = new Stopwatch();
             sendDelayTimer = new Stopwatch();
-            buffer = new MmdioLrKLiaZ2sSAWwZ.ByteBuffer(address);
+            buffer = new ByteBuffer(address);
             this.address = address;
             this.name = name;
             SetStopped(false);
@@ -168,16 +168,16 @@ namespace Messaging
             if (!IsStopped() && heartbeatTimer.ElapsedMilliseconds >= 60000)
             {
                 // send heartbeat
-                if (buffer.uSjBqxHK0T() <= 0)
+                if (buffer.GetPendingCount() <= 0)
                 {
                     sendDelayTimer.Restart();
                 }
 
-                buffer.nW3BOJXTNH(GPuC12rvmg1SdcnPeIX.CommandCode.Enquiry);
+                buffer.QueueCommand(CommandCode.Enquiry);
 
                 if (Logger2.Enabled)
                 {
-                    Logger2.Log(ResourceDecoder.ReadStringAt(10344), new object[] { this, buffer.YlABb3j168() });
+                    Logger2.Log(ResourceDecoder.ReadStringAt(10344), new object[] { this, buffer.GetNumber() });
                 }
 
                 heartbeatTimer.Restart();
@@ -202,7 +202,7 @@ namespace Messaging
                 return;
             }
 
-            if (buffer.uSjBqxHK0T() > 0 && (!sendDelayTimer.IsRunning || sendDelayTimer.ElapsedMilliseconds >= 0))
+            if (buffer.GetPendingCount() > 0 && (!sendDelayTimer.IsRunning || sendDelayTimer.ElapsedMilliseconds >= 0))
             {
                 // data to resend
                 SendPending(ref c);
@@ -216,28 +216,28 @@ namespace Messaging
         /// </summary>
         void IR2Protocol.ReceiveFrame(ref SocketConnection c)
         {
-            buffer.mEqBvCn1o0();
-            buffer.rr6BumHKhN();
+            buffer.ClearPending();
+            buffer.ResetNumbering();
 
             if (IsStopped())
             {
                 return;
             }
 
-            buffer.nW3BOJXTNH(GPuC12rvmg1SdcnPeIX.CommandCode.DeviceControl1);
+            buffer.QueueCommand(CommandCode.DeviceControl1);
 
             if (Logger2.Enabled)
             {
-                Logger2.Log(ResourceDecoder.ReadStringAt(10522), new object[] { this, buffer.YlABb3j168() });
+                Logger2.Log(ResourceDecoder.ReadStringAt(10522), new object[] { this, buffer.GetNumber() });
             }
 
             SendPending(ref c);
 
-            buffer.nW3BOJXTNH(GPuC12rvmg1SdcnPeIX.CommandCode.DeviceControl2);
+            buffer.QueueCommand(CommandCode.DeviceControl2);
 
             if (Logger2.Enabled)
             {
-                Logger2.Log(ResourceDecoder.ReadStringAt(10632), new object[] { this, buffer.YlABb3j168() });
+                Logger2.Log(ResourceDecoder.ReadStringAt(10632), new object[] { this, buffer.GetNumber() });
             }
 
             SendPending(ref c);
@@ -250,19 +250,19 @@ namespace Messaging
                 return;
             }
 
-            buffer.nW3BOJXTNH(GPuC12rvmg1SdcnPeIX.CommandCode.DeviceControl1);
+            buffer.QueueCommand(CommandCode.DeviceControl1);
 
             if (Logger2.Enabled)
             {
-                Logger2.Log(ResourceDecoder.ReadStringAt(10716), new object[] { this, buffer.YlABb3j168() });
+                Logger2.Log(ResourceDecoder.ReadStringAt(10716), new object[] { this, buffer.GetNumber() });
             }
 
             SendPending(ref c);
 
             // The buffer is cleared only after DeviceControl1 has been sent, so that frame is not
             // lost.
-            buffer.mEqBvCn1o0();
-            buffer.rr6BumHKhN();
+            buffer.ClearPending();
+            buffer.ResetNumbering();
         }
 
         byte[] IR2Protocol.ReadData(ref SocketConnection c)
@@ -285,7 +285,7 @@ namespace Messaging
 
                     // Bytes are appended to the buffer before parsing, so a frame split across
                     // reads is completed by a later call.
-                    buffer.KayBGJSUCZ(received, 0, received.Length);
+                    buffer.AddReceived(received, 0, received.Length);
 
                     bytesReceivedCallback?.Invoke(this, received.Length);
                 }
@@ -313,7 +313,7 @@ namespace Messaging
 
                 // Clearing the buffer drops any partial frame, so the next connection does not
                 // parse stale bytes.
-                buffer.A3rBKnw3Tj();
+                buffer.Clear();
 
                 frameHandler?.Invoke(this);
 
@@ -329,7 +329,7 @@ namespace Messaging
         {
             dataTimer.Restart();
             heartbeatTimer.Restart();
-            buffer.A3rBKnw3Tj();
+            buffer.Clear();
         }
 
         void IR2Protocol.SubscribeReceivedByteCount(ByteCountCallback callback)
@@ -353,11 +353,11 @@ namespace Messaging
             // unframed with parity bits added.
             if (!IsStopped())
             {
-                buffer.VyeB5c0mDr(data, 0, data.Length);
+                buffer.QueueAnswer(data, 0, data.Length);
 
                 if (Logger2.Enabled)
                 {
-                    Logger2.Log(ResourceDecoder.ReadStringAt(10978), new object[] { this, data.Length, BitConverter.ToString(data), buffer.YlABb3j168() });
+                    Logger2.Log(ResourceDecoder.ReadStringAt(10978), new object[] { this, data.Length, BitConverter.ToString(data), buffer.GetNumber() });
                 }
 
                 SendPending(ref c);
@@ -377,14 +377,14 @@ namespace Messaging
         {
             // When no frame is parsed, a running channel waits for more bytes. A stopped channel
             // instead hands over whatever raw bytes are available.
-            if (!buffer.mbiBHBOA6T(out GPuC12rvmg1SdcnPeIX.CommandCode code, out uint number, out byte[] data))
+            if (!buffer.TryTakeFrame(out CommandCode code, out uint number, out byte[] data))
             {
                 if (!IsStopped())
                 {
                     return null;
                 }
 
-                byte[] raw = buffer.wxxBDJS9GO();
+                byte[] raw = buffer.TakeReceived();
 
                 if (raw == null)
                 {
@@ -403,58 +403,58 @@ namespace Messaging
             if (Logger2.Enabled)
             {
                 string text = data == null ? ResourceDecoder.ReadStringAt(11172) : BitConverter.ToString(data);
-                Logger2.Log(ResourceDecoder.ReadStringAt(11068), new object[] { this, code, data == null ? 0 : data.Length, text, buffer.YlABb3j168() });
+                Logger2.Log(ResourceDecoder.ReadStringAt(11068), new object[] { this, code, data == null ? 0 : data.Length, text, buffer.GetNumber() });
             }
 
             // Enquiry, Answer and Idle all lead to the same buffer action. Confirm and
             // NegativeAcknowledge pass the received number along.
-            if (code == GPuC12rvmg1SdcnPeIX.CommandCode.Enquiry || code == GPuC12rvmg1SdcnPeIX.CommandCode.Answer ||
-                code == GPuC12rvmg1SdcnPeIX.CommandCode.Idle)
+            if (code == CommandCode.Enquiry || code == CommandCode.Answer ||
+                code == CommandCode.Idle)
             {
-                if (buffer.uSjBqxHK0T() <= 0)
+                if (buffer.GetPendingCount() <= 0)
                 {
                     sendDelayTimer.Restart();
                 }
 
                 if (Logger2.Enabled)
                 {
-                    Logger2.Log(ResourceDecoder.ReadStringAt(11184), new object[] { this, buffer.YlABb3j168() });
+                    Logger2.Log(ResourceDecoder.ReadStringAt(11184), new object[] { this, buffer.GetNumber() });
                 }
 
-                buffer.qYABhKe4C7(buffer.YlABb3j168());
+                buffer.QueueConfirm(buffer.GetNumber());
             }
-            else if (code == GPuC12rvmg1SdcnPeIX.CommandCode.Confirm)
+            else if (code == CommandCode.Confirm)
             {
-                if (buffer.uSjBqxHK0T() <= 0)
+                if (buffer.GetPendingCount() <= 0)
                 {
                     sendDelayTimer.Restart();
                 }
 
                 if (Logger2.Enabled)
                 {
-                    Logger2.Log(ResourceDecoder.ReadStringAt(11246), new object[] { this, buffer.YlABb3j168() });
+                    Logger2.Log(ResourceDecoder.ReadStringAt(11246), new object[] { this, buffer.GetNumber() });
                 }
 
-                buffer.YHJBN6QyuW(buffer.YlABb3j168(), number);
+                buffer.Confirmed(buffer.GetNumber(), number);
             }
-            else if (code == GPuC12rvmg1SdcnPeIX.CommandCode.NegativeAcknowledge)
+            else if (code == CommandCode.NegativeAcknowledge)
             {
-                if (buffer.uSjBqxHK0T() <= 0)
+                if (buffer.GetPendingCount() <= 0)
                 {
                     sendDelayTimer.Restart();
                 }
 
                 if (Logger2.Enabled)
                 {
-                    Logger2.Log(ResourceDecoder.ReadStringAt(11320), new object[] { this, buffer.YlABb3j168(), number });
+                    Logger2.Log(ResourceDecoder.ReadStringAt(11320), new object[] { this, buffer.GetNumber(), number });
                 }
 
-                buffer.lIQBXpOQlr(buffer.YlABb3j168(), number);
+                buffer.Refused(buffer.GetNumber(), number);
             }
 
             // Only Answer frames yield payload to the caller. Every other code returns null after
             // its side effects.
-            return code == GPuC12rvmg1SdcnPeIX.CommandCode.Answer ? data : null;
+            return code == CommandCode.Answer ? data : null;
         }
 
         private void SendPending(ref SocketConnection c)
@@ -463,16 +463,16 @@ namespace Messaging
             {
                 if (Logger2.Enabled)
                 {
-                    Logger2.Log(ResourceDecoder.ReadStringAt(11410), new object[] { this, buffer.uSjBqxHK0T(), BitConverter.ToString(buffer.q7JBMaQfXv(), 0, buffer.uSjBqxHK0T()) });
+                    Logger2.Log(ResourceDecoder.ReadStringAt(11410), new object[] { this, buffer.GetPendingCount(), BitConverter.ToString(buffer.GetPending(), 0, buffer.GetPendingCount()) });
                 }
 
-                c.SendSegment(buffer.q7JBMaQfXv(), 0, buffer.uSjBqxHK0T());
+                c.SendSegment(buffer.GetPending(), 0, buffer.GetPendingCount());
 
                 // The count is read before the buffer is cleared, so the callback reports the
                 // bytes actually sent.
-                bytesSentCallback?.Invoke(this, buffer.uSjBqxHK0T());
+                bytesSentCallback?.Invoke(this, buffer.GetPendingCount());
 
-                buffer.mEqBvCn1o0();
+                buffer.ClearPending();
 
                 // Reset stops the timer rather than restarting it. A stopped timer counts as ready
                 // in Check, and a later enqueue restarts it.
