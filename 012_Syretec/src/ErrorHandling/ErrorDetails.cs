@@ -1,4 +1,4 @@
-namespace GEuMw4EMttymK7i2ZX
+namespace ErrorHandling
 {
     /// <summary>What failed on a socket connection, carried by ProcessException.</summary>
     internal enum ErrorDetails

@@ -4,18 +4,18 @@ namespace ErrorHandling
 {
     internal class ProcessException : Exception
     {
-        private GEuMw4EMttymK7i2ZX.ErrorDetails details;
+        private ErrorDetails details;
 
         internal static ProcessException currentException;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public GEuMw4EMttymK7i2ZX.ErrorDetails GetDetails()
+        public ErrorDetails GetDetails()
         {
             return details;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetDetails(GEuMw4EMttymK7i2ZX.ErrorDetails c)
+        private void SetDetails(ErrorDetails c)
         {
             details = c;
         }
@@ -25,7 +25,7 @@ namespace ErrorHandling
         /// exception; whatever is passed, null included, is what GetDetails returns.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public ProcessException(string c, GEuMw4EMttymK7i2ZX.ErrorDetails e, Exception f)
+        public ProcessException(string c, ErrorDetails e, Exception f)
             : base(c, f)
         {
             Bootstrap.Bootstrapper.Touch();

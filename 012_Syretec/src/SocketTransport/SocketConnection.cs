@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 
 using ErrorHandling;
-using GEuMw4EMttymK7i2ZX;
 using Resources;
 using StringTable;
 
