@@ -146,24 +146,24 @@ namespace ClientPortStorage
             return ep.Clients.Find(t => t.SerialNumber == serialNumber);
         }
 
-        public void DeleteUnknownClient(Client c)
+        public void DeleteUnknownClient(Client client)
         {
             lock (_globalLock)
             {
-                Clients.Remove(c);
+                Clients.Remove(client);
                 // Throws NullReferenceException when no port has the client's ExternalPortNumber,
                 // after the client has left Clients.
-                FindExternalPortByPortNumber(c.ExternalPortNumber).Clients.Remove(c);
+                FindExternalPortByPortNumber(client.ExternalPortNumber).Clients.Remove(client);
             }
         }
 
-        public void AcceptUnknownClient(Client c)
+        public void AcceptUnknownClient(Client client)
         {
             lock (_globalLock)
             {
                 // Throws when the local port is already taken; the client must already be in the
                 // lists from AddUnknownClient.
-                LocalPortRegister.Add(c.LocalPort, c);
+                LocalPortRegister.Add(client.LocalPort, client);
             }
         }
 
@@ -186,17 +186,17 @@ namespace ClientPortStorage
                 ExternalPorts.Remove(externalPort);
             }
         }
-        public void DeleteClient(Client c)
+        public void DeleteClient(Client client)
         {
             lock (_globalLock)
             {
-                LocalPortRegister.Remove(c.LocalPort);
-                this.Clients.Remove(c);
-                FindExternalPortByPortNumber(c.ExternalPortNumber).Clients.Remove(c);
+                LocalPortRegister.Remove(client.LocalPort);
+                this.Clients.Remove(client);
+                FindExternalPortByPortNumber(client.ExternalPortNumber).Clients.Remove(client);
             }
         }
 
-        public void UpdateClient(Client c)
+        public void UpdateClient(Client client)
         {
         }
 

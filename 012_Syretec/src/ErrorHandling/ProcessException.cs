@@ -15,9 +15,9 @@ namespace ErrorHandling
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetDetails(ErrorDetails c)
+        private void SetDetails(ErrorDetails value)
         {
-            details = c;
+            details = value;
         }
 
         /// <summary>
@@ -25,11 +25,11 @@ namespace ErrorHandling
         /// exception; whatever is passed, null included, is what GetDetails returns.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public ProcessException(string c, ErrorDetails e, Exception f)
-            : base(c, f)
+        public ProcessException(string message, ErrorDetails details, Exception innerException)
+            : base(message, innerException)
         {
             Bootstrap.Bootstrapper.Touch();
-            SetDetails(e);
+            SetDetails(details);
         }
 
         /// <summary>

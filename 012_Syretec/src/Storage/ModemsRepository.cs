@@ -63,12 +63,12 @@ namespace Storage
             }
         }
 
-        public void InsertModem(Modem c)
+        public void InsertModem(Modem modem)
         {
             lock (ModemsLocker)
             {
-                SetId(c, NextModemId());
-                Modems.Add(c);
+                SetId(modem, NextModemId());
+                Modems.Add(modem);
                 WriteModems();
             }
         }
@@ -77,7 +77,7 @@ namespace Storage
         /// The modem is expected to have been changed in place already. This only persists the
         /// whole current list. The argument itself is not used.
         /// </summary>
-        public void UpdateModem(Modem c)
+        public void UpdateModem(Modem modem)
         {
             lock (ModemsLocker)
             {
@@ -85,22 +85,22 @@ namespace Storage
             }
         }
 
-        public Modem FindModemById(int c)
+        public Modem FindModemById(int id)
         {
-            return Modems.Find(m => m.Id == c);
+            return Modems.Find(m => m.Id == id);
         }
 
         /// <summary>
         /// Matches by reference, so only the exact instance held in the list is removed. A copy
         /// with the same Id is left in place.
         /// </summary>
-        public void DeleteModem(Modem c)
+        public void DeleteModem(Modem modem)
         {
             lock (ModemsLocker)
             {
                 // A new filtered list replaces the field instead of removing items from the old
                 // one, so a list handed out earlier by SelectModems keeps its old contents.
-                _modems = Modems.Where(m => m != c).ToList();
+                _modems = Modems.Where(m => m != modem).ToList();
                 WriteModems();
             }
         }
@@ -108,11 +108,11 @@ namespace Storage
         /// <summary>
         /// Ids that match no modem are ignored. An empty array still rewrites the store unchanged.
         /// </summary>
-        public void DeleteModems(int[] c)
+        public void DeleteModems(int[] ids)
         {
             lock (ModemsLocker)
             {
-                _modems = Modems.Where(m => !c.Contains(m.Id)).ToList();
+                _modems = Modems.Where(m => !ids.Contains(m.Id)).ToList();
                 WriteModems();
             }
         }
@@ -221,11 +221,11 @@ namespace Storage
             return ModemSettings;
         }
 
-        public void UpdateModemSettings(ModemsSettings c)
+        public void UpdateModemSettings(ModemsSettings settings)
         {
             lock (ModemSettingsLocker)
             {
-                _modemSettings = c;
+                _modemSettings = settings;
                 WriteModemSettings();
             }
         }
@@ -272,17 +272,17 @@ namespace Storage
             }));
         }
 
-        public ModemStatus FindModemStatus(int c)
+        public ModemStatus FindModemStatus(int modemId)
         {
             // Returns null when no status exists for that modem Id.
-            return ModemStatuses.FirstOrDefault(ms => ms.Modem.Id == c);
+            return ModemStatuses.FirstOrDefault(ms => ms.Modem.Id == modemId);
         }
 
         /// <summary>
         /// Like UpdateModem, this persists the in-memory list after the caller has changed the
         /// status object in place.
         /// </summary>
-        public void UpdateModemStatus(ModemStatus c)
+        public void UpdateModemStatus(ModemStatus status)
         {
             lock (ModemStatusesLocker)
             {
@@ -290,11 +290,11 @@ namespace Storage
             }
         }
 
-        public void InsertModemStatus(ModemStatus c)
+        public void InsertModemStatus(ModemStatus status)
         {
             lock (ModemStatusesLocker)
             {
-                ModemStatuses.Add(c);
+                ModemStatuses.Add(status);
                 WriteModemStatuses();
             }
         }
@@ -351,20 +351,20 @@ namespace Storage
         /// Removes the statuses of every listed modem Id and rewrites the store, including when
         /// nothing matched.
         /// </summary>
-        public void DeleteModemStatuses(int[] c)
+        public void DeleteModemStatuses(int[] modemIds)
         {
             lock (ModemStatusesLocker)
             {
-                _modemStatuses = ModemStatuses.Where(s => !c.Contains(s.Modem.Id)).ToList();
+                _modemStatuses = ModemStatuses.Where(s => !modemIds.Contains(s.Modem.Id)).ToList();
                 WriteModemStatuses();
             }
         }
 
-        public void DeleteModemStatus(int c)
+        public void DeleteModemStatus(int id)
         {
             lock (ModemStatusesLocker)
             {
-                _modemStatuses = ModemStatuses.Where(s => s.Modem.Id != c).ToList();
+                _modemStatuses = ModemStatuses.Where(s => s.Modem.Id != id).ToList();
                 WriteModemStatuses();
             }
         }
