@@ -188,17 +188,9 @@ namespace DeviceProtocol
                     handler = new ConnectionHandler(request.Port, request.Identifier, host, new ConnectionWatchdog(string.Format(ResourceDecoder.ReadStringAt(176), host.GetPort(), request.Port), false), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
                     break;
                 case R2ClientType.M250Old:
-                    {
-                        // These values are copied out first; the pipe session is named from a
-                        // resource prefix plus the host port, not the request port. All M250Old
-                        // requests on one host therefore share a pipe name.
-                        int port = request.Port;
-                        string identifier = request.Identifier;
-                        ClientHost client = host;
-                        string prefix = ResourceDecoder.ReadStringAt(132);
-                        int hostPort = host.GetPort();
-                        handler = new ConnectionHandler(port, identifier, client, new PipeSession(prefix + hostPort.ToString()), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
-                    }
+                    // The pipe session is named from a resource prefix plus the host port, not the
+                    // request port. All M250Old requests on one host therefore share a pipe name.
+                    handler = new ConnectionHandler(request.Port, request.Identifier, host, new PipeSession(ResourceDecoder.ReadStringAt(132) + host.GetPort().ToString()), new ConnectionWatchdog(ResourceDecoder.ReadStringAt(154) + request.Port.ToString(), true));
                     break;
                 case R2ClientType.SprutNet:
                     host.AddStatusChangedHandler(new ClientStateCallback(OnSprutNetStateChanged));
