@@ -41,7 +41,7 @@ namespace PipeProtocol
         private ByteCountCallback _dataWritten;
         private ByteCountCallback _dataReceived;
 
-        public PipeSession(string c)
+        public PipeSession(string name)
         {
             _stream = new byte[2048];
             _buff = new byte[2048];
@@ -49,7 +49,7 @@ namespace PipeProtocol
             _keepAliveTimer = new Stopwatch();
             _scanTimer = new Stopwatch();
 
-            _name = c;
+            _name = name;
         }
 
         public override string ToString()
@@ -58,21 +58,21 @@ namespace PipeProtocol
             return _name ?? (_name = string.Empty);
         }
 
-        public void NotifyReadyForCheck(ref SocketConnection c)
+        public void NotifyReadyForCheck(ref SocketConnection connection)
         {
-            Write(ref c, PacketType.ReadyForCheck);
+            Write(ref connection, PacketType.ReadyForCheck);
         }
 
-        void IR2Protocol.Check(ref SocketConnection c)
+        void IR2Protocol.Check(ref SocketConnection connection)
         {
-            if (c == null) return;
+            if (connection == null) return;
             // A new Stopwatch is not running and reads 0. Neither timeout fires until Reset or a
             // frame restarts the timers.
             if (_keepAliveTimer.ElapsedMilliseconds >= 60000)
             {
                 // Every successful send restarts this timer, so a keep-alive only goes out after
                 // 60 s with no outgoing frame.
-                Write(ref c, PacketType.KeepAlive);
+                Write(ref connection, PacketType.KeepAlive);
                 _keepAliveTimer.Restart();
             }
             try
@@ -84,11 +84,11 @@ namespace PipeProtocol
                     if (Logger2.Enabled)
                         Logger2.Log(ResourceDecoder.ReadStringAt(12032), new object[] { this });
 
-                    c.CloseConnection(true);
-                    c.Dispose();
+                    connection.CloseConnection(true);
+                    connection.Dispose();
                     // The connection is cleared through ref so the caller sees that the link is
                     // gone.
-                    c = null;
+                    connection = null;
                     // Buffered partial bytes are dropped so a later connection does not parse
                     // stale data.
                     _streamLength = 0;
@@ -98,22 +98,22 @@ namespace PipeProtocol
             catch { }
         }
 
-        void IR2Protocol.ReceiveFrame(ref SocketConnection c)
+        void IR2Protocol.ReceiveFrame(ref SocketConnection connection)
         {
-            Write(ref c, PacketType.OpenPipe);
+            Write(ref connection, PacketType.OpenPipe);
         }
 
-        void IR2Protocol.ProcessClient(ref SocketConnection c)
+        void IR2Protocol.ProcessClient(ref SocketConnection connection)
         {
-            Write(ref c, PacketType.ClosePipe);
+            Write(ref connection, PacketType.ClosePipe);
         }
 
-        byte[] IR2Protocol.ReadData(ref SocketConnection c)
+        byte[] IR2Protocol.ReadData(ref SocketConnection connection)
         {
             PacketType id;
             try
             {
-                return ReadPacket(c, ref _stream, ref _streamLength, out id);
+                return ReadPacket(connection, ref _stream, ref _streamLength, out id);
             }
             catch (Exception e)
             {
@@ -122,9 +122,9 @@ namespace PipeProtocol
 
                 try
                 {
-                    c.CloseConnection(true);
-                    c.Dispose();
-                    c = null;
+                    connection.CloseConnection(true);
+                    connection.Dispose();
+                    connection = null;
                 }
                 catch
                 {
@@ -156,7 +156,7 @@ namespace PipeProtocol
             _closed = closed;
         }
 
-        void IR2Protocol.SendData(ref SocketConnection c, byte[] data)
+        void IR2Protocol.SendData(ref SocketConnection connection, byte[] data)
         {
             var pos = 0;
             var dataLength = 1024;
@@ -171,7 +171,7 @@ namespace PipeProtocol
 
                 // Sending stops at the first failed frame. By then Write has already closed the
                 // link.
-                if (!Write(ref c, PacketType.DataPacket, data, pos, dataLength))
+                if (!Write(ref connection, PacketType.DataPacket, data, pos, dataLength))
                     break;
 
                 pos += dataLength;
@@ -190,10 +190,10 @@ namespace PipeProtocol
             _dataReceived = null;
         }
 
-        private bool Write(ref SocketConnection c, PacketType typeId, byte[] data = null,
+        private bool Write(ref SocketConnection connection, PacketType typeId, byte[] data = null,
             int pos = 0, int length = 0)
         {
-            if (c == null) return false;
+            if (connection == null) return false;
             var i = 0;
             switch (typeId)
             {
@@ -227,7 +227,7 @@ namespace PipeProtocol
                         new object[] { this, i, BitConverter.ToString(_buff, 0, i) });
                 }
 
-                c.SendSegment(_buff, 0, i);
+                connection.SendSegment(_buff, 0, i);
                 _dataWritten?.Invoke(this, i);
                 // A successful send counts as activity and postpones the next keep-alive.
                 _keepAliveTimer.Restart();
@@ -245,9 +245,9 @@ namespace PipeProtocol
                 // still happen.
                 try
                 {
-                    c.CloseConnection(true);
-                    c.Dispose();
-                    c = null;
+                    connection.CloseConnection(true);
+                    connection.Dispose();
+                    connection = null;
                 }
                 catch { }
                 _streamLength = 0;
@@ -256,12 +256,12 @@ namespace PipeProtocol
             }
         }
 
-        private byte[] ReadPacket(SocketConnection c, ref byte[] buffer, ref int dataReceived, out PacketType packetType)
+        private byte[] ReadPacket(SocketConnection connection, ref byte[] buffer, ref int dataReceived, out PacketType packetType)
         {
             byte[] result = null;
             int dataLength;
             packetType = PacketType.Unknown;
-            if (!ReadAtLeast(c, ref buffer, 1, ref dataReceived))
+            if (!ReadAtLeast(connection, ref buffer, 1, ref dataReceived))
                 return null;
 
             packetType = (PacketType)buffer[0];
@@ -280,14 +280,14 @@ namespace PipeProtocol
                 case PacketType.DataPacket:
                 case PacketType.CheckData:
                     {
-                        if (!ReadAtLeast(c, ref buffer, 3, ref dataReceived))
+                        if (!ReadAtLeast(connection, ref buffer, 3, ref dataReceived))
                             return null;
                         // The payload length is big-endian over bytes 1 and 2, so 0x01 0x02 gives
                         // 258 and the largest possible is 65535.
                         dataLength = (buffer[1] << 8) | buffer[2];
                         // The whole frame is the 3 header bytes plus the payload. If it has not
                         // all arrived, the partial bytes stay buffered for the next ReadData call.
-                        if (!ReadAtLeast(c, ref buffer, 3 + dataLength, ref dataReceived))
+                        if (!ReadAtLeast(connection, ref buffer, 3 + dataLength, ref dataReceived))
                             return null;
                         result = new byte[dataLength];
                         Buffer.BlockCopy(buffer, 3, result, 0, dataLength);
@@ -297,7 +297,7 @@ namespace PipeProtocol
                         {
                             if (Logger2.Enabled)
                                 Logger2.Log(ResourceDecoder.ReadStringAt(12302), new object[] { this });
-                            Write(ref c, PacketType.CheckDataReply, result, 0, result.Length);
+                            Write(ref connection, PacketType.CheckDataReply, result, 0, result.Length);
                             // A check frame is echoed back with the same payload and is never
                             // handed to the caller.
                             result = null;
@@ -317,14 +317,14 @@ namespace PipeProtocol
             return result;
         }
 
-        private bool ReadAtLeast(SocketConnection c, ref byte[] buffer, int dataLength, ref int dataReceived)
+        private bool ReadAtLeast(SocketConnection connection, ref byte[] buffer, int dataLength, ref int dataReceived)
         {
             if (dataReceived >= dataLength)
                 return true;
 
             // Each call takes at most one received chunk. A null chunk means nothing arrived, and
             // the bytes gathered so far are kept.
-            var chunk = c.Receive(5, false);
+            var chunk = connection.Receive(5, false);
             if (chunk == null)
                 return false;
 
