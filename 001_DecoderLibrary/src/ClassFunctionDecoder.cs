@@ -1649,9 +1649,10 @@ namespace DecoderLibrary
 
                     DefinitionLibrary.ResultAnswerProfil resultAnswerProfil =
                             new DefinitionLibrary.ResultAnswerProfil();
-                    // An unparsable date throws. The outer catch then returns the records
-                    // converted so far and drops the rest.
-                    resultAnswerProfil.commitTime = Convert.ToDateTime(f[0]);
+                    // A record whose date does not parse is skipped, and the records after it
+                    // are still converted.
+                    if (!DateTime.TryParse(f[0], out resultAnswerProfil.commitTime))
+                        continue;
                     // Records dated in year 2000 are skipped.
                     if (resultAnswerProfil.commitTime.Year == 2000)
                         continue;
@@ -1707,7 +1708,7 @@ namespace DecoderLibrary
                 {
                     // When the record does not start with "090C", decoding starts at its first
                     // occurrence.
-                    sB = date.Substring(location, date.Length-4);
+                    sB = date.Substring(location, date.Length - location);
                 }
                 if (sB.Length < 64)
                     return null;
@@ -1786,7 +1787,7 @@ namespace DecoderLibrary
                 location = date.IndexOf("090C");
                 if (location >= 0)
                 {
-                    sB = date.Substring(location, date.Length - 4);
+                    sB = date.Substring(location, date.Length - location);
                 }
                 if (sB.Length < 50)
                     return null;
@@ -1877,7 +1878,7 @@ namespace DecoderLibrary
                 location = date.IndexOf("090C");
                 if (location >= 0)
                 {
-                    sB = date.Substring(location, date.Length - 4);
+                    sB = date.Substring(location, date.Length - location);
                 }
                 if (sB.Length < 50)
                     return null;
@@ -1973,10 +1974,9 @@ namespace DecoderLibrary
                     compactAnalysis08_00_00_01_00_00_255_02(kali1)).ToString();
                 if (kali.Substring(28, kali.Length-28).Substring(0, 2) != "06")
                     return null;
-                // This value is read from characters 2-9 of the whole record, which overlap the
-                // leading "090C" header.
+                // The value is the 4-byte field after that 06 tag.
                 int u_obisVolt = (int)
-                    DefinitionLibrary.BasicClass.HexToInt(date.Substring(2, 8));
+                    DefinitionLibrary.BasicClass.HexToInt(kali.Substring(30, 8));
 
                 reStringData.param2 = DefinitionLibrary.BasicClass.periodOfIntegration(u_obisVolt).ToString();
 
@@ -2089,7 +2089,7 @@ namespace DecoderLibrary
                 location = date.IndexOf("090C");
                 if(location >= 0)
                 {
-                    sB= date.Substring(location, date.Length - 4);
+                    sB= date.Substring(location, date.Length - location);
                 }
                 if (sB.Length < 46)
                     return null;

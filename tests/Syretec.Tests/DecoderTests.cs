@@ -133,6 +133,25 @@ namespace Syretec.Tests
         }
 
         [Fact]
+        public void EventRecordsAreDecodedFromTheirDateOnAndAnUnreadableProfileDateSkipsOneRecord()
+        {
+            // A date-time (2024-05-06 12:34:56), then code, index, counters and two 4-byte fields; behind an array
+            // and structure header, so the date begins past the fourth character.
+            const string time = "090C07E80506010C223800800000";
+            var record = "01010205" + time + "11 01 02 0005 11 0003 06 0000000A 06 0000003C".Replace(" ", "");
+            foreach (var log in new[] { "00", "05", "06", "03" })
+                Assert.Equal(new System.DateTime(2024, 5, 6, 12, 34, 56), ClassFunctionDecoder.metodResultEventForString("00.00.99.98." + log + ".255")(record).commitTime);
+
+            // A time correction: the time before, the time after, then the 06 tag and its 4-byte value (300 s).
+            var correction = ClassFunctionDecoder.metodResultEventForString("00.00.99.98.13.255")(time + time + "060000012C");
+            Assert.Equal("00:05:00", correction.param2);
+
+            // A record whose date is empty is skipped; the record after it is still converted.
+            var profile = ClassFunctionDecoder.listValueProfil(new[] { "$1", new System.DateTime(2024, 5, 6, 12, 0, 0) + "$2" }.ToList(), new() { 1, 10 });
+            Assert.Equal(20, profile.Single().param1);
+        }
+
+        [Fact]
         public void ProfileColumnsGoOnInTheTenthBlock()
         {
             // Capture objects: class 3, a logical name, attribute 2, data index 0; the second is cut by the block end.
