@@ -81,11 +81,10 @@ namespace DefinitionLibrary
                     tempCommand = Command.createCommand(setNormalMetodParameters(clientAdress, serverAdress, typeFrame, identIIK, OBIS, AttributAdrre, ds.valueUanParameters, countPack),
                         ds.sCommand, 0);
                 }
+                // Only a built command uses up a sequence step; an entry without one leaves the
+                // frame counter where it is.
                 if (tempCommand != null)
-                { listKom.Add(tempCommand); }
-                // Advances the frame counter even when no command was built for this entry, so
-                // skipped entries still use up a sequence step.
-                BasicClass.nextInformByte();
+                { listKom.Add(tempCommand); BasicClass.nextInformByte(); }
             }
             return listKom;
         }
@@ -687,7 +686,8 @@ namespace DefinitionLibrary
                     res += " " + OBIScod_;//  OBIS-код
                     res += BasicClass.intToHex1byte(attribut);
                     lenNuberOfPacket += 2;
-                    res += "00";
+                    // No access selection, then last-block: set when this first block is the only one.
+                    res += numLastBlock == 1 ? "0001" : "0000";
                     res += BasicClass.intToHex4byte(numberBlock);
                 }
                 else

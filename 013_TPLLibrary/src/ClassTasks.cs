@@ -126,8 +126,8 @@ namespace TPLLibrary {
                     int len1 = answerResult0[2];
 
                     // The whole frame is already here when the length byte equals the bytes read
-                    // minus 2. Only this path passes the answer to liastAddResult, so only a
-                    // single-read answer can update the connection state after AARQ.
+                    // minus 2. This path and the joined answer below pass the answer to
+                    // liastAddResult, which updates the connection state after AARQ.
                     if (len1 == lenReadAnswer - 2) {
                         string ss1 = BasicClass.massivByteToString(answerResult0);
                         metodaddItemListBox($"Rx= {ss1}");
@@ -171,6 +171,7 @@ namespace TPLLibrary {
                             metodaddAllItemListBox($"Rx= {ss1}");
                             BasicClass.logger.Info($"Rx= {ss1}");
 
+                            liastAddResult(sendMessage.describCommand, ss1, sendMessage.typeAtribOrMetod);
                             answerResult = AnswerResult.createAnswerResult(answer1, sendMessage);
                             DateTime eh1 = DateTime.Now;
                             TimeSpan w1 = eh1 - dt0;
@@ -181,7 +182,8 @@ namespace TPLLibrary {
                     
                     // This point is reached when the frame holds more bytes than its length byte
                     // promises, or when the second wait got no new bytes. The result is then still
-                    // the empty one made at the start, and DesribError is not set.
+                    // the empty one made at the start, with DesribError set.
+                    answerResult.DesribError = "ОШИБКА ЧТЕНИЯ -Длина считанного массива не равна заданной lenAnswer = " + len1.ToString() + "  q = " + lenReadAnswer.ToString();
                     return answerResult;
                 }
                 // This is reached only if Open returned without error but the port still reports
@@ -207,8 +209,7 @@ namespace TPLLibrary {
         }
         /// <summary>
         /// Same exchange as sendMessageAndReciveAnswerXX, but with a fixed 100 ms pause after the
-        /// first wait, 50 ms polling, completion judged against len1 instead of len1 + 2, and no
-        /// connection analysis on the multi-read path.
+        /// first wait, 50 ms polling, and completion judged against len1 instead of len1 + 2.
         /// </summary>
         public AnswerResult sendMessageAndReciveAnswerOld(Command sendMessage) {
             AnswerResult answerResult = AnswerResult.createAnswerResult(new byte[0], sendMessage);
@@ -287,12 +288,14 @@ namespace TPLLibrary {
                             string ss1 = BasicClass.massivByteToString(answer1);
                             metodaddItemListBox($"Rx= {ss1}");
                             metodaddAllItemListBox($"Rx= {ss1}");
+                            liastAddResult(sendMessage.describCommand, ss1, sendMessage.typeAtribOrMetod);
                             answerResult = AnswerResult.createAnswerResult(answer1, sendMessage);
                             return answerResult;
                         }
 
                     }
 
+                    answerResult.DesribError = "ОШИБКА ЧТЕНИЯ -Длина считанного массива не равна заданной lenAnswer = " + len1.ToString() + "  q = " + lenReadAnswer.ToString();
                     return answerResult;
                 }
                 metodaddItemListBox($"Коммуникационный порт не открыт");

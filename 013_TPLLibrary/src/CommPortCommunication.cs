@@ -105,9 +105,7 @@ namespace TPLLibrary
                         metodaddAllItemListBox("Rx= " + S);
                         DefinitionLibrary.BasicClass.logger.Trace("Rx= " + S);
 
-                        // Only a reply received in one piece goes through liastAddResult. A joined
-                        // reply below is returned without it, so connection status is recorded
-                        // only here.
+                        // A reply joined from two reads below goes through liastAddResult too.
                         liastAddResult(sendMessage.describCommand, S, sendMessage.typeAtribOrMetod);
                         answerResult = AnswerResult.createAnswerResult(inputData, sendMessage);
                         return answerResult;
@@ -159,6 +157,7 @@ namespace TPLLibrary
                                 metodaddItemListBox("Rx= " + S1);
                                 metodaddAllItemListBox("Rx= " + S1);
 
+                                liastAddResult(sendMessage.describCommand, S1, sendMessage.typeAtribOrMetod);
                                 answerResult = AnswerResult.createAnswerResult(res, sendMessage);
                                 return answerResult;
                             }
@@ -166,7 +165,8 @@ namespace TPLLibrary
                     }
                     // Reached when no further bytes were read, or when the first read held more
                     // than lenAnswer + 2 bytes. The port is closed and disposed, and the empty
-                    // result returns without DesribError.
+                    // result returns with DesribError.
+                    answerResult.DesribError = "ОШИБКА ЧТЕНИЯ -Длина считанного массива не равна заданной lenAnswer = " + lenAnswer.ToString() + "  q = " + q.ToString();
                     serialPort11.Close();
                     serialPort11.Dispose();
                     return answerResult;

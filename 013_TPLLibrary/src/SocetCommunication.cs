@@ -152,7 +152,7 @@ namespace TPLLibrary
                         metodaddAllItemListBox("Rx= " + S);
                         BasicClass.logger.Trace("Rx= " + S);
 
-                        // Only a reply received in one piece is passed to liastAddResult.
+                        // A reply joined from two reads below is passed to liastAddResult too.
                         liastAddResult(sendMessage.describCommand, S, sendMessage.typeAtribOrMetod);
                         answerResult = AnswerResult.createAnswerResult(inputData, sendMessage);
                         return answerResult;
@@ -201,6 +201,7 @@ namespace TPLLibrary
                                 metodaddAllItemListBox("Rx= " + S1);
                                 BasicClass.logger.Info("Rx= " + S1);
 
+                                liastAddResult(sendMessage.describCommand, S1, sendMessage.typeAtribOrMetod);
                                 answerResult = AnswerResult.createAnswerResult(res, sendMessage);
                                 return answerResult;
                             }

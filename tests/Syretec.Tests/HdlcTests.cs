@@ -28,9 +28,13 @@ namespace Syretec.Tests
         public void ReadFramesAdvanceTheSequenceNumbers()
         {
             BasicClass.lastByteTypeFrame = 0x10;
+            // A write with no value between the two reads builds no frame and takes no sequence number.
+            var emptyWrite = stCommand.createStCommand("1,0.0.96.1.0.255,2", 1);
+            emptyWrite.signSetParameters = 1;
             var commands = createCommnadHDLC.createCommandForConnection(new[]
             {
                 stCommand.createStCommand("8,0.0.1.0.0.255,2", 1),
+                emptyWrite,
                 stCommand.createStCommand("1,0.0.96.1.0.255,2", 1)
             }.ToList(), 0, 0x21, 0x03);
 
@@ -84,6 +88,9 @@ namespace Syretec.Tests
             await new TPLLibrary.ClassTasks(null, port, m => { }, 0x61, 0x03, m => { }).executeFlowWritteBlockAsync(
                 new[] { "1$0203090408000000090600000A0064FF120001", "1$0203090414000000090600000A0064FF120002" }.ToList(), "20,0.0.13.0.0.255,09");
             Assert.Contains("C102C1001400000D0000FF09 0001 00000001".Replace(" ", ""), BasicClass.massivByteToString(received.SelectMany(b => b).ToArray()).Replace(" ", ""));
+            // Built without the whole list, the first block of a day profile carries the same flags.
+            Assert.Contains("C102C1001400000D0000FF09 0001 00000001".Replace(" ", ""), createCommnadHDLC.setRequestWithBlockTransfer(0x61, 0x03, 0x10, 20,
+                "0.0.13.0.0.255", 9, 1, new() { "0203090408000000090600000A0064FF120001" }, 1, 1, 1, 1).Replace(" ", ""));
 
             // Over TCP, an answer one byte short of its frame fails the same way.
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -109,6 +116,45 @@ namespace Syretec.Tests
             channel.metodaddItemListBox = channel.metodaddAllItemListBox = m => { };
             Assert.StartsWith("ОШИБКА ЧТЕНИЯ -Длина считанного массива меньше заданной",
                 channel.sendMessageAndReciveAnswer(Command.createCommand(createCommnadHDLC.commandSNRM(0x21, 0x03), "SNRM", 1)).DesribError);
+        }
+
+        [Fact]
+        public void AssociationAnswerInTwoPartsConnectsAndAnAnswerLongerThanItsFrameFails()
+        {
+            using var pty = new PtyPair();
+            using var meter = new System.IO.FileStream(pty.Device, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite, 1);
+            using var port = new System.IO.Ports.SerialPort(pty.App, 9600);
+            port.Open();
+            BasicClass.logger = new TestLog();
+            // An AARE that accepts the association: result 0, diagnostic 0.
+            var aare = BasicClass.str_To_Byte(DecoderTests.Frame("61 0C A2 03 02 01 00 A3 05 A1 03 02 01 00")).ToArray();
+            new System.Threading.Thread(() =>
+            {
+                var buffer = new byte[512];
+                try
+                {
+                    // The first answer comes in two parts, the second with one byte past its frame.
+                    for (int n, answer = 0; (n = meter.Read(buffer, 0, buffer.Length)) > 0; answer++)
+                    {
+                        if (answer == 0)
+                        {
+                            meter.Write(aare, 0, 6);
+                            System.Threading.Thread.Sleep(300);
+                            meter.Write(aare, 6, aare.Length - 6);
+                        }
+                        else meter.Write(aare.Append((byte)0x7E).ToArray());
+                    }
+                }
+                catch (System.Exception) { }
+            }) { IsBackground = true }.Start();
+            var channel = TPLLibrary.FabricaCommunicationMetod.CreateFabricaCommunicationMetod().GetMetodCommunication("Direct HDLC");
+            channel.serialPort = port;
+            channel.metodaddItemListBox = channel.metodaddAllItemListBox = m => { };
+
+            BasicClass.DlamsCosemConnect = false;
+            Assert.Equal(aare, channel.sendMessageAndReciveAnswer(Command.createCommand(createCommnadHDLC.commandSNRM(0x21, 0x03), "AARQ", 1)).ReadAnswer);
+            Assert.True(BasicClass.DlamsCosemConnect);
+            Assert.False(string.IsNullOrEmpty(channel.sendMessageAndReciveAnswer(Command.createCommand(createCommnadHDLC.commandSNRM(0x21, 0x03), "SNRM", 1)).DesribError));
         }
 
         [Fact]
