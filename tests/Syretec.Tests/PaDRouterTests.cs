@@ -160,6 +160,38 @@ namespace Syretec.Tests
             await hub.DisposeAsync();
         }
 
+        [Fact]
+        public async Task DataThatComesWhileASendAwaitsTheHeartbeatReplyReachesThePollingClient()
+        {
+            var messages = new ConcurrentQueue<string>();
+            var hub = await Hub("/comHub", messages, "ClientChanged");
+            int external = NiddTests.FreePort();
+            CreatePort(external, R2ClientType.НЗИФУСД204);
+            int local = NiddTests.FreePort();
+            CreateClient("U204-78", local, external);
+            using var device = new Device(external);
+            await Identify(R2ClientType.НЗИФУСД204, device, "U204-78");
+            using var polling = new TcpClient();
+            polling.Connect(IPAddress.Loopback, local);
+            await Until(() => Status(messages, "U204-78") == EClientStatus.Transmitting);
+
+            // After 30 s without a send the router asks the device for a heartbeat.
+            byte[] Heartbeat(byte code) => Enumerable.Repeat((byte)0x7E, 8).Concat(new byte[] { code, 0, 0, 0, 0, 0, 0, 0 }).ToArray();
+            await device.Read(expected: Encoding.Latin1.GetString(Heartbeat(8)));
+            // The polling client's request waits for the reply; the device's data comes with it.
+            var stream = polling.GetStream();
+            stream.Write(Encoding.ASCII.GetBytes("req"));
+            await Task.Delay(300);
+            device.Send(Encoding.ASCII.GetBytes("data").Concat(Heartbeat(10)).ToArray());
+
+            await device.Read(expected: "req");
+            var got = new byte[4];
+            using var timeout = new System.Threading.CancellationTokenSource(5000);
+            for (var read = 0; read < 4;) read += await stream.ReadAsync(got.AsMemory(read), timeout.Token);
+            Assert.Equal("data", Encoding.ASCII.GetString(got));
+            await hub.DisposeAsync();
+        }
+
         private async Task<JObject> Client(string serial) => (JObject)(await Get("odata/Clients"))["value"].Single(c => (string)c["serialNumber"] == serial);
 
         private static EClientStatus? Status(ConcurrentQueue<string> messages, string serial)

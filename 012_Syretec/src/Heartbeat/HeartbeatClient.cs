@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using ByteCountCallbacks;
@@ -23,6 +24,7 @@ namespace Heartbeat
 		private bool awaitingResponse;
 		private readonly byte[] heartbeatRequest;
 		private readonly byte[] heartbeatResponse;
+		private byte[] pendingData;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public HeartbeatClient(string name)
@@ -262,6 +264,12 @@ namespace Heartbeat
 					this.handler.Invoke(this);
 				}
 			}
+			if (this.pendingData != null)
+			{
+				// Payload read while a send waited for a heartbeat reply comes first.
+				data = data == null ? this.pendingData : this.pendingData.Concat(data).ToArray();
+				this.pendingData = null;
+			}
 			return data;
 		}
 
@@ -309,11 +317,11 @@ namespace Heartbeat
 					}
 					this.waitTimer.Restart();
 					// Waits up to 15 s for the outstanding heartbeat reply before sending. Any
-					// payload read here is dropped, and if no reply comes the send still goes
-					// ahead.
+					// payload read here is kept for the next ReadData, and if no reply comes the
+					// send still goes ahead.
 					while (this.awaitingResponse && this.waitTimer.ElapsedMilliseconds < 15000L)
 					{
-						((IR2Protocol)this).ReadData(ref connection);
+						this.pendingData = ((IR2Protocol)this).ReadData(ref connection);
 						if (connection == null)
 						{
 							return;
