@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Syretec.LpWan.Configurator.Domain;
 using Syretec.LpWan.Configurator.Serialization;
@@ -36,6 +37,8 @@ namespace Syretec.Tests
 
         public virtual async Task DisposeAsync()
         {
+            // Disconnected, the device's keep-alive stops polling the port, which closes after the test.
+            _host.Services.GetService<Syretec.LpWan.Configurator.Services.IDeviceFactory>().Destroy();
             await _host.StopAsync();
             _host.Dispose();
             Directory.Delete(_contentRoot, true);
