@@ -97,8 +97,9 @@ namespace Syretec.LpWan.Configurator.Services
                             else
                             {
                                 // A callback arriving after the timeout still stores Result and
-                                // sets the event. That event is replaced on the next Execute, so
-                                // the late value does not leak into a later call.
+                                // sets the event. Before the next Execute that event is dropped
+                                // with it; after it, the late value completes the next call, as
+                                // callbacks carry no call identity.
                                 tcs.SetException(new CommandTimeoutException());
                             }
                         }
